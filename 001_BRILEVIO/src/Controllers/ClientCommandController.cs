@@ -1,0 +1,9 @@
+using System.Net.Http;
+using System.Web.Http;
+
+namespace BRILEVIO.Controllers
+{
+    public class ClientCommandController : ApiController
+    {
+    }
+}

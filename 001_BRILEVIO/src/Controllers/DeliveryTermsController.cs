@@ -1,0 +1,13 @@
+#region Using Directives
+using System.Net.Http;
+using System.Web.Http;
+using BRILEVIO.Entities;
+#endregion
+
+namespace BRILEVIO.Controllers
+{
+    [Authorize]
+    public class DeliveryTermsController : ApiController
+    {
+    }
+}

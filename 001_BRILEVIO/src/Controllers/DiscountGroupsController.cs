@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+
+using BRILEVIO.Entities;
+
+namespace BRILEVIO.Controllers
+{
+    /// <summary>
+    /// Soft-deletes discount groups and records when a store has fetched one.
+    /// </summary>
+    public class DiscountGroupsController : ApiController
+    {
+        [Authorize]
+        public HttpResponseMessage Delete(int id)
+        {
+            using (FENNENOREntities context = new FENNENOREntities())
+            {
+                var discountGroupRegister = context.rabattgrupper.Where(d => d.id == id).FirstOrDefault();
+                if (discountGroupRegister == null)
+                {
+                    return Request.CreateResponse(HttpStatusCode.NotFound);
+                }
+                // The group is flagged as removed rather than deleted, so stores can still fetch
+                // the removal.
+                discountGroupRegister.borttagen = true;
+                // Clearing hamtad on every store mapping marks the group as not yet fetched, so
+                // each store picks up the change again.
+                foreach(rabattgrupper_butikregister subEntity in discountGroupRegister.rabattgrupper_butikregister)
+                {
+                    subEntity.hamtad = null;
+                }
+                context.SaveChanges();
+                return Request.CreateResponse(HttpStatusCode.OK);
+            }
+        }
+
+        [HttpGet]
+        [Authorize]
+        public HttpResponseMessage ConfirmGot(int id, int storeId)
+        {
+            using (FENNENOREntities context = new FENNENOREntities())
+            {
+                // The mapping is keyed by group id and store id together; the first match wins if
+                // duplicates exist.
+                var discountGroupRegisterMapping = context.rabattgrupper_butikregister.Where(r => r.rabattgrupperid == id && r.butikregisterid == storeId).FirstOrDefault();
+                if (discountGroupRegisterMapping == null)
+                {
+                    return Request.CreateResponse(HttpStatusCode.NotFound);
+                }
+                // Stored in UTC, so the fetch time does not depend on the server's time zone.
+                discountGroupRegisterMapping.hamtad = DateTime.UtcNow;
+                context.SaveChanges();
+                return Request.CreateResponse(HttpStatusCode.OK);
+            }
+        }
+    }
+}

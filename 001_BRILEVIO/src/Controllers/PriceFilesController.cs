@@ -1,0 +1,13 @@
+using System.Net.Http;
+using System.Web.Http;
+
+namespace BRILEVIO.Controllers 
+{
+    public class PriceFilesController : ApiController 
+    {
+        public PriceFilesController()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace BRILEVIO.Enums{
+
+    /// <summary>
+    /// No explicit numbers, so DoubleBooking is 0 and is also the value an unset field gets.
+    /// </summary>
+    public enum BookingCalendarBookingStatus
+	{
+		DoubleBooking,
+		DeletedOnWellaVex,
+		DeletedOnHK,
+		AddToWellaVexSucceeded,
+		AddToWellaVexFailed,
+		UpdateToWellaVexSucceeded,
+		UpdateToWellaVexFailed
+	}
+
+    /// <summary>
+    /// NoAction is 0, which is the default for an unset field.
+    /// </summary>
+    public enum BookingCalendarResourceScheduleAction
+	{
+		NoAction,
+		Inserted,
+		Updated,
+		Deleted
+		
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace BRILEVIO.Models
+{    
+    public class TemporaryPriceStore
+    {
+        /// <summary>
+        /// Links a temporary price to one store.
+        /// </summary>
+        public int Id { get; set; }
+        public int TemporaryPriceId { get; set; }
+        public int StoreId { get; set; }
+        /// <summary>
+        /// No value means no fetch time has been recorded.
+        /// </summary>
+        public DateTime? Fetched { get; set; }
+        public int? WellaVexId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace HKService.Classes
+{
+    class DateTimeKindConverter
+    {
+    }
+}
