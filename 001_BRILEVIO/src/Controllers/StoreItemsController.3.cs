@@ -12,7 +12,7 @@ namespace BRILEVIO.Controllers
     /// <summary>
     ///     API controller between the Web application and Inventory tables
     /// </summary>
-    public class StoreItemsController : ApiController
+    public partial class StoreItemsController : ApiController
     {
         /// <summary>
         ///     Get a list of all items related to a specific store

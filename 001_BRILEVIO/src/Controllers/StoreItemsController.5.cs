@@ -15,7 +15,7 @@ using Unit = BRILEVIO.Models.Unit;
 
 namespace BRILEVIO.Controllers
 {
-    public class StoreItemsController : ApiController
+    public partial class StoreItemsController : ApiController
     {
         /// <summary>
         /// Gets a list of all items in a store-department belonging to a store

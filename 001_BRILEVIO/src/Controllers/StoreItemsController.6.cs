@@ -14,7 +14,7 @@ namespace BRILEVIO.Controllers
     /// Read-only lookups of store items; every action opens its own context and disposes it before
     /// returning, so no entity outlives a request.
     /// </summary>
-    public class StoreItemsController : ApiController
+    public partial class StoreItemsController : ApiController
     {
         /// <summary>
         ///     Get a storeItem by its itemNumber.

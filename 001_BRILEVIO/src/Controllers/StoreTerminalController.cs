@@ -1,4 +1,4 @@
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Net.Http;
 using System.Web.Http;
 using BRILEVIO.Entities;

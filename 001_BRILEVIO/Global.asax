@@ -1,0 +1,1 @@
+<%@ Application Inherits="BRILEVIO.WebApiApplication" Language="C#" %>

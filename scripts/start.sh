@@ -1,0 +1,35 @@
+#!/bin/bash
+# Starts what the project needs on this machine (see README): PostgreSQL, the SQL Server stand-in
+# (stubs/SqlServer), the catalogs, an SMTP sink, and the web API under fastcgi-mono-server4 behind nginx.
+set -e
+cd "$(dirname "$0")/.."
+ROOT=$PWD
+RUN=${HK_RUN:-/tmp/hk-run}
+export MONO_IOMAP=all
+mkdir -p "$RUN/tmp" "$RUN/mail"
+chmod 777 "$RUN"
+PGBIN=$(ls -d /usr/lib/postgresql/*/bin | tail -1)
+if [ ! -d "$RUN/pg" ]; then
+    mkdir -p "$RUN/pg" && chown postgres "$RUN/pg"
+    su postgres -c "$PGBIN/initdb -D $RUN/pg -U postgres --auth=trust" >/dev/null
+fi
+(echo > /dev/tcp/127.0.0.1/5432) 2>/dev/null ||
+    su postgres -c "$PGBIN/pg_ctl -D $RUN/pg -l $RUN/pg.log -o '-h 127.0.0.1 -p 5432 -k $RUN' -w start" >/dev/null
+if [ -f stubs/SqlServer/SqlServer.csproj ]; then
+nohup dotnet stubs/SqlServer/bin/SqlServer.dll > "$RUN/sqlserver.log" 2>&1 &
+echo $! > "$RUN/sqlserver.pid"
+for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.2; done
+[ scripts/runsql.cs -nt "$RUN/runsql.exe" ] && csc -nologo -r:System.Data.dll -out:"$RUN/runsql.exe" scripts/runsql.cs >/dev/null
+if ! su postgres -c "psql -h 127.0.0.1 -Atc \"select 1 from pg_database where datname='fennenor'\"" | grep -q 1; then
+    mono "$RUN/runsql.exe" master <(echo "CREATE DATABASE FENNENOR")
+    for f in 001_BRILEVIO/Database/*.sql; do mono "$RUN/runsql.exe" FENNENOR "$f"; done
+fi
+fi
+grep -q 'smtp.mailhost.example' /etc/hosts || echo '127.0.0.1 smtp.mailhost.example' >> /etc/hosts
+nohup python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
+echo $! > "$RUN/smtp.pid"
+nohup fastcgi-mono-server4 /applications=/:"$ROOT/001_BRILEVIO" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
+echo $! > "$RUN/fastcgi.pid"
+nginx -p "$RUN" -c "$ROOT/conf/nginx.conf"
+for i in $(seq 100); do curl -s -o /dev/null http://127.0.0.1:8080/api/ServerTime && break; sleep 0.3; done
+echo "web API at http://127.0.0.1:8080/api/"
