@@ -15,18 +15,16 @@ if [ ! -d "$RUN/pg" ]; then
 fi
 (echo > /dev/tcp/127.0.0.1/5432) 2>/dev/null ||
     su postgres -c "$PGBIN/pg_ctl -D $RUN/pg -l $RUN/pg.log -o '-h 127.0.0.1 -p 5432 -k $RUN' -w start" >/dev/null
-if [ -f stubs/SqlServer/SqlServer.csproj ]; then
 nohup dotnet stubs/SqlServer/bin/SqlServer.dll > "$RUN/sqlserver.log" 2>&1 &
 echo $! > "$RUN/sqlserver.pid"
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.2; done
-[ scripts/runsql.cs -nt "$RUN/runsql.exe" ] && csc -nologo -r:System.Data.dll -out:"$RUN/runsql.exe" scripts/runsql.cs >/dev/null
+[ scripts/runsql.cs -nt "$RUN/runsql.exe" ] && mcs -r:System.Data.dll -out:"$RUN/runsql.exe" scripts/runsql.cs >/dev/null
 if ! su postgres -c "psql -h 127.0.0.1 -Atc \"select 1 from pg_database where datname='fennenor'\"" | grep -q 1; then
     mono "$RUN/runsql.exe" master <(echo "CREATE DATABASE FENNENOR")
-    for f in 001_BRILEVIO/Database/*.sql; do mono "$RUN/runsql.exe" FENNENOR "$f"; done
-fi
+    for f in FENNENOR FENNENOR.Procedures; do mono "$RUN/runsql.exe" FENNENOR 001_BRILEVIO/Database/$f.sql; done
 fi
 grep -q 'smtp.mailhost.example' /etc/hosts || echo '127.0.0.1 smtp.mailhost.example' >> /etc/hosts
-nohup python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
+nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
 echo $! > "$RUN/smtp.pid"
 nohup fastcgi-mono-server4 /applications=/:"$ROOT/001_BRILEVIO" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"

@@ -13,7 +13,7 @@ namespace BRILEVIO.Tests
     /// </summary>
     public class Api : IDisposable
     {
-        public const string WebDir = "http://127.0.0.1:8080/api/";
+        public static readonly string WebDir = Environment.GetEnvironmentVariable("HK_WEBDIR") ?? "http://127.0.0.1:8080/api/";
         public const string Db = "Data Source=127.0.0.1,1433;Initial Catalog=FENNENOR;User ID=hk;Password=hk;Pooling=false";
         private readonly HttpClient _client;
 
@@ -36,8 +36,8 @@ namespace BRILEVIO.Tests
 
         public static int CreateUser(string name, string password, int? module)
         {
-            int currency = Scalar("SELECT TOP 1 id FROM valutor") ?? Scalar("INSERT INTO valutor (namn, kod) VALUES ('Krona', 'SEK'); SELECT CAST(scope_identity() AS int)").Value;
-            int chain = Scalar("SELECT TOP 1 id FROM kedjeregister") ?? Scalar("INSERT INTO kedjeregister (namn) VALUES ('Kedjan'); SELECT CAST(scope_identity() AS int)").Value;
+            int currency = Scalar("SELECT TOP 1 id FROM valutor") ?? Scalar("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
+            int chain = Scalar("SELECT TOP 1 id FROM kedjeregister") ?? Scalar("INSERT INTO kedjeregister (kundnr, namn) VALUES (1, 'Kedjan'); SELECT CAST(scope_identity() AS int)").Value;
             int user = Scalar("INSERT INTO anvandarehk (valutorid, kedjeid, anvandarnamn, losenord, borttagen) VALUES (@c, @k, @n, @p, 0); SELECT CAST(scope_identity() AS int)",
                 "@c", currency, "@k", chain, "@n", name, "@p", password).Value;
             if (module.HasValue)

@@ -20,7 +20,7 @@ namespace BRILEVIO.Controllers
                 using (var db = new FENNENOREntities())
                 {
                     var bookings = from b in db.bokningskalenderbokningar
-                        where b.anvandareid == userId && b.wellavexid == -1 && b.borttagen == false
+                        where b.anvandareid == userId && b.pckassaid == -1 && b.borttagen == false
                         orderby b.start
                         select b;
 
@@ -55,7 +55,7 @@ namespace BRILEVIO.Controllers
                     var now = DateTime.UtcNow;
 
                     var bookings = from b in db.bokningskalenderbokningar
-                                   where b.anvandareid == userId && b.wellavexid > 0 &&
+                                   where b.anvandareid == userId && b.pckassaid > 0 &&
                                          b.slut < EntityFunctions.AddMinutes(now, (int)(b.bokningskalenderresurser.butikregister.TimeZoneOffset ?? 0)) &&
                                          b.borttagen == false
                                    orderby b.start
@@ -155,7 +155,7 @@ namespace BRILEVIO.Controllers
                 using (var db = new FENNENOREntities())
                 {
                     var bookings = from b in db.bokningskalenderbokningar
-                                   where b.resursid == resourceId && b.wellavexid == 0 && b.borttagen == false
+                                   where b.resursid == resourceId && b.pckassaid == 0 && b.borttagen == false
                                    orderby b.start
                                    select b;
 
@@ -190,7 +190,7 @@ namespace BRILEVIO.Controllers
                     var now = DateTime.UtcNow;
 
                     var bookings = from b in db.bokningskalenderbokningar
-                                   where b.resursid == resourceId && b.wellavexid > 0 &&
+                                   where b.resursid == resourceId && b.pckassaid > 0 &&
                                          b.slut > EntityFunctions.AddMinutes(now, (int)(b.bokningskalenderresurser.butikregister.TimeZoneOffset ?? 0)) &&
                                          b.borttagen == false
                                    orderby b.start
@@ -225,7 +225,7 @@ namespace BRILEVIO.Controllers
                 using (var db = new FENNENOREntities())
                 {
                     var bookings = from b in db.bokningskalenderbokningar
-                                   where b.resursid == resourceId && b.wellavexid == -1 && b.borttagen == false
+                                   where b.resursid == resourceId && b.pckassaid == -1 && b.borttagen == false
                                    orderby b.start
                                    select b;
 
@@ -260,7 +260,7 @@ namespace BRILEVIO.Controllers
                     var now = DateTime.UtcNow;
 
                     var bookings = from b in db.bokningskalenderbokningar
-                                   where b.resursid == resourceId && b.wellavexid > 0 &&
+                                   where b.resursid == resourceId && b.pckassaid > 0 &&
                                          b.slut < EntityFunctions.AddMinutes(now, (int)(b.bokningskalenderresurser.butikregister.TimeZoneOffset ?? 0)) &&
                                          b.borttagen == false
                                    orderby b.start
@@ -332,7 +332,7 @@ namespace BRILEVIO.Controllers
 
                     var bookings = from b in db.bokningskalenderbokningar
                                    where b.slut > EntityFunctions.AddMinutes(now, (int)(b.bokningskalenderresurser.butikregister.TimeZoneOffset ?? 0)) &&
-                                         b.wellavexid > 0 && b.borttagen == false
+                                         b.pckassaid > 0 && b.borttagen == false
                                    orderby b.start
                                    select b;
                     if (bookings.Any())
@@ -352,6 +352,47 @@ namespace BRILEVIO.Controllers
             catch (Exception exception)
             {
                 ErrorHelper.SaveExceptionToServer(exception);
+                return Request.CreateResponse(HttpStatusCode.InternalServerError, ErrorHelper.GetExceptionData(exception));
+            }
+        }
+
+        /// <summary>
+        /// The store's bookings made in the web office that have not ended, for the till: the
+        /// unconfirmed ones to add, the confirmed and the removed ones to update. Rejected
+        /// bookings are left out. It answers 404 when there are none.
+        /// </summary>
+        public HttpResponseMessage Get(int storeId)
+        {
+            try
+            {
+                using (var db = new FENNENOREntities())
+                {
+                    var now = DateTime.UtcNow;
+
+                    var bookings = from b in db.bokningskalenderbokningar
+                                   where b.bokningskalenderresurser.butiksid == storeId && b.skapadiweboffice == true && b.pckassaid != -1 &&
+                                         b.slut > EntityFunctions.AddMinutes(now, (int)(b.bokningskalenderresurser.butikregister.TimeZoneOffset ?? 0))
+                                   orderby b.start
+                                   select b;
+
+                    if (bookings.Any() == false)
+                    {
+                        return Request.CreateResponse(HttpStatusCode.NotFound, "Store with id " + storeId + " has no web bookings.");
+                    }
+
+                    var bookingsList = new List<BookingCalendarBooking>();
+
+                    foreach (var booking in bookings)
+                    {
+                        bookingsList.Add(BookingHelper.GetBookings(booking));
+                    }
+
+                    return Request.CreateResponse(HttpStatusCode.OK, bookingsList);
+                }
+            }
+            catch (Exception exception)
+            {
+                ErrorHelper.SaveExceptionToServer(exception, storeId);
                 return Request.CreateResponse(HttpStatusCode.InternalServerError, ErrorHelper.GetExceptionData(exception));
             }
         }
@@ -386,7 +427,7 @@ namespace BRILEVIO.Controllers
 
                     if (booking.WellaVexId > 0)
                     {
-                        var queryBooked = db.bokningskalenderbokningar.Where(b => b.wellavexid == booking.WellaVexId && b.bokningskalenderresurser.butiksid == booking.StoreId).FirstOrDefault();
+                        var queryBooked = db.bokningskalenderbokningar.Where(b => b.pckassaid == booking.WellaVexId && b.bokningskalenderresurser.butiksid == booking.StoreId).FirstOrDefault();
 
                         if (queryBooked == null)
                         {
@@ -548,7 +589,7 @@ namespace BRILEVIO.Controllers
                                                                        (b.slut > startTime && b.slut < endTime) ||
                                                                        (b.start <= startTime && b.slut >= endTime)) &&
                                                                                         (b.resursid == bookingCalendarFreeTimeSlots.ResourceId) &&
-                                                                                        b.borttagen==false && b.wellavexid != -1).FirstOrDefault();
+                                                                                        b.borttagen==false && b.pckassaid != -1).FirstOrDefault();
 
                                             //If it we get a result the time is busy else we found the correct time
                                             if (bookings == null)

@@ -62,6 +62,36 @@ namespace BRILEVIO.Controllers
                     IgnoreAttributeChainItemImportHelper.Get());
         }
 
+        /// <summary>
+        /// The chain items a store is to fetch: those scheduled for it after lastUpdate, up to now,
+        /// that it has not checked in since, in the store's view (its region's names and prices,
+        /// without the ignored fields).
+        /// </summary>
+        [Authorize]
+        public HttpResponseMessage Get(int storeId, DateTime lastUpdate)
+        {
+            using (var ne = new FENNENOREntities())
+            {
+                var butik = ne.butikregister.FirstOrDefault(b => b.id == storeId);
+                if (butik == null)
+                {
+                    return Request.CreateResponse(HttpStatusCode.NotFound);
+                }
+
+                var ignoreraattribut = ne.artiklarregion_ignoreraattribut.FirstOrDefault();
+                var now = DateTime.UtcNow;
+                var chainItems = ne.artiklarregion
+                    .Where(a => a.artiklarregion_butikregister.Any(s => s.butikregisterid == storeId && s.schemalagd > lastUpdate
+                                && s.schemalagd <= now && (s.hamtad == null || s.hamtad < s.schemalagd)))
+                    .ToList()
+                    .Select(a => ChainItemHelper.GetChainItemForStore(a, butik, ignoreraattribut))
+                    .Where(c => c != null)
+                    .ToList();
+
+                return Request.CreateResponse(HttpStatusCode.OK, chainItems);
+            }
+        }
+
         [HttpGet]
         [Authorize]
         public HttpResponseMessage CheckIn(int id, int storeId)

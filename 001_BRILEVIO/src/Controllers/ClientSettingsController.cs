@@ -16,6 +16,91 @@ namespace BRILEVIO.Controllers
 {
     public class ClientSettingsController : ApiController
     {
+        // GET /api/clientsettings/GetByLicenseKey/?licensekey=
+        // The till service's settings for its licence key, with the database password decrypted
+        // (Post stores it encrypted); 404 when the key has none, so the till posts its defaults.
+        [Authorize]
+        public HttpResponseMessage GetByLicenseKey(string licensekey)
+        {
+            using (FENNENOREntities entities = new FENNENOREntities())
+            {
+                var b = entities.butikclientsettings.Where(c => c.LicenseKey == licensekey).FirstOrDefault();
+
+                if (b == null)
+                    return Request.CreateResponse(HttpStatusCode.NotFound);
+
+                UTF8Encoding encoding = new UTF8Encoding();
+                byte[] key = encoding.GetBytes("REPLACE_WITH_24_BYTE_KEY");
+                byte[] iv = new byte[8] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+
+                cTripleDES d3 = new cTripleDES(key, iv);
+
+                var cs = new ClientSettings()
+                {
+                    LicenseKey = b.LicenseKey,
+                    Server = b.Server,
+                    Catalog = b.Catalog,
+                    Password = d3.Decrypt(b.Password),
+                    PcKassaDir = b.PcKassaDir,
+                    FistStart = b.FistStart,
+                    LoggingEnabled = b.LoggingEnabled,
+                    DetailedLoggingEnabled = b.DetailedLoggingEnabled,
+                    FullSyncDayInterval = b.FullSyncDayInterval,
+
+                    heartBeatTimer = b.heartBeatTimer,
+                    invoiceSalesLoggingTimer = b.invoiceSalesLoggingTimer,
+                    checkRecieptsTimer = b.checkRecieptsTimer,
+                    checkMissingInvoicesTimer = b.checkMissingInvoicesTimer,
+                    updateServiceTimer = b.updateServiceTimer,
+                    checkSession = b.checkSession,
+                    departmentsTimer = b.departmentsTimer,
+                    customersTimer = b.customersTimer,
+                    suppliersTimer = b.suppliersTimer,
+                    chainItemsTimer = b.chainItemsTimer,
+                    checkMissingItemsTimer = b.checkMissingItemsTimer,
+                    bookingsTimer = b.bookingsTimer,
+                    bookingCalendarResourceTimer = b.bookingCalendarResourceTimer,
+                    bookingCalendarResourceScheduleTimer = b.bookingCalendarResourceScheduleTimer,
+                    deliveryNotesTimer = b.deliveryNotesTimer,
+                    discountGroupsTimer = b.discountGroupsTimer,
+                    temporaryPricesTimer = b.temporaryPricesTimer,
+                    storeUsersTimer = b.storeUsersTimer,
+
+                    LastFullItemSync = b.LastFullItemSync,
+                    LastPartialItemSync = b.LastPartialItemSync,
+                    LastFullDepartmentSync = b.LastFullDepartmentSync,
+                    LastPartialDepartmentSync = b.LastPartialDepartmentSync,
+                    LastFullCustomerSync = b.LastFullCustomerSync,
+                    LastPartialCustomerSync = b.LastPartialCustomerSync,
+                    LastFullSupplierSync = b.LastFullSupplierSync,
+                    LastPartialSupplierSync = b.LastPartialSupplierSync,
+                    LastFullChainItemSync = b.LastFullChainItemSync,
+                    LastPartialChainItemSync = b.LastPartialChainItemSync,
+                    LastPartialBookingSync = b.LastPartialBookingSync,
+                    LastResourceScheduleSync = b.LastResourceScheduleSync,
+                    LastStockHistorySync = b.LastStockHistorySync,
+                    LastDiscountGroupSync = b.LastDiscountGroupSync,
+
+                    LastFullItemSyncIsChanged = b.LastFullItemSyncIsChanged,
+                    LastPartialItemSyncIsChanged = b.LastPartialItemSyncIsChanged,
+                    LastFullDepartmentSyncIsChanged = b.LastFullDepartmentSyncIsChanged,
+                    LastPartialDepartmentSyncIsChanged = b.LastPartialDepartmentSyncIsChanged,
+                    LastFullCustomerSyncIsChanged = b.LastFullCustomerSyncIsChanged,
+                    LastPartialCustomerSyncIsChanged = b.LastPartialCustomerSyncIsChanged,
+                    LastFullSupplierSyncIsChanged = b.LastFullSupplierSyncIsChanged,
+                    LastPartialSupplierSyncIsChanged = b.LastPartialSupplierSyncIsChanged,
+                    LastFullChainItemSyncIsChanged = b.LastFullChainItemSyncIsChanged,
+                    LastPartialChainItemSyncIsChanged = b.LastPartialChainItemSyncIsChanged,
+                    LastPartialBookingSyncIsChanged = b.LastPartialBookingSyncIsChanged,
+                    LastResourceScheduleSyncIsChanged = b.LastResourceScheduleSyncIsChanged,
+                    LastStockHistorySyncIsChanged = b.LastStockHistorySyncIsChanged,
+                    LastDiscountGroupSyncIsChanged = b.LastDiscountGroupSyncIsChanged
+                };
+
+                return Request.CreateResponse(HttpStatusCode.OK, cs);
+            }
+        }
+
         // POST /api/clientsettings
         [Authorize]
         public HttpResponseMessage Post(ClientSettings cs)

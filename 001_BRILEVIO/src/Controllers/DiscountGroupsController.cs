@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 
+using BRILEVIO.Controllers.HelpClasses;
 using BRILEVIO.Entities;
 
 namespace BRILEVIO.Controllers
@@ -54,6 +55,28 @@ namespace BRILEVIO.Controllers
                 discountGroupRegisterMapping.hamtad = DateTime.UtcNow;
                 context.SaveChanges();
                 return Request.CreateResponse(HttpStatusCode.OK);
+            }
+        }
+
+        /// <summary>
+        /// The discount groups of a store that the store has not fetched yet, deleted ones
+        /// included, with the department names of the store's region.
+        /// </summary>
+        [HttpGet]
+        [Authorize]
+        public HttpResponseMessage GetForStore(int storeId)
+        {
+            using (FENNENOREntities context = new FENNENOREntities())
+            {
+                var store = context.butikregister.Where(s => s.id == storeId).FirstOrDefault();
+                if (store == null)
+                {
+                    return Request.CreateResponse(HttpStatusCode.NotFound);
+                }
+                var discountGroups = context.rabattgrupper
+                    .Where(d => d.rabattgrupper_butikregister.Any(r => r.butikregisterid == storeId && r.hamtad == null))
+                    .ToList();
+                return Request.CreateResponse(HttpStatusCode.OK, discountGroups.Select(d => DiscountGroupHelper.GetDiscountGroupForStore(d, store.regionid)).ToList());
             }
         }
     }

@@ -121,7 +121,7 @@ namespace BRILEVIO.Controllers
             result.LocationString_04 = salesPerHour.DateFrom_04_string;
 
             // Convert the Exchange Rate
-            var storeCurrency = context.butiksregister.Where(v => v.id == salesPerHour.StoreId).Select(x => x.tbvaluta).First();
+            var storeCurrency = context.butikregister.Where(v => v.id == salesPerHour.StoreId).Select(x => new { kattbeteckning = x.kortnamn, valuta = x.region.land1.valutor.typ }).First();
 
             // Set the missing labels of DateFrom_02, DateFrom_03 etc.
             HelpClasses.SalesPerHourHelper.SetMissingLabels(result);

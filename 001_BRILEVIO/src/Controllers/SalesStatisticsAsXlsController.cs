@@ -1,6 +1,5 @@
 using BRILEVIO.Controllers.HelpClasses;
 using BRILEVIO.Models;
-using BRILEVIO.Models.StockClasses;
 using System;
 using System.IO;
 using System.Net;

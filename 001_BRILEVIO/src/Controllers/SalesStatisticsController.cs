@@ -25,7 +25,7 @@ namespace BRILEVIO.Controllers
             using (var hk = new FENNENOREntities())
             {
                 // Fetch all statistics during specific dates from database
-                var statistics = HkQueries.GetStatistics(fromDate, toDate);
+                var statistics = StatisticsQueries.GetStatistics(fromDate, toDate);
 
                 // Calculate exchange rate for fetched statistics
                 var statDtos = ExchangeRateHelper.CalculateExchangeRates(hk, statistics.ToList(), currencyId);
@@ -48,7 +48,7 @@ namespace BRILEVIO.Controllers
                 storeIds.Remove(0);
                 
                 // Fetch all statistics during specific dates from database
-                var statistics = HkQueries.GetStatistics(fromDate, toDate, storeIds);
+                var statistics = StatisticsQueries.GetStatistics(fromDate, toDate, storeIds);
 
                 // Calculate exchange rate for fetched statistics
                 var statDtos = ExchangeRateHelper.CalculateExchangeRates(hk, statistics, currencyId);

@@ -23,7 +23,7 @@ namespace BRILEVIO.Controllers
             using (var hk = new FENNENOREntities())
             {
                 // Fetch all statistics departments during specific dates from database
-                var statisticsDepartments = HkQueries.GetStatisticsDepartments(fromDate, toDate);
+                var statisticsDepartments = StatisticsQueries.GetStatisticsDepartments(fromDate, toDate);
 
                 // Calculate exchange rate for fetched statistics
                 var statDtos = ExchangeRateHelper.CalculateExchangeRates(hk, statisticsDepartments.ToList(), currencyId);
@@ -43,7 +43,7 @@ namespace BRILEVIO.Controllers
             using (var hk = new FENNENOREntities())
             {
                 // Fetch all statistics departments during specific dates from database
-                var statisticsDepartments = HkQueries.GetStatisticsDepartments(fromDate, toDate, storeIds);
+                var statisticsDepartments = StatisticsQueries.GetStatisticsDepartments(fromDate, toDate, storeIds);
 
                 // Calculate exchange rate for fetched statistics
                 var statDtos = ExchangeRateHelper.CalculateExchangeRates(hk, statisticsDepartments, currencyId);

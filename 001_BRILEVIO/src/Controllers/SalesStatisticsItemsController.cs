@@ -23,7 +23,7 @@ namespace BRILEVIO.Controllers
             using (var hk = new FENNENOREntities())
             {
                 // Fetch all statistics items during specific dates from database
-                var statisticsItems = HkQueries.GetStatisticsItems(fromDate, toDate);
+                var statisticsItems = StatisticsQueries.GetStatisticsItems(fromDate, toDate);
 
                 // Calculate exchange rate for fetched statistics
                 var statDtos = ExchangeRateHelper.CalculateExchangeRates(hk, statisticsItems.ToList(), currencyId);
@@ -46,7 +46,7 @@ namespace BRILEVIO.Controllers
                 hk.Configuration.AutoDetectChangesEnabled = false;
                 
                 // Fetch all statistics items during specific dates from database
-                var statisticsItems = HkQueries.GetStatisticsItems(fromDate, toDate, storeIds);
+                var statisticsItems = StatisticsQueries.GetStatisticsItems(fromDate, toDate, storeIds);
 
                 // Calculate exchange rate for fetched statistics
                 var statDtos = ExchangeRateHelper.CalculateExchangeRates(hk, statisticsItems, currencyId);

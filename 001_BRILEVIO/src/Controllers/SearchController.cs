@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Web.Http;
 using BRILEVIO.Entities;
 using BRILEVIO.Enums;
-using BRILEVIO.Filters;
 using BRILEVIO.Models;
 
 namespace BRILEVIO.Controllers

@@ -101,7 +101,7 @@ namespace BRILEVIO.Controllers
                             if (alldetails == false)
                             {
                                 var desc =
-                                        citm.varubeskrivningartiklarbutik.FirstOrDefault(v => v.artikelkundid == citm.id);
+                                        citm.varubeskrivningartiklarbutik.FirstOrDefault(v => v.artiklarkunderid == citm.id);
                                 if (desc != null)
                                 {
                                     StoreItemDescription itemdesc = new StoreItemDescription
@@ -124,7 +124,7 @@ namespace BRILEVIO.Controllers
                             else
                             {
                                 var descs =
-                                        citm.varubeskrivningartiklarbutik.Where(v => v.artikelkundid == citm.id).ToList();
+                                        citm.varubeskrivningartiklarbutik.Where(v => v.artiklarkunderid == citm.id).ToList();
                                 if (descs.Any())
                                 {
                                     foreach (var desc in descs)

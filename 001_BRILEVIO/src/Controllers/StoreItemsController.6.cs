@@ -127,7 +127,7 @@ namespace BRILEVIO.Controllers
                             Deliveries = artiklarbutik.artiklarbutikinleverans.Select(x => new StoreItemDelivery
                                 {
                                     Id = x.id,
-                                    WellaVexId = x.wellavexid,
+                                    WellaVexId = x.pckassaid,
                                     Date = x.datum,
                                     Amount = x.antal,
                                     BuyPrice = x.inpris,

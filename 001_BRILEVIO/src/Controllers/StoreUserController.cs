@@ -27,7 +27,7 @@ namespace BRILEVIO.Controllers
                     {
                         return Request.CreateResponse(HttpStatusCode.NotFound);
                     }
-                    u.wellavexid = user.WellaVexId;
+                    u.pckassaid = user.WellaVexId;
                     u.namn = user.FullName == null ? null : user.FullName.Trim();
                     u.butikregisterid = user.StoreId;
                     u.losenord = user.Password == null ? null : user.Password.Trim();
@@ -39,14 +39,14 @@ namespace BRILEVIO.Controllers
                     return Request.CreateResponse(HttpStatusCode.OK);
                 }
 
-                var user1 = db.anvandare.Where(u => u.wellavexid == user.WellaVexId && u.butikregisterid == user.StoreId).FirstOrDefault();
+                var user1 = db.anvandare.Where(u => u.pckassaid == user.WellaVexId && u.butikregisterid == user.StoreId).FirstOrDefault();
 
                 if (user1 != null)
                 {
                     user1.butikregisterid = user.StoreId;
                     user1.namn = user.FullName == null ? null : user.FullName.Trim();
                     user1.losenord = user.Password == null ? null : user.Password.Trim();
-                    user1.wellavexid = user.WellaVexId;
+                    user1.pckassaid = user.WellaVexId;
                     user1.signatur = user.Signature == null ? null : user.Signature.Trim();
                     user1.epost = user.Email == null ? null : user.Email.Trim();
                     user1.kort = user.StaffCard == null ? null : user.StaffCard.Trim();
@@ -61,7 +61,7 @@ namespace BRILEVIO.Controllers
                     butikregisterid = user.StoreId,
                     namn = user.FullName == null ? null : user.FullName.Trim(),
                     losenord = user.Password == null ? null : user.Password.Trim(),
-                    wellavexid = user.WellaVexId,
+                    pckassaid = user.WellaVexId,
                     signatur = user.Signature == null ? null : user.Signature.Trim(),
                     epost = user.Email == null ? null : user.Email.Trim(),
                     kort = user.StaffCard == null ? null : user.StaffCard.Trim(),

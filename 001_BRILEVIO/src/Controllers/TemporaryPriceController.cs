@@ -1,8 +1,5 @@
 using BRILEVIO.Entities;
 using BRILEVIO.Models;
-using BRILEVIO.Models.Api;
-using BRILEVIO.Services;
-using BRILEVIO.Util;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -161,6 +158,47 @@ namespace BRILEVIO.Controllers
                 return Request.CreateResponse(HttpStatusCode.OK);
             }
         }
-         
+
+        /// <summary>Temporary prices of a store that the store has not fetched yet.</summary>
+        /// <param name="storeId">StoreId.</param>
+        /// <returns>List of TemporaryPrice; Removed marks the deleted ones.</returns>
+        [Authorize]
+        [HttpGet]
+        public HttpResponseMessage GetByStoreId(int storeId)
+        {
+            using (FENNENOREntities db = new FENNENOREntities()) {
+                var prices = db.tillfalligtpris
+                    .Where(p => p.tillfalligtpris_butikregister.Any(x => x.butikregisterid == storeId && x.hamtad == null))
+                    .ToList();
+
+                var result = prices.Select(p => new TemporaryPrice() {
+                    Id = p.id,
+                    ChainItem = new ChainItem() { Id = p.artiklarregion.id, ItemNumber = p.artiklarregion.artikelnr.Trim() },
+                    DateFrom = p.datumfran,
+                    DateTo = p.datumtill,
+                    TimeFrom = p.tidfran.HasValue ? p.tidfran.Value.ToString() : null,
+                    TimeTo = p.tidtill.HasValue ? p.tidtill.Value.ToString() : null,
+                    Price = p.pris,
+                    Text = p.textrad,
+                    Monday = p.mandag,
+                    Tuesday = p.tisdag,
+                    Wednesday = p.onsdag,
+                    Thursday = p.torsdag,
+                    Friday = p.fredag,
+                    Saturday = p.lordag,
+                    Sunday = p.sondag,
+                    Removed = p.borttagen,
+                    TemporaryPriceStores = p.tillfalligtpris_butikregister.Select(x => new TemporaryPriceStore() {
+                        Id = x.id,
+                        TemporaryPriceId = x.tillfalligtprisid,
+                        StoreId = x.butikregisterid,
+                        Fetched = x.hamtad,
+                        WellaVexId = x.wellavexid
+                    }).ToList()
+                }).ToList();
+
+                return Request.CreateResponse(HttpStatusCode.OK, result);
+            }
+        }
     }
 }

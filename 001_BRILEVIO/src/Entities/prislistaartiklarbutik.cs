@@ -13,6 +13,10 @@ namespace BRILEVIO.Entities
         /// </summary>
         public Nullable<decimal> inpris { get; set; }
         public decimal utpris { get; set; }
+        /// <summary>
+        /// 0 marks the store's own price row (the one read as the item's default price).
+        /// </summary>
+        public int faststallare { get; set; }
     
         public virtual artiklarbutik artiklarbutik { get; set; }
         public virtual land land { get; set; }

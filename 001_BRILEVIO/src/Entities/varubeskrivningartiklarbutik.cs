@@ -9,6 +9,18 @@ namespace BRILEVIO.Entities
         public int land { get; set; }
         public string varubeskrivning { get; set; }
         public int artiklarkunderid { get; set; }
+        /// <summary>
+        /// 0 marks the description that is not overwritten (the one read as the default).
+        /// </summary>
+        public int Überskriven { get; set; }
+        /// <summary>
+        /// The description's title, further information, the time it was changed and whether it
+        /// is unread (burword 1), as read by the item-number lookup.
+        /// </summary>
+        public string benamning { get; set; }
+        public string upplysning { get; set; }
+        public System.Nullable<System.DateTime> andradatum { get; set; }
+        public int burword { get; set; }
     
         public virtual artiklarbutik artiklarbutik { get; set; }
         public virtual land land1 { get; set; }

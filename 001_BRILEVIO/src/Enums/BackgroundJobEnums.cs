@@ -11,7 +11,15 @@ namespace BRILEVIO.Enums{
 		AddToWellaVexSucceeded,
 		AddToWellaVexFailed,
 		UpdateToWellaVexSucceeded,
-		UpdateToWellaVexFailed
+		UpdateToWellaVexFailed,
+
+		// What the till service's SetBooking reports for one booking.
+		New,
+		Error,
+		Updated,
+		Ignored,
+		Unknown,
+		Deleted
 	}
 
     /// <summary>
@@ -22,7 +30,12 @@ namespace BRILEVIO.Enums{
 		NoAction,
 		Inserted,
 		Updated,
-		Deleted
-		
+		Deleted,
+
+		// The till service's names for the same actions.
+		None = NoAction,
+		Insert = Inserted,
+		Update = Updated,
+		Delete = Deleted
 	}
 }

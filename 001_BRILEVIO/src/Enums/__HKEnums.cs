@@ -51,7 +51,16 @@ namespace BRILEVIO.Enums{
 		Euro = 4,
 		UsDollar = 5,
 		HkDollar = 6,
-		PoundSterling = 7
+		PoundSterling = 7,
+
+		// The till service's names for the same currencies.
+		SEK = SwedishKrona,
+		NOK = NorwegianKrone,
+		DKK = DanishKrone,
+		EUR = Euro,
+		USD = UsDollar,
+		HKD = HkDollar,
+		GBP = PoundSterling
 	}
 
     /// <summary>
@@ -71,11 +80,17 @@ namespace BRILEVIO.Enums{
         ChainItemBarcode,
         ChainItemCatalogueNumber,
         ChainItemDescription,
+        /// <summary>
+        /// Any kind: a search asked for with this type alone runs the store-level and chain-level
+        /// kinds.
+        /// </summary>
+        AnyHkTargetHitType,
     }
 	public enum ImportSource
 	{
 		Cycleurope = 1,
-		B24 = 2
+		B24 = 2,
+		MEYPOSIFLEX = 3
 	}
 
 	/// <summary>
@@ -108,7 +123,11 @@ namespace BRILEVIO.Enums{
     {
         Cash = 1,
         CreditCard = 2,
-        GiftCard = 3
+        GiftCard = 3,
+
+        // The till service's names: card payments and vouchers (checks).
+        Debit = CreditCard,
+        Check = GiftCard
     }
 
     /// <summary>

@@ -4,6 +4,16 @@ using BRILEVIO.Enums;
 namespace BRILEVIO.Models
 {
     /// <summary>
+    /// An uploaded price file (Prisfiler): its description and the file's bytes.
+    /// </summary>
+    public class PriceFile
+    {
+        public string Description { get; set; }
+
+        public byte[] File { get; set; }
+    }
+
+    /// <summary>
     /// Import template that maps price-file columns to item fields.
     /// </summary>
     public class PriceFileTemplate

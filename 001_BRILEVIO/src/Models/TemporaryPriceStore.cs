@@ -15,5 +15,9 @@ namespace BRILEVIO.Models
         /// </summary>
         public DateTime? Fetched { get; set; }
         public int? WellaVexId { get; set; }
+        /// <summary>
+        /// The till's id of the price: WellaVexId under the name the till side uses.
+        /// </summary>
+        public int? PcKassaId { get { return WellaVexId; } set { WellaVexId = value; } }
     }
 }

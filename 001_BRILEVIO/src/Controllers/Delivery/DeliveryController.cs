@@ -18,6 +18,70 @@ namespace BRILEVIO.Controllers.Delivery
             return Request.CreateResponse(HttpStatusCode.OK);
         }
 
+        /// <summary>
+        /// The store's delivery notes that it has not fetched yet (hamtadtid unset), with their
+        /// rows and unique infos. It answers 404 for an unknown store.
+        /// </summary>
+        public HttpResponseMessage Get(int storeid)
+        {
+            try
+            {
+                using (var hk = new FENNENOREntities())
+                {
+                    var store = hk.butikregister.Where(b => b.id == storeid).FirstOrDefault();
+                    if (store == null)
+                    {
+                        return Request.CreateResponse(HttpStatusCode.NotFound, "Store with id " + storeid + " not found.");
+                    }
+
+                    var deliveryNotes = hk.butikleverantorsbestallning.Where(b => b.butiksid == storeid && b.hamtadtid == null).OrderBy(b => b.id).ToList()
+                        .Select(b => new Models.Delivery.DeliveryNote
+                        {
+                            Id = b.id,
+                            DeliveryNumber = b.leveransnummer,
+                            Articles = GetRegionArticles(store.regionid, b.butikleverantorsbestallningrader)
+                        }).ToList();
+
+                    return Request.CreateResponse(HttpStatusCode.OK, deliveryNotes);
+                }
+            }
+            catch (Exception exception)
+            {
+                ErrorHelper.SaveExceptionToServer(exception, storeid);
+                return Request.CreateResponse(HttpStatusCode.InternalServerError, ErrorHelper.GetExceptionData(exception));
+            }
+        }
+
+        /// <summary>
+        /// Marks a delivery note as fetched by its store, so it is no longer handed out. It
+        /// answers 404 for an unknown note.
+        /// </summary>
+        [HttpGet]
+        public HttpResponseMessage MarkDeliveryOk(int deliveryId)
+        {
+            try
+            {
+                using (var hk = new FENNENOREntities())
+                {
+                    var delivery = hk.butikleverantorsbestallning.Where(b => b.id == deliveryId).FirstOrDefault();
+                    if (delivery == null)
+                    {
+                        return Request.CreateResponse(HttpStatusCode.NotFound, "Delivery note with id " + deliveryId + " not found.");
+                    }
+
+                    delivery.hamtadtid = DateTime.UtcNow;
+                    hk.SaveChanges();
+
+                    return Request.CreateResponse(HttpStatusCode.OK);
+                }
+            }
+            catch (Exception exception)
+            {
+                ErrorHelper.SaveExceptionToServer("DeliveryID: " + deliveryId, exception);
+                return Request.CreateResponse(HttpStatusCode.InternalServerError, ErrorHelper.GetExceptionData(exception));
+            }
+        }
+
         private List<Models.Delivery.Article> GetRegionArticles(int regionid, IEnumerable<butikleverantorsbestallningrader> butikleverantorsbestallningrader)
         {
             return butikleverantorsbestallningrader.Select(x => new Models.Delivery.Article()

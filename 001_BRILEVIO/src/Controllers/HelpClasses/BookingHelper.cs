@@ -32,7 +32,7 @@ namespace BRILEVIO.Controllers.HelpClasses
             var resource = new BookingCalendarResource
             {
                 Id = bokning.bokningskalenderresurser.id,
-                WellaVexId = bokning.bokningskalenderresurser.wellavexid,
+                WellaVexId = bokning.bokningskalenderresurser.pckassaid,
                 StoreId = bokning.bokningskalenderresurser.butiksid,
                 FullName = bokning.bokningskalenderresurser.namn,
                 DisplayName = bokning.bokningskalenderresurser.visningsnamn,
@@ -53,7 +53,7 @@ namespace BRILEVIO.Controllers.HelpClasses
             return new BookingCalendarBooking
             {
                 Id = bokning.id,
-                WellaVexId = bokning.wellavexid,
+                WellaVexId = bokning.pckassaid,
                 StoreId = bokning.bokningskalenderresurser.butiksid,
                 CustomerNo = bokning.kundnr,
                 User = user,
@@ -76,14 +76,14 @@ namespace BRILEVIO.Controllers.HelpClasses
             var created = false;
             var notConfirmed = false;
             bokningskalenderanvandare bokningsBruk = null;
-            var resource = hk.bokningskalenderresurser.Where(r => r.wellavexid == booking.Resource.WellaVexId && r.butiksid == booking.StoreId).FirstOrDefault();
+            var resource = hk.bokningskalenderresurser.Where(r => r.pckassaid == booking.Resource.WellaVexId && r.butiksid == booking.StoreId).FirstOrDefault();
             // An unknown resource is created on the fly with default e-mail templates. It is saved
             // at once so that its id exists for resursid.
             if (resource == null)
             {
                 resource = new bokningskalenderresurser
                 {
-                    wellavexid = booking.Resource.WellaVexId,
+                    pckassaid = booking.Resource.WellaVexId,
                     butiksid = booking.Resource.StoreId,
                     namn = booking.Resource.FullName,
                     visningsnamn = booking.Resource.FullName,
@@ -105,14 +105,14 @@ namespace BRILEVIO.Controllers.HelpClasses
             // field is left untouched.
             if (booking.WellaVexId == -1)
             {
-                bokning.wellavexid = booking.WellaVexId;
+                bokning.pckassaid = booking.WellaVexId;
                 notConfirmed = true;
             }
             else
             {
                 // Going from 0 to a positive id means the booking has just been confirmed. This
                 // triggers the confirmation e-mail.
-                if (bokning.wellavexid == 0 && booking.WellaVexId > 0) 
+                if (bokning.pckassaid == 0 && booking.WellaVexId > 0) 
                 {
                     created = true;
                 }
@@ -145,7 +145,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                     }
                 }
 
-                bokning.wellavexid = booking.WellaVexId;
+                bokning.pckassaid = booking.WellaVexId;
                 bokning.anvandareid = userId;
                 bokning.resursid = resource.id;
                 bokning.kundnr = customerNo;
@@ -183,6 +183,83 @@ namespace BRILEVIO.Controllers.HelpClasses
                 }
             }
             return new HttpResponseMessage(HttpStatusCode.NoContent);
+        }
+
+        /// <summary>
+        /// Stores a new booking and answers 201 with it and its new id. A web booking (WellaVexId
+        /// 0) names its resource by id and is refused with 409 when it overlaps another booking;
+        /// one from the till names the store's resource by the till's id, and an unknown resource
+        /// answers 404. The customer is the incoming user, else the account with the customer
+        /// number. A booking made in the web office mails the customer that it was received.
+        /// </summary>
+        public static HttpResponseMessage CreateNewBooking(BookingCalendarBooking booking, FENNENOREntities hk, HttpRequestMessage request)
+        {
+            var resource = booking.Resource.Id > 0
+                ? hk.bokningskalenderresurser.Where(r => r.id == booking.Resource.Id).FirstOrDefault()
+                : hk.bokningskalenderresurser.Where(r => r.pckassaid == booking.Resource.WellaVexId && r.butiksid == booking.StoreId).FirstOrDefault();
+            if (resource == null)
+            {
+                return request.CreateResponse(HttpStatusCode.NotFound, "Resource not found");
+            }
+
+            if (booking.WellaVexId == 0 && CheckIfDoubleBooking(booking.StartTime, booking.EndTime, resource.id, hk) != null)
+            {
+                return request.CreateResponse(HttpStatusCode.Conflict, "The time is already booked.");
+            }
+
+            var customerNo = "";
+            if (!string.IsNullOrEmpty(booking.CustomerNo))
+            {
+                customerNo = booking.CustomerNo;
+            }
+            else if (booking.User != null && !string.IsNullOrEmpty(booking.User.CustomerNo))
+            {
+                customerNo = booking.User.CustomerNo;
+            }
+
+            bokningskalenderanvandare user = null;
+            if (booking.User != null && booking.User.Id > 0)
+            {
+                user = hk.bokningskalenderanvandare.Where(a => a.id == booking.User.Id).FirstOrDefault();
+            }
+            else if (customerNo != "")
+            {
+                user = hk.bokningskalenderanvandare.Where(a => a.kundnr == customerNo).FirstOrDefault();
+            }
+
+            var bokning = new bokningskalenderbokningar
+            {
+                pckassaid = booking.WellaVexId,
+                anvandareid = user == null ? (int?)null : user.id,
+                resursid = resource.id,
+                kundnr = customerNo,
+                start = booking.StartTime,
+                slut = booking.EndTime,
+                kontakt = booking.Contact,
+                notering = booking.Note,
+                skapadiweboffice = booking.IsCreatedInWebOffice,
+                borttagen = false,
+                skapadDatumUTC = DateTime.UtcNow
+            };
+            if (booking.Services != null)
+            {
+                var serviceIds = booking.Services.Select(s => s.Id).ToList();
+                foreach (var tjanst in hk.bokningskalendertjanster.Where(t => serviceIds.Contains(t.id)))
+                {
+                    bokning.bokningskalendertjanster.Add(tjanst);
+                }
+            }
+            hk.bokningskalenderbokningar.Add(bokning);
+            hk.SaveChanges();
+
+            booking.Id = bokning.id;
+            booking.StoreId = resource.butiksid;
+
+            if (!string.IsNullOrEmpty(resource.emailadress) && booking.IsCreatedInWebOffice && (booking.User != null || user != null))
+            {
+                EmailHelper.SendEmailBooking(resource, booking, user, BookingEmailType.Booking);
+            }
+            return request.CreateResponse(HttpStatusCode.Created, booking);
         }
 
         /// <summary>
@@ -247,7 +324,7 @@ namespace BRILEVIO.Controllers.HelpClasses
         {
             using (var hk = new FENNENOREntities())
             {
-                var bokning = hk.bokningskalenderbokningar.Where(b => b.wellavexid == WellaVexId && b.bokningskalenderresurser.butiksid == storeId).FirstOrDefault();
+                var bokning = hk.bokningskalenderbokningar.Where(b => b.pckassaid == WellaVexId && b.bokningskalenderresurser.butiksid == storeId).FirstOrDefault();
                 if (bokning != null)
                 {
                     var wasRemoved = bokning.borttagen;
@@ -574,9 +651,9 @@ namespace BRILEVIO.Controllers.HelpClasses
             // Two ranges overlap here only when one booking's edge falls strictly inside the
             // other, or when a stored booking covers the whole range. Edges that only touch do not
             // count, so a booking ending at 10:00 does not block a slot starting at 10:00. Removed
-            // bookings are ignored, and so are those with wellavexid -1.
+            // bookings are ignored, and so are those with pckassaid -1.
             return hk.bokningskalenderbokningar.Where(b => ((b.start > start && b.start < end) || (b.slut > start && b.slut < end)
-                        || (b.start <= start && b.slut >= end)) && b.resursid == resourceId && b.borttagen == false && (b.wellavexid != -1)).FirstOrDefault();
+                        || (b.start <= start && b.slut >= end)) && b.resursid == resourceId && b.borttagen == false && (b.pckassaid != -1)).FirstOrDefault();
         }
         
 

@@ -1,6 +1,5 @@
 using BRILEVIO.Entities;
 using BRILEVIO.Models;
-using BRILEVIO.Validation;
 using System.Collections.Generic;
 using System.Linq;
 

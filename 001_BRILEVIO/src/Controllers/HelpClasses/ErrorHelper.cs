@@ -15,6 +15,11 @@ namespace BRILEVIO.Controllers.HelpClasses
             SaveExceptionToServer(null, ex, storeId);
         }
 
+        public static void SaveExceptionToServer(string message)
+        {
+            SaveExceptionToServer(message, null);
+        }
+
         public static void SaveExceptionToServer(string message, Exception ex, int storeId = 0)
         {
             SaveExceptionToServer(new ErrorLog
@@ -59,6 +64,11 @@ namespace BRILEVIO.Controllers.HelpClasses
             for (var inner = ex.InnerException; inner != null; inner = inner.InnerException)
                 data += " ***InnerException***: " + inner.Message;
             return data + " ***StackTrace***: " + ex.StackTrace;
+        }
+
+        public static string GetExceptionData(string message, Exception ex)
+        {
+            return message + " " + GetExceptionData(ex);
         }
     }
 }

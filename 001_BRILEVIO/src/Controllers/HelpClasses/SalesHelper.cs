@@ -1,6 +1,5 @@
 using BRILEVIO.Entities;
 using BRILEVIO.Models;
-using BRILEVIO.Models.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Validation;
@@ -84,7 +83,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                                 epost = "",
                                                 namn = "",
                                                 losenord = "",
-                                                wellavexid = 0,
+                                                pckassaid = 0,
                                                 signatur = saleTemp.Clerk.Trim(),
                                                 kort = "",
                                                 anvandarnamn = ""

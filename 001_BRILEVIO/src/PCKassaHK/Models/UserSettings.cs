@@ -1,0 +1,7 @@
+namespace PCKassaHK.Models
+{
+    public class UserSettings
+    {
+        public TokenUsers CurrentUsers { get; } = new TokenUsers();
+    }
+}
