@@ -11,7 +11,7 @@ chmod 777 "$RUN"
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | tail -1)
 if [ ! -d "$RUN/pg" ]; then
     mkdir -p "$RUN/pg" && chown postgres "$RUN/pg"
-    su postgres -c "$PGBIN/initdb -D $RUN/pg -U postgres --auth=trust" >/dev/null
+    su postgres -c "$PGBIN/initdb -D $RUN/pg -U postgres --auth=trust --encoding=UTF8 --locale=C.UTF-8" >/dev/null
 fi
 (echo > /dev/tcp/127.0.0.1/5432) 2>/dev/null ||
     su postgres -c "$PGBIN/pg_ctl -D $RUN/pg -l $RUN/pg.log -o '-h 127.0.0.1 -p 5432 -k $RUN' -w start" >/dev/null
@@ -26,7 +26,9 @@ fi
 grep -q 'smtp.mailhost.example' /etc/hosts || echo '127.0.0.1 smtp.mailhost.example' >> /etc/hosts
 nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
 echo $! > "$RUN/smtp.pid"
-nohup fastcgi-mono-server4 /applications=/:"$ROOT/001_BRILEVIO" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
+# The web app's working directory: Mono resolves a path such as c:\x.xls below it, in a folder "c:".
+mkdir -p "$RUN/c:"
+(cd "$RUN" && exec nohup fastcgi-mono-server4 /applications=/:"$ROOT/001_BRILEVIO" /socket=tcp:127.0.0.1:9000 > fastcgi.log 2>&1) &
 echo $! > "$RUN/fastcgi.pid"
 nginx -p "$RUN" -c "$ROOT/conf/nginx.conf"
 for i in $(seq 100); do curl -s -o /dev/null http://127.0.0.1:8080/api/ServerTime && break; sleep 0.3; done

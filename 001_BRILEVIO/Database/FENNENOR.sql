@@ -416,8 +416,8 @@ CREATE TABLE [dbo].[artiklarregion_kampanjer] (
   [artiklarregionid] int NOT NULL,
   [kampanjerid] int NOT NULL,
   PRIMARY KEY ([artiklarregionid],[kampanjerid]),
-  FOREIGN KEY ([artiklarregionid]) REFERENCES [artiklarregion] ([id]),
-  FOREIGN KEY ([kampanjerid]) REFERENCES [kampanjer] ([id])
+  FOREIGN KEY ([artiklarregionid]) REFERENCES [artiklarregion] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([kampanjerid]) REFERENCES [kampanjer] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[rabattgrupper] (
@@ -443,8 +443,8 @@ CREATE TABLE [dbo].[artiklarregion_rabattgrupper] (
   [artiklarregionid] int NOT NULL,
   [rabattgrupperid] int NOT NULL,
   PRIMARY KEY ([artiklarregionid],[rabattgrupperid]),
-  FOREIGN KEY ([artiklarregionid]) REFERENCES [artiklarregion] ([id]),
-  FOREIGN KEY ([rabattgrupperid]) REFERENCES [rabattgrupper] ([id])
+  FOREIGN KEY ([artiklarregionid]) REFERENCES [artiklarregion] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([rabattgrupperid]) REFERENCES [rabattgrupper] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[artiklarregionuppdateringsschema] (
@@ -671,8 +671,8 @@ CREATE TABLE [dbo].[bokningskalenderbokningar_bokningskalendertjanster] (
   [bokningskalenderbokningarid] int NOT NULL,
   [bokningskalendertjansterid] int NOT NULL,
   PRIMARY KEY ([bokningskalenderbokningarid],[bokningskalendertjansterid]),
-  FOREIGN KEY ([bokningskalenderbokningarid]) REFERENCES [bokningskalenderbokningar] ([id]),
-  FOREIGN KEY ([bokningskalendertjansterid]) REFERENCES [bokningskalendertjanster] ([id])
+  FOREIGN KEY ([bokningskalenderbokningarid]) REFERENCES [bokningskalenderbokningar] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([bokningskalendertjansterid]) REFERENCES [bokningskalendertjanster] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[bokningskalenderbutik] (
@@ -687,8 +687,8 @@ CREATE TABLE [dbo].[bokningskalenderresurser_bokningskalendertjanster] (
   [bokningskalenderresurserid] int NOT NULL,
   [bokningskalendertjansterid] int NOT NULL,
   PRIMARY KEY ([bokningskalenderresurserid],[bokningskalendertjansterid]),
-  FOREIGN KEY ([bokningskalenderresurserid]) REFERENCES [bokningskalenderresurser] ([id]),
-  FOREIGN KEY ([bokningskalendertjansterid]) REFERENCES [bokningskalendertjanster] ([id])
+  FOREIGN KEY ([bokningskalenderresurserid]) REFERENCES [bokningskalenderresurser] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([bokningskalendertjansterid]) REFERENCES [bokningskalendertjanster] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[bokningskalenderresurser_schema] (
@@ -716,8 +716,8 @@ CREATE TABLE [dbo].[bokningskalendertaggar_bokningskalendertjanster] (
   [bokningskalendertaggarid] int NOT NULL,
   [bokningskalendertjansterid] int NOT NULL,
   PRIMARY KEY ([bokningskalendertaggarid],[bokningskalendertjansterid]),
-  FOREIGN KEY ([bokningskalendertaggarid]) REFERENCES [bokningskalendertaggar] ([id]),
-  FOREIGN KEY ([bokningskalendertjansterid]) REFERENCES [bokningskalendertjanster] ([id])
+  FOREIGN KEY ([bokningskalendertaggarid]) REFERENCES [bokningskalendertaggar] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([bokningskalendertjansterid]) REFERENCES [bokningskalendertjanster] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[bonuskort] (
@@ -887,8 +887,8 @@ CREATE TABLE [dbo].[butikregister_butikskategorier] (
   [butikregisterid] int NOT NULL,
   [butikskategorierid] int NOT NULL,
   PRIMARY KEY ([butikregisterid],[butikskategorierid]),
-  FOREIGN KEY ([butikregisterid]) REFERENCES [butikregister] ([id]),
-  FOREIGN KEY ([butikskategorierid]) REFERENCES [butikskategorier] ([id])
+  FOREIGN KEY ([butikregisterid]) REFERENCES [butikregister] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([butikskategorierid]) REFERENCES [butikskategorier] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[mallar] (
@@ -906,8 +906,8 @@ CREATE TABLE [dbo].[butikregister_mallar] (
   [butikregisterid] int NOT NULL,
   [mallarid] int NOT NULL,
   PRIMARY KEY ([butikregisterid],[mallarid]),
-  FOREIGN KEY ([butikregisterid]) REFERENCES [butikregister] ([id]),
-  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id])
+  FOREIGN KEY ([butikregisterid]) REFERENCES [butikregister] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[sortiment] (
@@ -922,16 +922,16 @@ CREATE TABLE [dbo].[butikregister_sortiment] (
   [butikregisterid] int NOT NULL,
   [sortimentid] int NOT NULL,
   PRIMARY KEY ([butikregisterid],[sortimentid]),
-  FOREIGN KEY ([butikregisterid]) REFERENCES [butikregister] ([id]),
-  FOREIGN KEY ([sortimentid]) REFERENCES [sortiment] ([id])
+  FOREIGN KEY ([butikregisterid]) REFERENCES [butikregister] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([sortimentid]) REFERENCES [sortiment] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[butikskategorier_mallar] (
   [butikskategorierid] int NOT NULL,
   [mallarid] int NOT NULL,
   PRIMARY KEY ([butikskategorierid],[mallarid]),
-  FOREIGN KEY ([butikskategorierid]) REFERENCES [butikskategorier] ([id]),
-  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id])
+  FOREIGN KEY ([butikskategorierid]) REFERENCES [butikskategorier] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[errorlog] (
@@ -1080,24 +1080,24 @@ CREATE TABLE [dbo].[leverantorerregion_mallar] (
   [leverantorerregionid] int NOT NULL,
   [mallarid] int NOT NULL,
   PRIMARY KEY ([leverantorerregionid],[mallarid]),
-  FOREIGN KEY ([leverantorerregionid]) REFERENCES [leverantorerregion] ([id]),
-  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id])
+  FOREIGN KEY ([leverantorerregionid]) REFERENCES [leverantorerregion] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[mallar_region] (
   [mallarid] int NOT NULL,
   [regionid] int NOT NULL,
   PRIMARY KEY ([mallarid],[regionid]),
-  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]),
-  FOREIGN KEY ([regionid]) REFERENCES [region] ([id])
+  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([regionid]) REFERENCES [region] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[mallar_varugrupperregion] (
   [mallarid] int NOT NULL,
   [varugrupperregionid] int NOT NULL,
   PRIMARY KEY ([mallarid],[varugrupperregionid]),
-  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]),
-  FOREIGN KEY ([varugrupperregionid]) REFERENCES [varugrupperregion] ([id])
+  FOREIGN KEY ([mallarid]) REFERENCES [mallar] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([varugrupperregionid]) REFERENCES [varugrupperregion] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[moms] (
@@ -1180,8 +1180,8 @@ CREATE TABLE [dbo].[region_varugrupperregion] (
   [regionid] int NOT NULL,
   [varugrupperregionid] int NOT NULL,
   PRIMARY KEY ([regionid],[varugrupperregionid]),
-  FOREIGN KEY ([regionid]) REFERENCES [region] ([id]),
-  FOREIGN KEY ([varugrupperregionid]) REFERENCES [varugrupperregion] ([id])
+  FOREIGN KEY ([regionid]) REFERENCES [region] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([varugrupperregionid]) REFERENCES [varugrupperregion] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[saknadefakturor] (
@@ -1368,8 +1368,8 @@ CREATE TABLE [dbo].[varugrupperregion_varugruppskategorier] (
   [varugrupperregionid] int NOT NULL,
   [varugruppskategorierid] bigint NOT NULL,
   PRIMARY KEY ([varugrupperregionid],[varugruppskategorierid]),
-  FOREIGN KEY ([varugrupperregionid]) REFERENCES [varugrupperregion] ([id]),
-  FOREIGN KEY ([varugruppskategorierid]) REFERENCES [varugruppskategorier] ([id])
+  FOREIGN KEY ([varugrupperregionid]) REFERENCES [varugrupperregion] ([id]) ON DELETE CASCADE,
+  FOREIGN KEY ([varugruppskategorierid]) REFERENCES [varugruppskategorier] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[varugrupperregionmoms] (

@@ -244,7 +244,9 @@ partial class Session
     void CreateDatabase(string name)
     {
         if (tranCount > 0) throw new SqlErr(226, "CREATE DATABASE statement not allowed within multi-statement transaction.");
-        Run("CREATE DATABASE " + N(PgDb(name)));
+        // UTF-8 with a Unicode-aware ctype, so that case-insensitive comparison works for å, ä, ö.
+        try { Run($"CREATE DATABASE {N(PgDb(name))} TEMPLATE template0 ENCODING 'UTF8' LOCALE 'C.UTF-8'"); }
+        catch (SqlErr e) when (e.Number == 50000) { Run("CREATE DATABASE " + N(PgDb(name))); }
         Open(name).Dispose();
     }
 

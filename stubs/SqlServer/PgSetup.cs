@@ -7,7 +7,7 @@ namespace SqlServerStandIn;
 
 static class PgSetup
 {
-    const int Version = 1;
+    const int Version = 3;
 
     const string Sql = """
 CREATE EXTENSION IF NOT EXISTS citext;
@@ -86,12 +86,14 @@ CREATE OR REPLACE FUNCTION _conv_str(timestamp, text) RETURNS text LANGUAGE sql 
 CREATE OR REPLACE FUNCTION _conv_str(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1';
 CREATE OR REPLACE FUNCTION _conv_str(numeric, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 CREATE OR REPLACE FUNCTION _conv_dt(text, text) RETURNS timestamp LANGUAGE sql STABLE AS
-  $f$SELECT CASE WHEN $2 LIKE 'YYYY-MM-DD%' THEN $1::timestamp ELSE to_timestamp($1, $2)::timestamp END$f$;
+  $f$SELECT CASE WHEN $2 LIKE 'YYYY-MM-DD%' THEN regexp_replace($1, ':\s+', ':', 'g')::timestamp ELSE to_timestamp($1, $2)::timestamp END$f$;
 CREATE OR REPLACE FUNCTION _conv_dt(timestamp, text) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT $1';
 CREATE OR REPLACE FUNCTION serverproperty(text) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$
   SELECT CASE lower($1) WHEN 'engineedition' THEN '3' WHEN 'productversion' THEN '11.0.3128.0' WHEN 'productlevel' THEN 'SP1'
     WHEN 'edition' THEN 'Developer Edition (64-bit)' WHEN 'servername' THEN 'HK' WHEN 'machinename' THEN 'HK'
     WHEN 'collation' THEN 'SQL_Latin1_General_CP1_CI_AS' WHEN 'isfulltextinstalled' THEN '0' END $f$;
+CREATE OR REPLACE FUNCTION str(double precision, integer DEFAULT 10, integer DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS
+  'SELECT lpad(round($1::numeric, $3)::text, $2)';
 CREATE OR REPLACE FUNCTION string_split(text, text) RETURNS TABLE (value citext) LANGUAGE sql IMMUTABLE AS 'SELECT unnest(string_to_array($1, $2))::citext';
 CREATE OR REPLACE FUNCTION _pgdb(text) RETURNS text LANGUAGE sql IMMUTABLE AS
   $f$SELECT CASE WHEN lower($1) IN ('master', 'tempdb', 'model', 'msdb') THEN 'postgres' ELSE lower($1) END$f$;

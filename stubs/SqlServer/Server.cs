@@ -36,6 +36,7 @@ partial class Session
                                 r.SkipHeaders();
                                 var sql = Encoding.Unicode.GetString(msg, r.Pos, msg.Length - r.Pos);
                                 if (Program.Verbose) Console.WriteLine("BATCH " + sql);
+                                vars.Clear();
                                 RunBatch(sql);
                                 break;
                             }
@@ -154,7 +155,7 @@ partial class Session
     {
         if (Program.Verbose) Console.WriteLine($"RPC {name} " + string.Join(", ", args.Select(a => $"{a.name}={a.v}")));
         if (name.Equals("sp_reset_connection", StringComparison.OrdinalIgnoreCase)) { Reset(); w.Done(0xFE, 0, 0, 0); return; }
-        var outs = new List<(string name, TType t, object v)>();
+        var outs = new List<(string name, TType t, object v, int arg)>();
         int status = 0;
         bool failed = false;
         inProc++;
@@ -168,14 +169,9 @@ partial class Session
         }
         finally { inProc--; }
         w.ReturnStatus(status);
-        for (int i = 0; i < args.Count; i++)
-        {
-            if (!args[i].output) continue;
-            var o = outs.FirstOrDefault(x => string.Equals(x.name, args[i].name, StringComparison.OrdinalIgnoreCase));
-            var t = o.t ?? args[i].t;
-            var v = o.name != null ? o.v : args[i].v;
-            w.ReturnValue(i, args[i].name ?? "", w.ColFor(t, v), v);
-        }
+        foreach (var o in outs)
+            if (o.arg >= 0 && args[o.arg].output)
+                w.ReturnValue(o.arg, args[o.arg].name ?? o.name, w.ColFor(o.t, o.v), o.v);
         w.Done(0xFE, failed ? Tok.ERROR : (ushort)0, 0, 0);
     }
 

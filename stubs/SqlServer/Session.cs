@@ -117,6 +117,7 @@ partial class Session
     {
         if (e is StringLiteral s && (t == null || t.IsString)) return s.Value;
         if (e is NullLiteral) return null;
+        if (e is IntegerLiteral il && t == null && int.TryParse(il.Value, out var iv)) return iv;
         var em = new Emitter(this);
         var sql = em.Sql(e);
         return Coerce(Scalar(t == null ? "SELECT " + sql : $"SELECT CAST(({sql}) AS {Emitter.PgType(t)})", em.Ps), t);
@@ -299,7 +300,8 @@ partial class Session
                 break;
             case SetIdentityInsertStatement: break; // explicit identity values are always accepted
             case SetTransactionIsolationLevelStatement or SetOnOffStatement or SetRowCountStatement
-                or AlterTableConstraintModificationStatement or CheckpointStatement or SetCommandStatement: break;
+                or AlterTableConstraintModificationStatement or CheckpointStatement or SetCommandStatement
+                or AlterDatabaseStatement or SecurityStatement or CreateUserStatement or CreateLoginStatement: break;
             case ProcedureStatementBody pb: SaveProc(pb); break;
             case DropProcedureStatement dp:
                 foreach (var o in dp.Objects)
@@ -423,20 +425,17 @@ partial class Session
                         ?? Tok.Str(Lookup(pr.ProcedureReference.ProcedureVariable.Name).V);
                     var args = pr.Parameters.Select(p =>
                     {
-                        var val = p.ParameterValue is VariableReference vr && p.IsOutput ? Lookup(vr.Name) : new Var { V = Eval(p.ParameterValue) };
+                        var val = p.ParameterValue is VariableReference vr ? Lookup(vr.Name) : new Var { V = Eval(p.ParameterValue) };
                         return (name: p.Variable?.Name, t: val.T, v: val.V, output: p.IsOutput);
                     }).ToList();
-                    var outs = new List<(string, TType, object)>();
+                    var outs = new List<(string, TType, object, int arg)>();
                     int status;
                     inProc++;
                     try { status = Call(name, args, outs); }
                     finally { inProc--; }
-                    for (int i = 0; i < args.Count; i++)
-                        if (args[i].output && pr.Parameters[i].ParameterValue is VariableReference vr)
-                        {
-                            var o = outs.FirstOrDefault(x => args[i].name == null ? false : string.Equals(x.Item1, args[i].name, StringComparison.OrdinalIgnoreCase));
-                            if (o.Item1 != null) { var v = Lookup(vr.Name); v.V = Coerce(o.Item3, v.T); }
-                        }
+                    foreach (var o in outs)
+                        if (o.arg >= 0 && args[o.arg].output && pr.Parameters[o.arg].ParameterValue is VariableReference vr)
+                        { var v = Lookup(vr.Name); v.V = Coerce(o.Item3, v.T); }
                     if (es.Variable != null) Lookup(es.Variable.Name).V = status;
                     break;
                 }
@@ -445,13 +444,14 @@ partial class Session
     }
 
     /// <summary>Calls a stored procedure (or sp_executesql); returns its RETURN status and fills outs with its output parameters.</summary>
-    int Call(string name, List<(string name, TType t, object v, bool output)> args, List<(string, TType, object)> outs)
+    int Call(string name, List<(string name, TType t, object v, bool output)> args, List<(string, TType, object, int arg)> outs)
     {
         var keep = vars;
         vars = new(StringComparer.OrdinalIgnoreCase);
         try
         {
             IList<TSqlStatement> body;
+            int off = 0;
             var decl = new List<(string name, TType t, ScalarExpression def, bool output)>();
             if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
             {
@@ -463,6 +463,7 @@ partial class Session
                     decl.AddRange(ps.Parameters.Select(p => (p.VariableName.Value, Emitter.TypeOf(p.DataType), p.Value, p.Modifier == ParameterModifier.Output)));
                 }
                 args = args.Skip(2).ToList();
+                off = 2;
             }
             else
             {
@@ -472,6 +473,7 @@ partial class Session
                 decl.AddRange(pb.Parameters.Select(p => (p.VariableName.Value, Emitter.TypeOf(p.DataType), p.Value, p.Modifier == ParameterModifier.Output)));
                 body = pb.StatementList?.Statements ?? new List<TSqlStatement>();
             }
+            var argOf = new int[decl.Count];
             for (int i = 0; i < decl.Count; i++)
             {
                 var (pn, t, def, _) = decl[i];
@@ -482,11 +484,13 @@ partial class Session
                 else if (def != null) v = Eval(def, t);
                 else throw new SqlErr(201, $"Procedure or function '{name}' expects parameter '{pn}', which was not supplied.");
                 vars[pn] = new Var { T = t, V = v };
+                argOf[i] = k < 0 ? -1 : k + off;
             }
             int status = 0;
             try { Scoped(() => ExecList(body)); }
             catch (ReturnEx r) { status = Convert.ToInt32(r.V ?? 0); }
-            foreach (var d in decl.Where(d => d.output)) outs.Add((d.name, d.t, vars[d.name].V));
+            for (int i = 0; i < decl.Count; i++)
+                if (decl[i].output) outs.Add((decl[i].name, decl[i].t, vars[decl[i].name].V, argOf[i]));
             return status;
         }
         finally { vars = keep; }

@@ -223,8 +223,11 @@ class Tok
                 break;
             case DECN:
                 {
-                    var d = Math.Round(Convert.ToDecimal(v), c.S, MidpointRounding.AwayFromZero);
-                    var bi = new BigInteger(d * (decimal)Math.Pow(10, c.S));
+                    var d = Math.Round(Convert.ToDecimal(v), Math.Min((int)c.S, 28), MidpointRounding.AwayFromZero);
+                    var bits = decimal.GetBits(d);
+                    var bi = new BigInteger(new[] { bits[0], bits[1], bits[2], 0 }.SelectMany(BitConverter.GetBytes).ToArray(), true)
+                        * BigInteger.Pow(10, c.S - ((bits[3] >> 16) & 0xFF));
+                    if (d < 0) bi = -bi;
                     U8(17); U8(bi.Sign >= 0 ? 1 : 0);
                     var mag = BigInteger.Abs(bi).ToByteArray(true);
                     var buf = new byte[16];

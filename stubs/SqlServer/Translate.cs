@@ -331,6 +331,7 @@ class Emitter
         {
             case "getdate" or "sysdatetime" or "current_timestamp": W("localtimestamp"); return;
             case "getutcdate" or "sysutcdatetime": W("(now() at time zone 'utc')"); return;
+            case "sysdatetimeoffset": W("now()"); return;
             case "isnull": Call("coalesce"); return;
             case "len": W("length(rtrim(CAST("); F(a[0]); W(" AS text)))"); return;
             case "datalength": Call("octet_length"); return;
@@ -404,7 +405,7 @@ class Emitter
     static readonly Dictionary<int, string> Styles = new()
     {
         [101] = "MM/DD/YYYY", [103] = "DD/MM/YYYY", [104] = "DD.MM.YYYY", [105] = "DD-MM-YYYY", [110] = "MM-DD-YYYY",
-        [111] = "YYYY/MM/DD", [112] = "YYYYMMDD", [23] = "YYYY-MM-DD", [108] = "HH24:MI:SS", [8] = "HH24:MI:SS",
+        [111] = "YYYY/MM/DD", [112] = "YYYYMMDD", [102] = "YYYY.MM.DD", [106] = "DD Mon YYYY", [114] = "HH24:MI:SS:MS", [23] = "YYYY-MM-DD", [108] = "HH24:MI:SS", [8] = "HH24:MI:SS",
         [120] = "YYYY-MM-DD HH24:MI:SS", [20] = "YYYY-MM-DD HH24:MI:SS", [121] = "YYYY-MM-DD HH24:MI:SS.MS",
         [21] = "YYYY-MM-DD HH24:MI:SS.MS", [126] = "YYYY-MM-DD\"T\"HH24:MI:SS.MS", [127] = "YYYY-MM-DD\"T\"HH24:MI:SS.MS",
     };

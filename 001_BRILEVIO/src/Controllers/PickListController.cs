@@ -19,8 +19,9 @@ namespace BRILEVIO.Controllers
 
             using (FENNENOREntities hk = new FENNENOREntities())
             {
-                // Get all stores
-                var allStores = hk.butikregister.Select(s => s.id);
+                // Get all stores (read into a list first: the loop queries the same context, and
+                // the SQL client here has no multiple active result sets)
+                var allStores = hk.butikregister.Select(s => s.id).ToList();
 
                 // Loop through all stores
                 foreach (var store in allStores)

@@ -34,7 +34,9 @@ namespace BRILEVIO.Controllers
                 {
                     var storePickLists = new List<StorePickList>();
 
-                    foreach (var store in _stores)
+                    // Read into a list first: each store's schedules are loaded from the same
+                    // context, and the SQL client here has no multiple active result sets.
+                    foreach (var store in _stores.ToList())
                     {
                         storePickLists.Add(
                             new StorePickList 

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRILEVIO.Entities;
-using BRILEVIO.Filters;
 using BRILEVIO.Models;
 using BRILEVIO.Controllers.HelpClasses;
 

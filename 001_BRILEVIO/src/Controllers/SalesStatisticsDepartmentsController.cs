@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Web.Http;
 using BRILEVIO.Controllers.HelpClasses;
 using BRILEVIO.Entities;
-using BRILEVIO.Filters;
 using BRILEVIO.Models;
 
 namespace BRILEVIO.Controllers

@@ -88,7 +88,7 @@ namespace BRILEVIO.Controllers
                                 artiklarbutik.lagersaldoartiklarbutik.Select(x => new StoreItemStorageAmount
                                     {
                                         Id = x.id,
-                                        Amount = x.lagerplatsid,
+                                        Amount = x.lagersaldo,
                                         StorageSpot = new StorageSpot {Id = x.lagerplatsid}
                                     })
                                              .ToList(),

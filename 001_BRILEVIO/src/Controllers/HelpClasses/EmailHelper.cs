@@ -76,7 +76,8 @@ namespace BRILEVIO.Controllers.HelpClasses
                         // Default credentials
                     else
                     {
-                        smtpClient.UseDefaultCredentials = true;
+                        // What UseDefaultCredentials = true sets; Mono's SmtpClient refuses that setter.
+                        smtpClient.Credentials = CredentialCache.DefaultNetworkCredentials;
                     }
 
                     // SSL
@@ -302,7 +303,8 @@ namespace BRILEVIO.Controllers.HelpClasses
                         // Default credentials
                         else
                         {
-                            smtpClient.UseDefaultCredentials = true;
+                            // What UseDefaultCredentials = true sets; Mono's SmtpClient refuses that setter.
+                            smtpClient.Credentials = CredentialCache.DefaultNetworkCredentials;
                         }
 
                         // SSL
@@ -407,7 +409,8 @@ namespace BRILEVIO.Controllers.HelpClasses
 
                         smtpClient = smtpPort != -1 ? new SmtpClient(smtpServer, smtpPort) : new SmtpClient(smtpServer);
 
-                        smtpClient.UseDefaultCredentials = true;
+                        // What UseDefaultCredentials = true sets; Mono's SmtpClient refuses that setter.
+                        smtpClient.Credentials = CredentialCache.DefaultNetworkCredentials;
 
                         // SSL
                         smtpClient.EnableSsl = false;

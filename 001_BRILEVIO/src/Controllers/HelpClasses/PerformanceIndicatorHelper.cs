@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Entity.Core;
 using System.Linq;
 using System.Runtime.Remoting.Lifetime;
 using System.Security.Cryptography.X509Certificates;

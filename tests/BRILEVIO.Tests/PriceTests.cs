@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BRILEVIO.Tests
+{
+    /// <summary>
+    /// Head-office rows that prices, imports and users need, made directly in FENNENOR: a region
+    /// (with its currency and country), stores in it, a chain department named in that region and
+    /// chain items in it.
+    /// </summary>
+    internal static class PriceData
+    {
+        public static int Currency() =>
+            Api.Scalar("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
+
+        public static int Region()
+        {
+            int u = Api.Unique;
+            int land = Api.Scalar("INSERT INTO land (land, valuta) VALUES (@n, @v); SELECT CAST(scope_identity() AS int)", "@n", "Sverige " + u, "@v", Currency()).Value;
+            return Api.Scalar("INSERT INTO region (kedjeid, namn, region, land) VALUES (1, @n, @d, @l); SELECT CAST(scope_identity() AS int)",
+                "@n", "Sverige " + u, "@d", "Region " + u, "@l", land).Value;
+        }
+
+        public static int Store(int region) =>
+            Api.Scalar("INSERT INTO butikregister (regionid, namn, kortnamn) VALUES (@r, @n, @k); SELECT CAST(scope_identity() AS int)",
+                "@r", region, "@n", "Butik " + Api.Unique, "@k", "B" + Api.Unique).Value;
+
+        public static int ChainDepartment(int region, string name)
+        {
+            int id = Api.Scalar("INSERT INTO varugrupperregion (regionid, moms) VALUES (@r, 1); SELECT CAST(scope_identity() AS int)", "@r", region).Value;
+            Api.Scalar("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@v, @r, @n); SELECT 0", "@v", id, "@r", region, "@n", name);
+            return id;
+        }
+
+        public static int ChainItem(int department, string itemNumber)
+        {
+            int unit = Api.Scalar("INSERT INTO enheter (typ) VALUES ('st'); SELECT CAST(scope_identity() AS int)").Value;
+            return Api.Scalar("INSERT INTO artiklarregion (varugrupperregionid, lagersaldo, artikelnr, enhet, borttagen) VALUES (@v, 0, @a, @e, 0); SELECT CAST(scope_identity() AS int)",
+                "@v", department, "@a", itemNumber, "@e", unit).Value;
+        }
+    }
+
+    public class PriceTests
+    {
+        private static List<JObject> Fetch(Api api, string resource)
+        {
+            var response = api.Get(resource);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return Api.Read<List<JObject>>(response);
+        }
+
+        [Fact]
+        public void TemporaryPricesAreSetFetchedByAStoreCheckedInAndRemoved()
+        {
+            int region = PriceData.Region();
+            int store1 = PriceData.Store(region), store2 = PriceData.Store(region);
+            string itemNumber = "TP" + Api.Unique;
+            int item = PriceData.ChainItem(PriceData.ChainDepartment(region, "Cyklar"), itemNumber);
+            using (var api = Api.SignedIn())
+            {
+                var set = api.Post("TemporaryPrice", new
+                {
+                    Id = 0, ChainItem = new { Id = item }, DateFrom = new DateTime(2030, 1, 1), DateTo = new DateTime(2030, 1, 31),
+                    TimeFrom = "08:30", TimeTo = "", Price = 99.5m, Text = "Kampanj", Monday = true, Saturday = true,
+                    TemporaryPriceStores = new[] { new { StoreId = store1 }, new { StoreId = store2 } }
+                });
+                Assert.Equal(HttpStatusCode.OK, set.StatusCode);
+                int id = Api.Scalar("SELECT id FROM tillfalligtpris WHERE artiklarregionid = @a", "@a", item).Value;
+
+                // The till fetches its store's prices that it has not fetched yet.
+                var price = Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store1).Single(p => (int)p["Id"] == id);
+                Assert.Equal(itemNumber, (string)price["ChainItem"]["ItemNumber"]);
+                Assert.Equal(99.5m, (decimal)price["Price"]);
+                Assert.Equal(TimeSpan.Parse("08:30"), TimeSpan.Parse((string)price["TimeFrom"]));
+                Assert.Null((string)price["TimeTo"]);
+                Assert.True((bool)price["Monday"] && (bool)price["Saturday"] && !(bool)price["Sunday"]);
+                Assert.False((bool)price["Removed"]);
+                Assert.Equal(new[] { store1, store2 }, price["TemporaryPriceStores"].Select(s => (int)s["StoreId"]).OrderBy(s => s));
+
+                // It checks in with its own id for the price, as HKService does.
+                Assert.Equal(HttpStatusCode.OK, api.Get($"TemporaryPrice/CheckIn?id={id}&storeId={store1}&wellavexId=4711").StatusCode);
+                Assert.Equal(4711, Api.Scalar("SELECT wellavexid FROM tillfalligtpris_butikregister WHERE tillfalligtprisid = @p AND butikregisterid = @s AND hamtad IS NOT NULL", "@p", id, "@s", store1));
+                Assert.DoesNotContain(Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store1), p => (int)p["Id"] == id);
+                Assert.Contains(Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store2), p => (int)p["Id"] == id);
+                Assert.Equal(HttpStatusCode.NotFound, api.Get($"TemporaryPrice/CheckIn?id={id}&storeId={PriceData.Store(region)}&wellavexId=1").StatusCode);
+
+                // Removed: the store that has not fetched it yet gets it as removed.
+                Assert.Equal(HttpStatusCode.OK, api.Delete("TemporaryPrice/" + id).StatusCode);
+                Assert.True((bool)Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store2).Single(p => (int)p["Id"] == id)["Removed"]);
+                Assert.Equal(HttpStatusCode.NotFound, api.Delete("TemporaryPrice/" + (id + 1000000)).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void DiscountGroupsAreFetchedByAStoreAndConfirmed()
+        {
+            int region = PriceData.Region();
+            int store = PriceData.Store(region);
+            int department = PriceData.ChainDepartment(region, "Hjälmar");
+            string itemNumber = "DG" + Api.Unique;
+            int item = PriceData.ChainItem(department, itemNumber);
+            string name = "Tre för två " + Api.Unique;
+            int group = Api.Scalar("INSERT INTO rabattgrupper (benamning, antalfran, antaltill, billigastegratis, rabatt, rabatttyp, endastallaartiklar, datumfran, absolutrabatt, gallervarjeartikel, varugrupperregionid, borttagen) " +
+                                   "VALUES (@n, 3, 3, 1, 0, 0, 0, '2030-01-01', 1, 0, @v, 0); SELECT CAST(scope_identity() AS int)", "@n", name, "@v", department).Value;
+            Api.Scalar("INSERT INTO artiklarregion_rabattgrupper (artiklarregionid, rabattgrupperid) VALUES (@a, @g); SELECT 0", "@a", item, "@g", group);
+            Api.Scalar("INSERT INTO rabattgrupper_butikregister (rabattgrupperid, butikregisterid) VALUES (@g, @s); SELECT 0", "@g", group, "@s", store);
+            using (var api = Api.SignedIn())
+            {
+                var fetched = Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == group);
+                Assert.Equal(name, (string)fetched["Name"]);
+                Assert.Equal("Hjälmar", (string)fetched["DepartmentName"]);
+                Assert.Equal(new[] { itemNumber }, fetched["ItemNumbers"].Select(i => (string)i));
+                Assert.True((bool)fetched["CheapestForFree"]);
+                Assert.False((bool)fetched["PercentDiscount"]);
+                Assert.False((bool)fetched["Deleted"]);
+
+                Assert.Equal(HttpStatusCode.OK, api.Get($"DiscountGroups/ConfirmGot/?id={group}&storeId={store}").StatusCode);
+                Assert.DoesNotContain(Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store), g => (int)g["Id"] == group);
+
+                // A deleted group reaches the store again, flagged deleted.
+                Assert.Equal(HttpStatusCode.OK, api.Delete("DiscountGroups/" + group).StatusCode);
+                Assert.True((bool)Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == group)["Deleted"]);
+                Assert.Equal(HttpStatusCode.NotFound, api.Get($"DiscountGroups/ConfirmGot/?id={group}&storeId={PriceData.Store(region)}").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, api.Get("DiscountGroups/GetForStore/?storeId=0").StatusCode);
+            }
+        }
+
+        [Fact]
+        public void CampaignsOverChainItemsAreSavedAndDeleted()
+        {
+            int department = PriceData.ChainDepartment(PriceData.Region(), "Lampor");
+            int item1 = PriceData.ChainItem(department, "K" + Api.Unique), item2 = PriceData.ChainItem(department, "K" + Api.Unique);
+            string name = "Vårkampanj " + Api.Unique;
+            using (var api = Api.SignedIn())
+            {
+                Assert.Equal(HttpStatusCode.Created, api.Post("Promotion", new { Name = name, DateFrom = new DateTime(2030, 3, 1), DateTo = new DateTime(2030, 3, 31), ChainItemIds = new[] { item1, item2 } }).StatusCode);
+                int id = Api.Scalar("SELECT id FROM kampanjer WHERE namn = @n", "@n", name).Value;
+                Assert.Equal(2, Api.Scalar("SELECT COUNT(*) FROM artiklarregion_kampanjer WHERE kampanjerid = @k", "@k", id));
+
+                Assert.Equal(HttpStatusCode.OK, api.Post("Promotion", new { Id = id, Name = name + " b", DateFrom = new DateTime(2030, 3, 1), DateTo = new DateTime(2030, 4, 30), ChainItemIds = new[] { item2 } }).StatusCode);
+                Assert.Equal(item2, Api.Scalar("SELECT artiklarregionid FROM artiklarregion_kampanjer WHERE kampanjerid = @k", "@k", id));
+                Assert.Equal(1, Api.Scalar("SELECT COUNT(*) FROM kampanjer WHERE id = @k AND namn = @n AND datumtill = '2030-04-30'", "@k", id, "@n", name + " b"));
+
+                Assert.Equal(HttpStatusCode.OK, api.Delete("Promotion/" + id).StatusCode);
+                Assert.Null(Api.Scalar("SELECT id FROM kampanjer WHERE id = @k", "@k", id));
+                Assert.Equal(HttpStatusCode.NotFound, api.Delete("Promotion/" + id).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void ExchangeRatesAreSavedAndDeleted()
+        {
+            int currency = PriceData.Currency();
+            using (var api = Api.SignedIn())
+            {
+                Assert.Equal(HttpStatusCode.Created, api.Post("ExchangeRate", new { Currency = new { Id = currency }, DateFrom = new DateTime(2030, 1, 1), DateTo = new DateTime(2030, 12, 31), Rate = 10.25m }).StatusCode);
+                int id = Api.Scalar("SELECT id FROM valutakurser WHERE valutorid = @v AND kurs = 10.25", "@v", currency).Value;
+
+                Assert.Equal(HttpStatusCode.OK, api.Post("ExchangeRate", new { Id = id, Currency = new { Id = currency }, DateFrom = new DateTime(2030, 1, 1), DateTo = new DateTime(2030, 6, 30), Rate = 11.5m }).StatusCode);
+                Assert.Equal(1, Api.Scalar("SELECT COUNT(*) FROM valutakurser WHERE id = @i AND kurs = 11.5 AND datumtill = '2030-06-30'", "@i", id));
+                Assert.Equal(HttpStatusCode.NotFound, api.Post("ExchangeRate", new { Id = id + 1000000, Currency = new { Id = currency }, DateFrom = new DateTime(2030, 1, 1), DateTo = new DateTime(2030, 6, 30), Rate = 1m }).StatusCode);
+
+                Assert.Equal(HttpStatusCode.OK, api.Delete("ExchangeRate/" + id).StatusCode);
+                Assert.Null(Api.Scalar("SELECT id FROM valutakurser WHERE id = @i", "@i", id));
+                Assert.Equal(HttpStatusCode.NotFound, api.Delete("ExchangeRate/" + id).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void BudgetRowsAreDeleted()
+        {
+            int store = PriceData.Store(PriceData.Region());
+            int id = Api.Scalar("INSERT INTO budget (artal, total, butiksid, procent) VALUES (2030, 100000, @s, 0); SELECT CAST(scope_identity() AS int)", "@s", store).Value;
+            using (var api = Api.SignedIn())
+            {
+                Assert.Equal(HttpStatusCode.OK, api.Delete("Budget/" + id).StatusCode);
+                Assert.Null(Api.Scalar("SELECT CAST(id AS int) FROM budget WHERE id = @i", "@i", id));
+                Assert.Equal(HttpStatusCode.NotFound, api.Delete("Budget/" + id).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void BudgetHighlightingIsReadAndWritten()
+        {
+            using (var api = new Api())
+            {
+                // Reading stores the defaults (120, 90, 50) for thresholds that are not set yet.
+                Assert.Equal(HttpStatusCode.OK, api.Get("Settings/GetBudgetHighlighting").StatusCode);
+                Assert.Equal(1, Api.Scalar("SELECT COUNT(*) FROM installningarhk WHERE nyckel = 'highlight3'"));
+
+                var written = api.Post("Settings/AddBudgetHighlighting", new { Highlight1 = 135, Highlight2 = 85.5m, Highlight3 = 40 });
+                Assert.Equal(HttpStatusCode.OK, written.StatusCode);
+                var read = Api.Read<JObject>(api.Get("Settings/GetBudgetHighlighting"));
+                Assert.Equal(135m, (decimal)read["Highlight1"]);
+                Assert.Equal(85.5m, (decimal)read["Highlight2"]);
+                Assert.Equal(40m, (decimal)read["Highlight3"]);
+            }
+        }
+    }
+}
