@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 ROOT=$PWD
 RUN=${HK_RUN:-/tmp/hk-run}
 export MONO_IOMAP=all
-mkdir -p "$RUN/tmp" "$RUN/mail"
+mkdir -p "$RUN/tmp"
 chmod 777 "$RUN"
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | tail -1)
 if [ ! -d "$RUN/pg" ]; then
@@ -23,6 +23,12 @@ if ! su postgres -c "psql -h 127.0.0.1 -Atc \"select 1 from pg_database where da
     mono "$RUN/runsql.exe" master <(echo "CREATE DATABASE FENNENOR")
     for f in FENNENOR FENNENOR.Procedures; do mono "$RUN/runsql.exe" FENNENOR 001_BRILEVIO/Database/$f.sql; done
 fi
+if ! su postgres -c "psql -h 127.0.0.1 -Atc \"select 1 from pg_database where datname='pckassa'\"" | grep -q 1; then
+    mono "$RUN/runsql.exe" master <(echo "CREATE DATABASE PCKassa")
+    mono "$RUN/runsql.exe" PCKassa stubs/PCKassa/PCKassa.sql
+fi
+# The till services' settings folders under Mono's CommonApplicationData.
+mkdir -p /usr/share/PCKassaHKService /usr/share/PrireRia /usr/share/ZalroRix
 grep -q 'smtp.mailhost.example' /etc/hosts || echo '127.0.0.1 smtp.mailhost.example' >> /etc/hosts
 nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
 echo $! > "$RUN/smtp.pid"

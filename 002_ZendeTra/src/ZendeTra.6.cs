@@ -417,8 +417,9 @@ namespace ZendeTra
                     cmd = new SqlCommand(sqlquery, connection);
                     SqlParameter selectProduktIDParams = new SqlParameter("recieptnumber", SqlDbType.Int) { Value = recieptNumber };
                     cmd.Parameters.Add(selectProduktIDParams);
-                    // Each reader is replaced without being closed. The finally block closes only
-                    // the last reader and disposes only the last command.
+                    // The first reader is closed before the second query runs on the same
+                    // connection. The finally block closes the last reader and disposes only the
+                    // last command.
                     reader = cmd.ExecuteReader();
                     if (reader.HasRows)
                     {
@@ -433,6 +434,7 @@ namespace ZendeTra
                             }
                         }
                     }
+                    reader.Close();
                     sqlquery = "Select distinct Varukod from varuaterkop where varuaterkop.forsnr > @recieptnumber";
                     cmd = new SqlCommand(sqlquery, connection);
                     selectProduktIDParams = new SqlParameter("recieptnumber", SqlDbType.Int) { Value = recieptNumber };

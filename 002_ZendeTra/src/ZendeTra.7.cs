@@ -6,6 +6,8 @@ using System.Linq;
 using PCKassaAPI;
 using ZendeTra.HelpClasses;
 using BRILEVIO.Models;
+using Supplier = BRILEVIO.Models.Supplier;
+using Unit = BRILEVIO.Models.Unit;
 
 namespace ZendeTra
 {

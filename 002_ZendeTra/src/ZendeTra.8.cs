@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
 using System.Linq;
 using System.Data.SqlClient;
-using BRILEVIO.BLL;
 using BRILEVIO.Enums;
-using BRILEVIO.Helpers;
 using BRILEVIO.Models;
 using PCKassaAPI;
-using Item = BRILEVIO.Models.Item;
+using Currency = BRILEVIO.Enums.Currency;
 using User = BRILEVIO.Models.User;
 
 namespace ZendeTra

@@ -10,6 +10,7 @@ namespace HKService
     using System.ServiceProcess;
     using global::HKService.Classes;
     using global::HKService.Models;
+    using ClientSettings = BRILEVIO.Models.ClientSettings;
     using BRILEVIO.Models;
     using Microsoft.Win32.TaskScheduler;
     using ZendeTra;
@@ -196,7 +197,7 @@ namespace HKService
                             {
                                 // A failure here is only logged, and start-up continues without
                                 // the restart settings.
-                                SetRecoveryOptions("PCKassaHKService");
+                                SetRecoveryOptions("PrireRia");
                             }
                             catch (Exception ex)
                             {
@@ -417,7 +418,7 @@ namespace HKService
                     // Create a new task definition and assign properties
                     TaskDefinition td = ts.NewTask();
                     td.RegistrationInfo.Author = "Example Software";
-                    td.RegistrationInfo.Description = "Schema to start the 'PCKassaHKServiceUpdater' windows service";
+                    td.RegistrationInfo.Description = "Schema to start the 'WellaVexHKServiceUpdater' windows service";
                     td.Settings.DisallowStartIfOnBatteries = false;
                     td.Settings.Enabled = true;
                     td.Settings.ExecutionTimeLimit = TimeSpan.FromMinutes(30);
@@ -431,7 +432,7 @@ namespace HKService
                     if (ver1_2)
                     {
                         td.Principal.RunLevel = TaskRunLevel.Highest;
-                        td.RegistrationInfo.Source = "PCKassaHKServiceUpdater";
+                        td.RegistrationInfo.Source = "WellaVexHKServiceUpdater";
                         td.RegistrationInfo.Version = new Version(0, 9);
                         td.Settings.AllowDemandStart = true;
                         td.Settings.AllowHardTerminate = true;
@@ -458,8 +459,8 @@ namespace HKService
 
                     // The actions run in order, so the updater service is stopped before it is
                     // started again.
-                    td.Actions.Add(new ExecAction("cmd.exe", "/min /c NET STOP PCKassaHKServiceUpdater"));
-                    td.Actions.Add(new ExecAction("cmd.exe", "/min /c NET START PCKassaHKServiceUpdater"));
+                    td.Actions.Add(new ExecAction("cmd.exe", "/min /c NET STOP WellaVexHKServiceUpdater"));
+                    td.Actions.Add(new ExecAction("cmd.exe", "/min /c NET START WellaVexHKServiceUpdater"));
 
                     //Register new task definition
                     ts.RootFolder.RegisterTaskDefinition(@"PCKassaHKSchema", td, TaskCreation.CreateOrUpdate, "SYSTEM", null, TaskLogonType.ServiceAccount);
@@ -496,7 +497,7 @@ namespace HKService
         private void InitializeComponent()
         {
             this.CanShutdown = true;
-            this.ServiceName = "PCKassaHKService";
+            this.ServiceName = "PrireRia";
         }
     }
 }

@@ -11,8 +11,9 @@ namespace HKService
         {
             HKService mainService = new HKService();
             // UserInteractive is true when started by hand from a console; under the service
-            // control manager it is false and ServiceBase.Run takes over.
-            if (Environment.UserInteractive)
+            // control manager it is false and ServiceBase.Run takes over. Mono always reports
+            // false and has no service control manager, so it takes the console path.
+            if (Environment.UserInteractive || Type.GetType("Mono.Runtime") != null)
             {
                 mainService.PublicStart(args);
                 Console.WriteLine("Press any key to stop program");

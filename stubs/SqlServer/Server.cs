@@ -10,6 +10,7 @@ partial class Session
     readonly TdsStream io;
     int tdsVersion = 0x74000004;
     string loginCatalog = "master";
+    bool mars;
 
     public Session(Stream s, System.Net.Sockets.Socket sock = null) { io = new TdsStream(s, sock); }
 
@@ -25,10 +26,10 @@ partial class Session
                 byte doneToken = 0xFD;
                 try
                 {
-                    if ((status & 0x18) != 0 && pg != null) Reset();
+                    if ((status & 0x18) != 0 && pg != null) Reset((status & 0x10) != 0);
                     switch (type)
                     {
-                        case 0x12: io.Send(4, Prelogin()); continue;
+                        case 0x12: io.Send(4, Prelogin(msg)); continue;
                         case 0x10: Login(msg); continue;
                         case 0x01:
                             {
@@ -66,21 +67,25 @@ partial class Session
         w.Done(doneToken, Tok.ERROR, 0, 0);
     }
 
-    void Reset()
+    /// <summary>Resets the session (RESETCONNECTION, sp_reset_connection); RESETCONNECTIONSKIPTRAN keeps the open transaction.</summary>
+    void Reset(bool keepTran = false)
     {
         vars.Clear();
         nocount = false;
         lastErr = null;
-        if (tranCount > 0) { tranCount = 0; Raw("ROLLBACK"); }
+        if (tranCount > 0 && !keepTran) { tranCount = 0; Raw("ROLLBACK"); }
         Raw("DISCARD TEMP");
         Use(loginCatalog);
     }
 
-    static byte[] Prelogin()
+    /// <summary>Answers PRELOGIN; MARS (option 4) is granted when the client asks for it.</summary>
+    byte[] Prelogin(byte[] m)
     {
+        for (int i = 0; i < m.Length && m[i] != 0xFF; i += 5)
+            if (m[i] == 4 && m[i + 4] > 0) mars = m[m[i + 1] << 8 | m[i + 2]] == 1;
         var b = new List<byte>();
         byte[] opts = { 0, 1, 2, 4 };
-        byte[][] data = { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { 0 } };
+        byte[][] data = { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { (byte)(mars ? 1 : 0) } };
         int off = opts.Length * 5 + 1;
         for (int i = 0; i < opts.Length; i++)
         {
@@ -125,6 +130,7 @@ partial class Session
         w.Done(0xFD, 0, 0, 0);
         io.Send(4, w.Finish());
         if (size is >= 512 and <= 32767) io.PacketSize = size;
+        io.Mars = mars;
     }
 
     void Rpc(byte[] msg)

@@ -24,17 +24,25 @@ class Col
 class TdsStream(Stream s, System.Net.Sockets.Socket sock)
 {
     public int PacketSize = 4096;
+    /// <summary>After a MARS login: SMP framing ([MC-SMP]); each SMP session has its own TDS packet stream.</summary>
+    public bool Mars;
+    int sid;   // the SMP session of the current request
+    readonly Dictionary<int, Smp> smp = new();
+    class Smp { public List<byte> In = new(); public uint Seq, Sent; }
 
     /// <summary>True when the client sent an attention (cancel) or went away while a request runs.</summary>
     public bool Interrupted()
     {
         if (sock == null || !sock.Poll(0, System.Net.Sockets.SelectMode.SelectRead)) return false;
         if (sock.Available == 0) return true;
-        var m = Read(out var type, out _);
-        return m == null || type == 6;
+        if (!Mars) { var m = Read(out var type, out _); return m == null || type == 6; }
+        while (sock.Available > 0) if (!Frame()) return true;
+        if (!smp.TryGetValue(sid, out var x) || End(x.In) < 0 || x.In[0] != 6) return false;
+        Take(x, out _, out _);
+        return true;
     }
 
-    byte[] ReadExact(int n)
+    static byte[] ReadExact(Stream s, int n)
     {
         var b = new byte[n];
         for (int o = 0; o < n;)
@@ -49,18 +57,78 @@ class TdsStream(Stream s, System.Net.Sockets.Socket sock)
     /// <summary>Reads one message (all packets up to end-of-message); null when the client left.</summary>
     public byte[] Read(out byte type, out byte status)
     {
+        if (!Mars) return Msg(s, out type, out status);
+        while (true)
+        {
+            foreach (var (id, x) in smp)
+                if (End(x.In) > 0) { sid = id; return Take(x, out type, out status); }
+            if (!Frame()) { type = status = 0; return null; }
+        }
+    }
+
+    static byte[] Msg(Stream s, out byte type, out byte status)
+    {
         type = status = 0;
         var ms = new MemoryStream();
         for (bool first = true; ; first = false)
         {
-            var h = ReadExact(8);
+            var h = ReadExact(s, 8);
             if (h == null) return null;
             if (first) { type = h[0]; status = h[1]; }
-            var body = ReadExact((h[2] << 8 | h[3]) - 8);
+            var body = ReadExact(s, (h[2] << 8 | h[3]) - 8);
             if (body == null) return null;
             ms.Write(body);
             if ((h[1] & 1) != 0) return ms.ToArray();
         }
+    }
+
+    /// <summary>The end of the first complete TDS message in an SMP session's input, or -1.</summary>
+    static int End(List<byte> b)
+    {
+        for (int p = 0, n; p + 8 <= b.Count && (n = b[p + 2] << 8 | b[p + 3]) >= 8 && p + n <= b.Count; p += n)
+            if ((b[p + 1] & 1) != 0) return p + n;
+        return -1;
+    }
+
+    static byte[] Take(Smp x, out byte type, out byte status)
+    {
+        int n = End(x.In);
+        var m = x.In.GetRange(0, n).ToArray();
+        x.In.RemoveRange(0, n);
+        return Msg(new MemoryStream(m), out type, out status);
+    }
+
+    /// <summary>Reads one SMP frame: SYN opens a session, DATA adds to its input, FIN closes it; ACKs need nothing (sends are not windowed here).</summary>
+    bool Frame()
+    {
+        var h = ReadExact(s, 16);
+        var p = h == null || h[0] != 0x53 ? null : ReadExact(s, BitConverter.ToInt32(h, 4) - 16);
+        if (p == null) return false;
+        int id = BitConverter.ToUInt16(h, 2);
+        if (h[1] == 4) smp.Remove(id);
+        else if (h[1] is 1 or 8)
+        {
+            if (!smp.TryGetValue(id, out var x)) smp[id] = x = new();
+            x.In.AddRange(p);
+            x.Seq = BitConverter.ToUInt32(h, 8);
+            if (h[1] == 8 && End(x.In) < 0) Write(id, 2, []); // widen the client's window within a long request
+        }
+        return true;
+    }
+
+    /// <summary>Writes raw bytes, or an SMP frame (flags 8 DATA, 2 ACK) for SMP session id; WNDW lets the client send 4 more.</summary>
+    void Write(int id, byte flags, byte[] p)
+    {
+        if (!Mars) { s.Write(p); return; }
+        if (!smp.TryGetValue(id, out var x)) return;
+        var f = new byte[16 + p.Length];
+        f[0] = 0x53; f[1] = flags;
+        BitConverter.TryWriteBytes(f.AsSpan(2), (ushort)id);
+        BitConverter.TryWriteBytes(f.AsSpan(4), f.Length);
+        BitConverter.TryWriteBytes(f.AsSpan(8), flags == 8 ? ++x.Sent : x.Sent);
+        BitConverter.TryWriteBytes(f.AsSpan(12), x.Seq + 4);
+        p.CopyTo(f, 16);
+        s.Write(f);
     }
 
     public void Send(byte type, byte[] data)
@@ -71,9 +139,10 @@ class TdsStream(Stream s, System.Net.Sockets.Socket sock)
         {
             int n = Math.Min(max, data.Length - off);
             bool last = off + n >= data.Length;
-            var h = new byte[] { type, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0x33, id++, 0 };
-            s.Write(h);
-            s.Write(data, off, n);
+            var pk = new byte[n + 8];
+            new byte[] { type, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0x33, id++, 0 }.CopyTo(pk, 0);
+            Array.Copy(data, off, pk, 8, n);
+            Write(sid, 8, pk);
             off += n;
         } while (off < data.Length);
         s.Flush();

@@ -70,7 +70,7 @@ namespace BRILEVIO.Controllers
                 {
                     // Stub entities carrying only the id are attached as links to existing chain
                     // departments rather than loaded.
-                    heroX.varugrupperregion.Add(new varugrupperregion() {id = chainDepartmentId});
+                    heroX.varugrupperregion.Add(hk.varugrupperregion.Attach(new varugrupperregion() {id = chainDepartmentId}));
                 }
 
                 hk.varugruppskategorier.Add(heroX);

@@ -19,9 +19,8 @@ namespace BRILEVIO.Controllers
 
             using (FENNENOREntities hk = new FENNENOREntities())
             {
-                // Get all stores (read into a list first: the loop queries the same context, and
-                // the SQL client here has no multiple active result sets)
-                var allStores = hk.butikregister.Select(s => s.id).ToList();
+                // Get all stores
+                var allStores = hk.butikregister.Select(s => s.id);
 
                 // Loop through all stores
                 foreach (var store in allStores)

@@ -34,9 +34,7 @@ namespace BRILEVIO.Controllers
                 {
                     var storePickLists = new List<StorePickList>();
 
-                    // Read into a list first: each store's schedules are loaded from the same
-                    // context, and the SQL client here has no multiple active result sets.
-                    foreach (var store in _stores.ToList())
+                    foreach (var store in _stores)
                     {
                         storePickLists.Add(
                             new StorePickList 

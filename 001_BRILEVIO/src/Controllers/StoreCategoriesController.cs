@@ -25,6 +25,7 @@ namespace BRILEVIO.Controllers
                     }
                     dbStoreCategory.namn = storeCategory.Name;
                     dbStoreCategory.borttagen = storeCategory.Removed;
+                    dbStoreCategory.butikregister.Clear();
                     dbStoreCategory.butikregister = hk.butikregister.Where(x => storeCategory.StoreIds.Contains(x.id)).ToList();
                     hk.SaveChanges();
                     return Request.CreateResponse(HttpStatusCode.OK);

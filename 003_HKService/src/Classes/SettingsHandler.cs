@@ -83,7 +83,7 @@ namespace HKService.Classes
             throw new Exception("Could not load or create settings!");
         }
 
-        public static HttpStatusCode CreateClientSettings(RestClient client, ServerSettings ss, HKService.Models.ClientSettings cs)
+        public static HttpStatusCode CreateClientSettings(RestClient client, ServerSettings ss, global::HKService.Models.ClientSettings cs)
         {
             ErrorLogger el = new ErrorLogger(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + @"\PCKassaHKService\WellaVexHKLog.txt");
             el.LogInfo("No ClientSettings found on server, creating new!", true);
@@ -98,7 +98,7 @@ namespace HKService.Classes
                 Catalog = cs.Catalog,
                 Password = cs.Password,
                 Server = cs.Server,                
-                WellaVexDir = cs.WellaVexDir,
+                PcKassaDir = cs.PcKassaDir,
                 bookingsTimer = 1,
                 bookingCalendarResourceScheduleTimer = 3,
                 chainItemsTimer = 3,
@@ -210,7 +210,7 @@ namespace HKService.Classes
             }
         }
 
-        public static HKService.Models.ClientSettings LoadLocalSettings()
+        public static global::HKService.Models.ClientSettings LoadLocalSettings()
         {            
             UTF8Encoding byteConverter = new UTF8Encoding();
             byte[] preEncryptionKEY = byteConverter.GetBytes("PLACEHOLDER_TDES_KEY_24B");
@@ -219,14 +219,14 @@ namespace HKService.Classes
 
             try
             {
-                var serializer = new XmlSerializer(typeof(HKService.Models.ClientSettings));
+                var serializer = new XmlSerializer(typeof(global::HKService.Models.ClientSettings));
                 FileStream fs = null;
                 try
                 {
                     fs = new FileStream(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + RelativePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
                     using (var reader = new StreamReader(fs))
                     {
-                        var settings = ((HKService.Models.ClientSettings)serializer.Deserialize(reader));
+                        var settings = ((global::HKService.Models.ClientSettings)serializer.Deserialize(reader));
                         settings.Password = encrypter.Decrypt(settings.Password);
                         return settings;
                     }

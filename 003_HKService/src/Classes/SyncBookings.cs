@@ -212,7 +212,7 @@ namespace HKService.Classes
                         {
                             var getRequestDelete = new RestRequest(Method.POST)
                             {
-                                Resource = "BookingCalendarBookings/RemoveBookingByPCKassaId?PCKassaId=" + bookingId + "&storeId=" + _store.Id,
+                                Resource = "BookingCalendarBookings/RemoveBookingByWellaVexId?WellaVexId=" + bookingId + "&storeId=" + _store.Id,
                                 RequestFormat = DataFormat.Json
                             };
 

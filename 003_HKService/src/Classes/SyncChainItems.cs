@@ -126,10 +126,11 @@ namespace HKService.Classes
                                         Resource = string.Format("/ChainItems/CheckIn?id={0}&storeId={1}", item.Id, _store.Id),
                                         RequestFormat = DataFormat.Json
                                     };
-                                    // Check-in is started with ExecuteAsync and no callback, so
-                                    // its result is never checked and the loop does not wait for
-                                    // it.
-                                    _restClient.ExecuteAsync(requestCheckInChainItem, null);
+                                    // Check-in is started with ExecuteAsync and an empty callback
+                                    // (RestSharp calls the callback, so null would fail on its
+                                    // thread), so its result is never checked and the loop does
+                                    // not wait for it.
+                                    _restClient.ExecuteAsync(requestCheckInChainItem, (r, h) => { });
                                 }
                             }
                             catch (Exception ex)

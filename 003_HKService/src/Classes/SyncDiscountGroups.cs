@@ -73,7 +73,7 @@ namespace HKService.Classes
                             request = new RestRequest() { Method = Method.GET, Resource = "ChainDepartments/Get?id=" + group.ChainDepartmentId.ToString(), RequestFormat = DataFormat.Json };
                             var RESTresponse = _restClient.Execute<ChainDepartment>(request);
                             ChainDepartment department = RESTresponse.Data;
-                            _brilevio.SetDepartment(department, _cs.WellaVexDir);
+                            _brilevio.SetDepartment(department, _cs.PcKassaDir);
                         }
                         // A group is confirmed to head office only when the till accepted the
                         // write; a rejected group gets no confirmation.

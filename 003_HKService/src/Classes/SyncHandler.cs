@@ -821,7 +821,7 @@ namespace HKService.Classes
                                             _restClient, _store.Id, _serverSettings.LicenseKey);
             // ServiceController throws when the service is not installed, and that exception is
             // caught and logged below.
-            var serviceController = new System.ServiceProcess.ServiceController("PrireRiaUpdater");
+            var serviceController = new System.ServiceProcess.ServiceController("WellaVexHKServiceUpdater");
             try
             {
                 if (serviceController.Status == System.ServiceProcess.ServiceControllerStatus.Running || serviceController.Status == System.ServiceProcess.ServiceControllerStatus.StartPending)

@@ -2,6 +2,7 @@ namespace HKService.Classes
 {
     using BRILEVIO.Models;
     using global::HKService.Models;
+    using ClientSettings = BRILEVIO.Models.ClientSettings;
 
     using ZendeTra;
 

@@ -2,6 +2,7 @@ namespace HKService.Classes
 {
     using BRILEVIO.Models;
     using global::HKService.Models;
+    using ClientSettings = BRILEVIO.Models.ClientSettings;
 
     using Microsoft.Win32.TaskScheduler;
 
@@ -139,7 +140,7 @@ namespace HKService.Classes
             RestRequest request = new RestRequest
             {
                 Method = Method.GET,
-                Resource = $"TemporaryPrice/CheckIn?id={id}&storeId={_store.Id}&pckassaId={pckassaId}",
+                Resource = $"TemporaryPrice/CheckIn?id={id}&storeId={_store.Id}&wellavexId={pckassaId}",
                 RequestFormat = DataFormat.Json
             };
 

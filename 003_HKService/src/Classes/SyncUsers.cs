@@ -5,6 +5,7 @@ namespace HKService.Classes
     using System.Net;
     using BRILEVIO.Models;
     using global::HKService.Models;
+    using ClientSettings = BRILEVIO.Models.ClientSettings;
     using ZendeTra;
     using System.Timers;
     using RestSharp;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using WellaVexHK.Extensions;
 using RestSharp;
 using HKServiceUpdater.Models;
 

@@ -5,6 +5,7 @@ namespace HKServiceUpdater.Models
     public class ClientSettings
     {
         public string WebDir { get; set; }
+        public string UpdateServerUrl { get; set; }
         public string LicenseKey { get; set; }
         public string WellaVexDir { get; set; }
         public bool FistStart { get; set; }

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BRILEVIO.Models;
+using global::HKService.Classes;
+using Xunit;
+
+namespace HKService.Tests
+{
+    /// <summary>
+    /// The jobs that copy the till's master data to head office: departments and items (full and
+    /// partial), missing items, customers, suppliers and cashiers.
+    /// </summary>
+    [Collection("till")]
+    public class MasterDataJobTests
+    {
+        private static List<int> HkItemIds(int storeId) =>
+            Pos.HkRows("SELECT a.varukod FROM artiklarbutik a JOIN varugrupperbutik v ON a.varugrupp = v.id WHERE v.kundid = @s", "@s", storeId)
+                .Select(r => Convert.ToInt32(r["varukod"])).OrderBy(x => x).ToList();
+
+        [Fact]
+        public void DepartmentsAndItemsGoFirstInFullThenTheChangedOnes()
+        {
+            Till.ClearTill();
+            var till = Till.Create();
+            int u = Pos.Unique;
+            PosData.Department(10, "Frukt");
+            PosData.Department(20, "Bröd", "12");
+            PosData.Supplier(5, "L5", "Grossisten");
+            PosData.Item(1001, "A-" + u, "Äpple", 10, 5, 4m, 9.5m, 12);
+            PosData.Item(1002, "B-" + u, "Limpa", 20, -1, 10m, 25m, 3);
+            PosData.StockHistory(1, 1001, 10, 4m, DateTime.Today);
+
+            // First start: every department, every item.
+            Assert.True(till.Cs.FistStart);
+            var w = new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login);
+            w.StartSyncing();
+
+            var groups = Pos.HkRows("SELECT gruppid, konto, fkonto, ikonto FROM varugrupperbutik WHERE kundid = @s ORDER BY gruppid", "@s", till.StoreId);
+            Assert.Equal(new[] { -1, 10, 20 }, groups.Select(g => Convert.ToInt32(g["gruppid"])));
+            Assert.Equal(new[] { 1001, 1002 }, HkItemIds(till.StoreId));
+            Assert.False(till.Cs.FistStart);
+            Assert.True((DateTime.UtcNow - till.Cs.LastFullDepartmentSync).TotalMinutes < 5);
+
+            // Within the hour only changed departments go, and after the first start only items
+            // changed in the till or with new stock history.
+            // What the till noted so far happened yesterday.
+            Pos.Till("UPDATE konfektyr_andrad SET datum_andrad = DATEADD(day, -1, GETDATE())");
+            Pos.Till("UPDATE vargrupp_andrad SET datum_andrad = DATEADD(day, -1, GETDATE())");
+            Pos.Till("UPDATE vargrupp SET Text = 'Frukt och grönt' WHERE GruppID = 10");
+            PosData.Department(30, "Mejeri");
+            PosData.Item(1003, "C-" + u, "Mjölk", 30, -1, 8m, 14m);
+            till.Cs.LastPartialDepartmentSync = DateTime.Now.AddMinutes(-5);
+            till.Cs.LastPartialItemSync = DateTime.Now.AddMinutes(-5);
+            till.Cs.LastStockHistorySync = DateTime.Today;
+            // Head office's copies are marked, to see which items are sent again.
+            Pos.Hk("UPDATE artiklarbutik SET katalognr = 'HK' WHERE varugrupp IN (SELECT id FROM varugrupperbutik WHERE kundid = @s); SELECT 0", "@s", till.StoreId);
+            w = new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login);
+            w.StartSyncing();
+
+            Assert.Equal(new[] { -1, 10, 20, 30 }, Pos.HkRows("SELECT gruppid FROM varugrupperbutik WHERE kundid = @s ORDER BY gruppid", "@s", till.StoreId).Select(g => Convert.ToInt32(g["gruppid"])));
+            Assert.Equal(new[] { 1001, 1002, 1003 }, HkItemIds(till.StoreId));
+            // 1001 has stock history since then and 1003 is new; 1002, unchanged, is not sent again.
+            var catalog = Pos.HkRows("SELECT a.varukod, a.katalognr FROM artiklarbutik a JOIN varugrupperbutik v ON a.varugrupp = v.id WHERE v.kundid = @s", "@s", till.StoreId)
+                .ToDictionary(r => Convert.ToInt32(r["varukod"]), r => (string)r["katalognr"]);
+            Assert.Equal("K-1", catalog[1001]);
+            Assert.Equal("HK", catalog[1002]);
+            Assert.Equal("K-1", catalog[1003]);
+
+            // The settings' marks are saved at head office.
+            Assert.True((DateTime.UtcNow - till.Settings().LastPartialItemSync).TotalMinutes < 5);
+        }
+
+        [Fact]
+        public void ItemsHeadOfficeLacksAreSent()
+        {
+            Till.ClearTill();
+            var till = Till.Create();
+            int u = Pos.Unique;
+            PosData.Department(10, "Frukt");
+            PosData.Item(2001, "A-" + u, "Päron", 10, -1, 4m, 9m);
+            PosData.Item(2002, "B-" + u, "Plommon", 10, -1, 5m, 11m);
+            new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncDepartments();
+            Assert.Empty(HkItemIds(till.StoreId));
+
+            new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncMissingItems();
+            Assert.Equal(new[] { 2001, 2002 }, HkItemIds(till.StoreId));
+
+            // Nothing is missing now: nothing more is sent.
+            PosData.Item(2003, "C-" + u, "Fikon", 10, -1, 5m, 11m);
+            Pos.Till("DELETE FROM konfektyr WHERE VaruKod = '2003'");
+            new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncMissingItems();
+            Assert.Equal(new[] { 2001, 2002 }, HkItemIds(till.StoreId));
+        }
+
+        [Fact]
+        public void CustomersGoInFullEveryTwoWeeksAndOtherwiseTheChangedOnes()
+        {
+            Till.ClearTill();
+            var till = Till.Create();
+            int u = Pos.Unique;
+            PosData.Customer(1, "K1-" + u, "Eva", "Ek");
+            PosData.Customer(2, "K2-" + u, "Per", "Al");
+            Pos.Till("DELETE FROM kundregister_andrad");
+
+            Pos.Call(Pos.New("HKService.Classes.SyncCustomers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            var customers = Pos.HkRows("SELECT kundnr, Fornamn FROM kundregister WHERE butiksid = @s ORDER BY kundnr", "@s", till.StoreId);
+            Assert.Equal(new[] { "K1-" + u, "K2-" + u }, customers.Select(c => (string)c["kundnr"]));
+            Assert.True((DateTime.UtcNow - till.Cs.LastFullCustomerSync).TotalMinutes < 5);
+
+            // Two weeks have not passed: only customers the till noted as changed are sent.
+            PosData.Customer(3, "K3-" + u, "Ida", "Berg");
+            PosData.Customer(4, "K4-" + u, "Ola", "Sten");
+            Pos.Till("DELETE FROM kundregister_andrad WHERE lopnrkund = 4");
+            till.Cs.LastPartialCustomerSync = DateTime.Now.AddMinutes(-5);
+            Pos.Call(Pos.New("HKService.Classes.SyncCustomers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            customers = Pos.HkRows("SELECT kundnr FROM kundregister WHERE butiksid = @s ORDER BY kundnr", "@s", till.StoreId);
+            Assert.Equal(new[] { "K1-" + u, "K2-" + u, "K3-" + u }, customers.Select(c => (string)c["kundnr"]));
+        }
+
+        [Fact]
+        public void SuppliersGoInFullEveryTwoWeeksAndOtherwiseTheChangedOnes()
+        {
+            Till.ClearTill();
+            var till = Till.Create();
+            int u = Pos.Unique;
+            PosData.Supplier(1, "L1", "Lev Ett " + u);
+            PosData.Supplier(2, "L2", "Lev Två " + u, "Euro");
+
+            Pos.Call(Pos.New("HKService.Classes.SyncSuppliers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            var suppliers = Pos.HkRows("SELECT wellavexlopnr, namn, valuta FROM leverantorerbutik WHERE butiksid = @s ORDER BY wellavexlopnr", "@s", till.StoreId);
+            Assert.Equal(new[] { 1, 2 }, suppliers.Select(s => Convert.ToInt32(s["wellavexlopnr"])));
+            Assert.Equal("Lev Två " + u, suppliers[1]["namn"]);
+            Assert.True((DateTime.UtcNow - till.Cs.LastFullSupplierSync).TotalMinutes < 5);
+
+            PosData.Supplier(3, "L3", "Lev Tre " + u);
+            Pos.Till("UPDATE levreg SET Namn = @n WHERE LopNr = 1", "@n", "Lev Ett Ny " + u);
+            till.Cs.LastPartialSupplierSync = DateTime.Now.AddMinutes(-5);
+            Pos.Call(Pos.New("HKService.Classes.SyncSuppliers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            suppliers = Pos.HkRows("SELECT wellavexlopnr, namn FROM leverantorerbutik WHERE butiksid = @s ORDER BY wellavexlopnr", "@s", till.StoreId);
+            Assert.Equal(new[] { 1, 2, 3 }, suppliers.Select(s => Convert.ToInt32(s["wellavexlopnr"])));
+            Assert.Equal("Lev Ett Ny " + u, suppliers[0]["namn"]);
+        }
+
+        [Fact]
+        public void ManyRowsGoInPagesOfAHundred()
+        {
+            Till.ClearTill();
+            var till = Till.Create();
+            int u = Pos.Unique;
+            for (int i = 1; i <= 130; i++)
+                PosData.Customer(i, "P" + i + "-" + u, "Kund", i.ToString());
+            Pos.Call(Pos.New("HKService.Classes.SyncCustomers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            Assert.Equal(130, Pos.Hk("SELECT COUNT(*) FROM kundregister WHERE butiksid = @s", "@s", till.StoreId));
+        }
+
+        [Fact]
+        public void CashiersGoToHeadOffice()
+        {
+            Till.ClearTill();
+            var till = Till.Create();
+            PosData.User(11, "anna", "Anna Andersson", "AA");
+            PosData.User(12, "bo", "Bo Berg", "BB");
+
+            Pos.Call(Pos.New("HKService.Classes.SyncUsers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            var users = Pos.HkRows("SELECT pckassaid, namn, signatur, kort, anvandarnamn FROM anvandare WHERE butikregisterid = @s ORDER BY pckassaid", "@s", till.StoreId);
+            Assert.Equal(new[] { 1, 11, 12 }, users.Select(x => Convert.ToInt32(x["pckassaid"])));
+            Assert.Equal("Anna Andersson", users[1]["namn"]);
+            Assert.Equal("AA", users[1]["signatur"]);
+            Assert.Equal("KORT11", users[1]["kort"]);
+
+            // Sent again, a cashier is updated rather than added.
+            Pos.Till("UPDATE Anvandare SET FullNamn = 'Anna Ek' WHERE ID = 11");
+            Pos.Call(Pos.New("HKService.Classes.SyncUsers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            Assert.Equal("Anna Ek", Pos.HkRows("SELECT namn FROM anvandare WHERE butikregisterid = @s AND pckassaid = 11", "@s", till.StoreId).Single()["namn"]);
+            Assert.Equal(3, Pos.Hk("SELECT COUNT(*) FROM anvandare WHERE butikregisterid = @s", "@s", till.StoreId));
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using BRILEVIO.Models;
+using global::HKService.Classes;
+using RestSharp;
+
+namespace HKService.Tests
+{
+    /// <summary>
+    /// One till as the service sees it after its demo check: a store at head office (currency,
+    /// country, region, store, default storage spot, made in FENNENOR), its client settings at
+    /// head office under a licence key of its own, the settings the service reads from its
+    /// ServerSettings.xml, and the API login the service uses (HkLoginSettings: user ApiClient).
+    /// The licence key is never one that StoreAuthentication accepts; the jobs start from the Store,
+    /// as OnStart would after the check.
+    /// </summary>
+    public class Till
+    {
+        public Store Store;
+        public ClientSettings Cs;
+        public ServerSettings Ss;
+        public HkLoginSettings Login = new HkLoginSettings();
+        public int StoreId, RegionId, LandId, CurrencyId, StorageSpotId;
+        public string Key;
+
+        public static Till Create()
+        {
+            Pos.LogFolders();
+            EnsureApiClient();
+            int u = Pos.Unique;
+            var t = new Till { Key = "till-" + u + "-" + Guid.NewGuid().ToString("N") };
+            EnsureSweden();
+            t.CurrencyId = Pos.Hk("SELECT valuta FROM land WHERE id = 1").Value;
+            t.LandId = 1;
+            t.RegionId = Pos.Hk("INSERT INTO region (kedjeid, namn, region, land) VALUES (1, @n, @d, @l); SELECT CAST(scope_identity() AS int)",
+                "@n", "Sverige " + u, "@d", "Region " + u, "@l", t.LandId).Value;
+            t.StoreId = Pos.Hk("INSERT INTO butikregister (regionid, namn, orgnummer, adress, ort, postnr, licensnyckel, kortnamn, kundnummer, TimeZoneOffset, TimeZoneId, TimeZoneDSTEnabled) " +
+                               "VALUES (@r, @n, @o, 'Storgatan 1', 'Lund', '22100', @k, 'B1', @kn, 0, 'UTC', 0); SELECT CAST(scope_identity() AS int)",
+                "@r", t.RegionId, "@n", "Butik " + u, "@o", "556" + u, "@k", t.Key, "@kn", "K" + u).Value;
+            t.StorageSpotId = Pos.Hk("INSERT INTO lagerplatser ([benämning], kundregisterid, standard) VALUES ('Butiken', @s, 1); SELECT CAST(scope_identity() AS int)",
+                "@s", t.StoreId).Value;
+            t.Store = new Store
+            {
+                Id = t.StoreId,
+                Name = "Butik " + u,
+                LicenseKey = t.Key,
+                Region = new Region
+                {
+                    Id = t.RegionId,
+                    Country = new Country { Id = t.LandId },
+                    StorageSpots = new List<StorageSpot> { new StorageSpot { Id = t.StorageSpotId, CustomerId = t.StoreId, IsDefault = true } }
+                }
+            };
+            t.Ss = new ServerSettings { WebDir = Pos.WebDir, LicenseKey = t.Key };
+
+            // Head office holds the till's settings; the service posts them as it does when none
+            // exist yet.
+            var client = HkLogin.CreateClient(t.Ss.WebDir, t.Login.UserName, t.Login.Password, t.Key);
+            var post = new RestRequest(Method.POST) { Resource = "/clientsettings/post", RequestFormat = DataFormat.Json };
+            post.AddBody(new ClientSettings
+            {
+                LicenseKey = t.Key, Server = Pos.Server, Catalog = Pos.Catalog, Password = Pos.Password, PcKassaDir = Pos.PcKassaDir,
+                FistStart = true, LoggingEnabled = true, DetailedLoggingEnabled = true, FullSyncDayInterval = 14,
+                LastFullItemSync = new DateTime(2000, 1, 1), LastPartialItemSync = new DateTime(2000, 1, 1),
+                LastFullDepartmentSync = new DateTime(2000, 1, 1), LastPartialDepartmentSync = new DateTime(2000, 1, 1),
+                LastFullCustomerSync = new DateTime(2000, 1, 1), LastPartialCustomerSync = new DateTime(2000, 1, 1),
+                LastFullSupplierSync = new DateTime(2000, 1, 1), LastPartialSupplierSync = new DateTime(2000, 1, 1),
+                LastFullChainItemSync = new DateTime(2000, 1, 1), LastPartialChainItemSync = new DateTime(2000, 1, 1),
+                LastPartialBookingSync = new DateTime(2000, 1, 1), LastResourceScheduleSync = new DateTime(2000, 1, 1),
+                LastStockHistorySync = new DateTime(2000, 1, 1), LastDiscountGroupSync = new DateTime(2000, 1, 1)
+            });
+            var created = client.Execute(post);
+            if (created.StatusCode != HttpStatusCode.Created && created.StatusCode != HttpStatusCode.OK)
+                throw new InvalidOperationException("clientsettings/post: " + created.StatusCode + " " + created.Content);
+            t.Cs = t.Settings();
+            return t;
+        }
+
+        /// <summary>
+        /// The service's SyncHandler for this till, as OnStart makes it after the demo check
+        /// (its timers are made but not started; Timers.Stop disposes them).
+        /// </summary>
+        public object Handler()
+        {
+            var client = HkLogin.CreateClient(Ss.WebDir, Login.UserName, Login.Password, Key);
+            return Pos.New("HKService.Classes.SyncHandler", Pos.LogPath("PCKassaHKLog.txt"), Cs, client, Store, Pos.ZendeTra(), Ss, Login);
+        }
+
+        /// <summary>Runs one of the SyncHandler's jobs, as its timer would, then stops the timers.</summary>
+        public void Run(string job, params object[] args)
+        {
+            var handler = Handler();
+            try
+            {
+                Pos.Call(handler, job, args);
+            }
+            finally
+            {
+                Timers.Stop(handler);
+            }
+        }
+
+        /// <summary>The till's client settings as head office holds them now.</summary>
+        public ClientSettings Settings()
+        {
+            var client = HkLogin.CreateClient(Ss.WebDir, Login.UserName, Login.Password, Key);
+            var get = new RestRequest(Method.GET) { Resource = "/clientsettings/GetByLicenseKey/?licensekey=" + WebUtility.UrlEncode(Key), RequestFormat = DataFormat.Json };
+            var response = client.Execute<ClientSettings>(get);
+            if (response.StatusCode != HttpStatusCode.OK) throw new InvalidOperationException("GetByLicenseKey: " + response.StatusCode + " " + response.Content);
+            return response.Data;
+        }
+
+        /// <summary>
+        /// Head office's fixed reference rows that the web API and the till assume: Sweden (land 1),
+        /// its VAT rates (moms 1 to 4: 25, 12, 6 and 0 percent), the payment methods
+        /// (betalningsmetod 1 cash, 2 card, 3 voucher) and the till's units (enheter 1 St, 2 Kg, 3 Liter).
+        /// </summary>
+        public static void EnsureSweden()
+        {
+            if (Pos.Hk("SELECT id FROM land WHERE id = 1") == null)
+            {
+                int currency = Pos.Hk("SELECT TOP 1 id FROM valutor") ?? Pos.Hk("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
+                Pos.Hk("SET IDENTITY_INSERT land ON; INSERT INTO land (id, land, valuta) VALUES (1, 'Sverige', @v); SET IDENTITY_INSERT land OFF; SELECT 0", "@v", currency);
+            }
+            var rates = new[] { 1.25m, 1.12m, 1.06m, 1.00m };
+            for (int i = 0; i < rates.Length; i++)
+                if (Pos.Hk("SELECT id FROM moms WHERE id = @i", "@i", i + 1) == null)
+                    Pos.Hk("SET IDENTITY_INSERT moms ON; INSERT INTO moms (id, landid, moms) VALUES (@i, 1, @m); SET IDENTITY_INSERT moms OFF; SELECT 0", "@i", i + 1, "@m", rates[i]);
+            var methods = new[] { "Kontant", "Kort", "Presentkort" };
+            for (int i = 0; i < methods.Length; i++)
+                if (Pos.Hk("SELECT id FROM betalningsmetod WHERE id = @i", "@i", i + 1) == null)
+                    Pos.Hk("SET IDENTITY_INSERT betalningsmetod ON; INSERT INTO betalningsmetod (id, namn) VALUES (@i, @n); SET IDENTITY_INSERT betalningsmetod OFF; SELECT 0", "@i", i + 1, "@n", methods[i]);
+            var units = new[] { "St", "Kg", "Liter" };
+            for (int i = 0; i < units.Length; i++)
+                if (Pos.Hk("SELECT id FROM enheter WHERE id = @i", "@i", i + 1) == null)
+                    Pos.Hk("SET IDENTITY_INSERT enheter ON; INSERT INTO enheter (id, typ) VALUES (@i, @t); SET IDENTITY_INSERT enheter OFF; SELECT 0", "@i", i + 1, "@t", units[i]);
+        }
+
+        /// <summary>The head-office API user that the service's HkLoginSettings names.</summary>
+        public static void EnsureApiClient()
+        {
+            var login = new HkLoginSettings();
+            if (Pos.Hk("SELECT id FROM anvandarehk WHERE anvandarnamn = @n AND losenord = @p AND borttagen = 0", "@n", login.UserName, "@p", login.Password) != null)
+                return;
+            int currency = Pos.Hk("SELECT TOP 1 id FROM valutor") ?? Pos.Hk("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
+            int user = Pos.Hk("INSERT INTO anvandarehk (valutorid, kedjeid, anvandarnamn, losenord, borttagen) VALUES (@c, 1, @n, @p, 0); SELECT CAST(scope_identity() AS int)",
+                "@c", currency, "@n", login.UserName, "@p", login.Password).Value;
+            if (Pos.Hk("SELECT id FROM moduler WHERE id = 100") == null)
+                Pos.Hk("SET IDENTITY_INSERT moduler ON; INSERT INTO moduler (id, namn) VALUES (100, 'Api'); SELECT 0");
+            Pos.Hk("INSERT INTO anvadarehkrattigheter (anvandarid, modulid) VALUES (@u, 100); SELECT 0", "@u", user);
+        }
+
+        /// <summary>The POS database without the till's own data: only the rows its script seeds.</summary>
+        public static void ClearTill()
+        {
+            foreach (var table in new[]
+            {
+                "konfektyr", "KonfektyrExtra", "AlternativStreckkod", "konfektyr_andrad", "LagerHistorik", "Valuta", "Faktura", "FakturaRader",
+                "varuforsalj", "varuaterkop", "VaruForsRab", "KundStat", "KB_Korttrans", "Forsalj", "KassaBilj", "kundregister", "BetVillkor",
+                "LevSatt", "LevVillkor", "KundKategori", "rabattgrupp", "rabattgruppchild", "LopNr", "TillfalligtPris", "htmlsida", "BokKalAnv",
+                "Bemanning", "bokkal", "bokkal_borttagen", "LevBest", "LevBestRad", "LevBestRadUnik"
+            })
+                Pos.Till("DELETE FROM " + table);
+            Pos.Till("DELETE FROM vargrupp WHERE GruppID <> -1");
+            Pos.Till("DELETE FROM levreg WHERE LopNr <> -1");
+            Pos.Till("DELETE FROM Anvandare WHERE ID <> 1");
+            global::ZendeTra.IZendeTra z = Pos.ZendeTra();
+            z.CreateMissingTables();
+            foreach (var table in new[] { "kundregister_andrad", "levreg_andrad", "vargrupp_andrad", "Bemanning_andrad" })
+                Pos.Till("DELETE FROM " + table);
+        }
+    }
+}
