@@ -1,3 +1,4 @@
+// STAND-IN: the POS program's API types (PCKassaAPI), not part of this code base; see PCKassaAPI.cs.
 using System;
 using System.Collections.Generic;
 
