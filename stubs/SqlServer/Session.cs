@@ -187,6 +187,15 @@ partial class Session
         return identCache[key] = cmd.ExecuteScalar() as string;
     }
 
+    /// <summary>The columns an INSERT without a column list fills, as in SQL Server all but the identity column; null when the table has none.</summary>
+    public string InsertColumns(string table)
+    {
+        if (table == null || IdentityColumn(table) == null) return null;
+        using var cmd = new NpgsqlCommand("SELECT string_agg(quote_ident(attname), ', ' ORDER BY attnum) FROM pg_attribute WHERE attrelid = to_regclass($1) AND attnum > 0 AND NOT attisdropped AND attidentity = ''", pg);
+        cmd.Parameters.Add(new NpgsqlParameter { Value = Emitter.Name(table) });
+        return cmd.ExecuteScalar() as string;
+    }
+
     // ---------- statements ----------
 
     void Done(ushort cmd, long count, bool hasCount = true) =>

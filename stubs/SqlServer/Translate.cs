@@ -180,6 +180,9 @@ class Emitter
                     W(string.Join(", ", ins.Columns.Select(c => Name(c.MultiPartIdentifier.Identifiers[^1].Value))));
                     W(")");
                 }
+                else if (ins.InsertSource is not ValuesInsertSource { IsDefaultValues: true } && S.InsertColumns(
+                    (ins.Target as NamedTableReference)?.SchemaObject.BaseIdentifier.Value ?? (ins.Target as VariableTableReference)?.Variable.Name) is { } all)
+                    W($" ({all})");
                 if (ins.InsertSource is ValuesInsertSource vs)
                     foreach (var cv in vs.RowValues.SelectMany(r => r.ColumnValues).OfType<VariableReference>()) bare.Add(cv);
                 W(" "); F(ins.InsertSource);
@@ -235,10 +238,11 @@ class Emitter
         return Param(v.T, v.V, untyped);
     }
 
-    /// <summary>Adds a typed parameter and returns its placeholder.</summary>
+    /// <summary>Adds a typed parameter and returns its placeholder; a NULL string is an untyped NULL, which SQL Server converts to any type.</summary>
     public string Param(TType t, object v, bool untyped = false)
     {
         var (dbt, cast) = NpgType(t);
+        if (v == null && dbt == NpgsqlDbType.Text) return "NULL";
         if (untyped && dbt == NpgsqlDbType.Text) (dbt, cast) = (NpgsqlDbType.Unknown, "");
         if (v is byte b) v = (short)b;
         if (v != null && dbt == NpgsqlDbType.Text && v is not string) v = Tok.Str(v);

@@ -99,6 +99,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                             kundregister = newCustomer,
                                             kvittonr = saleTemp.ReceiptNumber,
                                             anvandare = user,
+                                            sign = saleTemp.Clerk,
                                             terminalid = saleTemp.TerminalId,
                                             inkommen = DateTime.UtcNow
                                         };
