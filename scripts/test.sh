@@ -13,7 +13,7 @@ scripts/stop.sh
 python3 - "$OUT" <<'PY'
 import re, sys
 t = f = 0
-for m in re.finditer(r"Total: (\d+), Errors: (\d+), Failed: (\d+)", open(sys.argv[1]).read()):
+for m in re.finditer(r"Total:\s+(\d+),\s+Errors:\s+(\d+),\s+Failed:\s+(\d+)", open(sys.argv[1]).read()):
     t += int(m.group(1)); f += int(m.group(2)) + int(m.group(3))
 print(f"{t - f} passed, {f} failed")
 PY

@@ -1286,7 +1286,7 @@ CREATE TABLE [dbo].[storleksuppsattningarkolumner] (
   [storleksuppsattningid] int NOT NULL,
   [namn] nvarchar(max) NULL,
   PRIMARY KEY ([id]),
-  FOREIGN KEY ([storleksuppsattningid]) REFERENCES [storleksuppsattningar] ([id])
+  FOREIGN KEY ([storleksuppsattningid]) REFERENCES [storleksuppsattningar] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[tillfalligtpris] (

@@ -408,7 +408,7 @@ partial class Session
         rowcount = idc != null || spec.OutputClause != null ? r.Rows.Count : r.Affected;
         if (idc != null && r.Rows.Count > 0) ScopeIdentity = Convert.ToDecimal(r.Rows[^1][0]);
         if (idc != null && ((InsertStatement)st).InsertSpecification.Columns.Any(c => string.Equals(c.MultiPartIdentifier.Identifiers[^1].Value, idc, StringComparison.OrdinalIgnoreCase)))
-            Run($"SELECT setval(pg_get_serial_sequence($1, $2), coalesce(max({Emitter.Name(idc)}), 0) + 1, false) FROM {Emitter.Name(target)}",
+            Run($"SELECT setval(pg_get_serial_sequence($1, $2), greatest(coalesce(max({Emitter.Name(idc)}), 0) + 1, 1), false) FROM {Emitter.Name(target)}",
                 [new() { Value = Emitter.Name(target) }, new() { Value = idc }]);
         if (spec.OutputClause != null) SendRows(r, null);
         Done(st switch { InsertStatement => Tok.INSERT, UpdateStatement => Tok.UPDATE, _ => Tok.DELETE }, rowcount);
