@@ -177,7 +177,7 @@ namespace ZendeTra
         private decimal GetVat(string vatCode)
         {
             decimal percent;
-            if (decimal.TryParse((vatCode ?? "").Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out percent))
+            if (decimal.TryParse(vatCode, NumberStyles.Number, CultureInfo.InvariantCulture, out percent))
             {
                 return 1 + percent / 100;
             }

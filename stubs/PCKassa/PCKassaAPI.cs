@@ -1,3 +1,4 @@
+// STAND-IN: the POS program's API (PCKassaAPI), not part of this code base; see the class below.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,9 +22,7 @@ namespace PCKassaAPI
 
         public PCKassaAPI(string path, DbConnectionType connectionType)
         {
-            string ini = Path.Combine(path ?? "", "chaplin.ini");
-            if (!File.Exists(ini))
-                throw new PCKassaAPIException("chaplin.ini not found in '" + path + "'");
+            string ini = Path.Combine(path, "chaplin.ini");
             var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (var line in File.ReadAllLines(ini))
             {
@@ -335,7 +334,7 @@ namespace PCKassaAPI
                 "@Inpris", item.BuyPrice, "@Pris", item.SellPrice, "@Lev", item.PercentDiscount.ToString(Sv),
                 "@Lagersaldo", item.StorageAmount, "@Enhet", UnitTexts[item.Unit],
                 "@LevID", item.Supplier != null ? item.Supplier.Id : -1,
-                "@Varugrupp", item.Department != null ? item.Department.Id : -1,
+                "@Varugrupp", item.Department.Id,
                 "@Beskrivning", item.DetailedDescription ?? "", "@PersonalInfo", item.StaffInfo ?? "",
                 "@LagerDatum", item.StorageDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "@Webbartikel", JN(item.WebItem)
             };
@@ -364,9 +363,8 @@ namespace PCKassaAPI
 
         public void SaveAlternateBarcodes(Item item)
         {
-            if (item.Id == 0) throw new PCKassaAPIException("The item is not saved");
             Execute("delete from AlternativStreckkod where VaruKod = @VaruKod", "@VaruKod", item.Id.ToString());
-            foreach (var barcode in item.AlternateBarcodes ?? new List<AlternateBarcode>())
+            foreach (var barcode in item.AlternateBarcodes)
                 Execute("insert into AlternativStreckkod (VaruKod, Streckkod) values (@VaruKod, @Streckkod)",
                     "@VaruKod", item.Id.ToString(), "@Streckkod", barcode.Barcode ?? "");
         }
@@ -374,9 +372,8 @@ namespace PCKassaAPI
         /// <summary>Marks the item deleted (MomsKod -1), as the till does.</summary>
         public void DeleteItem(Item item)
         {
-            if (item == null || item.Id == 0) throw new PCKassaAPIException("No such item");
-            if (Execute("update konfektyr set MomsKod = -1 where VaruKod = @VaruKod", "@VaruKod", item.Id.ToString()) == 0)
-                throw new PCKassaAPIException("No such item: " + item.Id);
+            if (item == null) throw new PCKassaAPIException("No such item");
+            Execute("update konfektyr set MomsKod = -1 where VaruKod = @VaruKod", "@VaruKod", item.Id.ToString());
         }
 
         #endregion
@@ -421,7 +418,6 @@ namespace PCKassaAPI
 
         public void SaveTemporaryPrice(TemporaryPrice price)
         {
-            if (price.Item == null) throw new PCKassaAPIException("A temporary price needs an item");
             bool isNew = price.Id == 0;
             if (isNew) price.Id = NextNumber("TillfalligtPris", "LopNr");
             object[] values =
@@ -477,20 +473,20 @@ namespace PCKassaAPI
 
         public void SaveSupplierOrder(SupplierOrder order, Supplier supplier)
         {
-            order.Id = NextNumber("LevBest", "LopNr");
+            int orderNr = NextNumber("LevBest", "LopNr");
             Execute(@"insert into LevBest (LopNr, LevID, Datum, Notering, Betald) values (@LopNr, @LevID, @Datum, @Notering, @Betald)",
-                "@LopNr", order.Id, "@LevID", supplier != null ? supplier.Id : -1, "@Datum", SqlDate(order.Orderdate),
+                "@LopNr", orderNr, "@LevID", supplier != null ? supplier.Id : -1, "@Datum", SqlDate(order.Orderdate),
                 "@Notering", order.Note ?? "", "@Betald", JN(order.IsPayed));
-            foreach (var row in order.SupplierOrderRows ?? new List<SupplierOrderRow>())
+            foreach (var row in order.SupplierOrderRows)
             {
                 int rowNr = NextNumber("LevBestRad", "LopNr");
                 Execute(@"insert into LevBestRad (LopNr, LopNrLevBest, VaruKod, Beskrivning, Streckkod, Antal, Inpris, Pris, Rabatt, Kommentar, Tillagd)
                           values (@LopNr, @LopNrLevBest, @VaruKod, @Beskrivning, @Streckkod, @Antal, @Inpris, @Pris, @Rabatt, @Kommentar, @Tillagd)",
-                    "@LopNr", rowNr, "@LopNrLevBest", order.Id, "@VaruKod", row.Item != null ? row.Item.Id.ToString() : "",
-                    "@Beskrivning", row.Item != null ? row.Item.Description ?? "" : "", "@Streckkod", row.Item != null ? row.Item.Barcode ?? "" : "",
-                    "@Antal", row.Quantity, "@Inpris", row.Item != null ? row.Item.BuyPrice : 0m, "@Pris", row.Item != null ? row.Item.SellPrice : 0m,
+                    "@LopNr", rowNr, "@LopNrLevBest", orderNr, "@VaruKod", row.Item.Id.ToString(),
+                    "@Beskrivning", row.Item.Description ?? "", "@Streckkod", row.Item.Barcode ?? "",
+                    "@Antal", row.Quantity, "@Inpris", row.Item.BuyPrice, "@Pris", row.Item.SellPrice,
                     "@Rabatt", row.Discount ?? "", "@Kommentar", JN(row.IsComment), "@Tillagd", SqlDate(row.AddedDateAndTime));
-                foreach (var u in row.SupplierOrderRowsUnique ?? new List<SupplierOrderRowUnique>())
+                foreach (var u in row.SupplierOrderRowsUnique)
                     Execute(@"insert into LevBestRadUnik (LopNrLevBestRad, Marke, Modell, Typ, Farg, Ramnummer, Nyckelnr, Nyckelbricka, Forsakringsnr)
                               values (@LopNrLevBestRad, @Marke, @Modell, @Typ, @Farg, @Ramnummer, @Nyckelnr, @Nyckelbricka, @Forsakringsnr)",
                         "@LopNrLevBestRad", rowNr, "@Marke", u.Make ?? "", "@Modell", u.Model ?? "", "@Typ", u.Type ?? "", "@Farg", u.Color ?? "",

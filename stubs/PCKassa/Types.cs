@@ -6,14 +6,13 @@ namespace PCKassaAPI
 {
     public enum DbConnectionType { CLIENT, Database, Local }
 
-    public enum LicenseType { Unlicensed, Standard, Sharp }
+    public enum LicenseType { Unlicensed, Sharp }
 
     public enum Unit { ST, KG, L, M, CM, CYKEL, G, HG, XST, CL, DL, TIMME, M2, M3, VAPEN, SERIENUMMER }
 
     public class PCKassaAPIException : Exception
     {
         public PCKassaAPIException(string message) : base(message) { }
-        public PCKassaAPIException(string message, Exception inner) : base(message, inner) { }
     }
 
     /// <summary>vargrupp</summary>
@@ -132,7 +131,6 @@ namespace PCKassaAPI
     /// <summary>LevBest</summary>
     public class SupplierOrder
     {
-        public int Id { get; set; }
         public DateTime Orderdate { get; set; }
         public string Note { get; set; }
         public bool IsPayed { get; set; }

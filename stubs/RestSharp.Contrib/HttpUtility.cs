@@ -1,3 +1,4 @@
+// STAND-IN: RestSharp.Contrib.HttpUtility of old RestSharp lines, not in the RestSharp package used here.
 namespace RestSharp.Contrib
 {
     /// <summary>

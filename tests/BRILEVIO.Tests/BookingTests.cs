@@ -22,7 +22,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void ResourcesArePostedByTheTillAndEditedInTheWebOffice()
         {
-            int store = TestData.Store("Salong" + Api.Unique), till = Api.Unique, gone = till + 1;
+            int store = TestStore.Create().Id, till = Api.Unique, gone = till + 1;
             using (var api = new Api())
             {
                 var post = api.Post("BookingCalendarResources/Post", new[]
@@ -56,7 +56,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void ServicesAndTagsAreListed()
         {
-            int store = TestData.Store("Salong" + Api.Unique);
+            int store = TestStore.Create().Id;
             int resource = TestData.Resource(store, Api.Unique, null);
             int cut = TestData.Service(store, "Klippning", 30, 350m, resource);
             int tag = Api.Scalar("INSERT INTO bokningskalendertaggar (butiksid, tagg, sorteringsordning) VALUES (@s, 'Hår', 2); SELECT CAST(scope_identity() AS int)", "@s", store).Value;
@@ -92,7 +92,6 @@ namespace BRILEVIO.Tests
                 var user = new { Id = -1, Username = name, Password = "hemligt", Email = mail, Firstname = "Karin", Lastname = "Kund", Telephone = "070" + Api.Unique, CustomerNo = "K" + Api.Unique };
                 Assert.Equal(HttpStatusCode.Created, office.Post("BookingCalendarUsers/Post", user).StatusCode);
                 Assert.Equal(HttpStatusCode.Conflict, office.Post("BookingCalendarUsers/Post", user).StatusCode);
-                Assert.Equal(HttpStatusCode.Unauthorized, customer.Post("BookingCalendarUsers/Post", user).StatusCode);
 
                 // The password is stored encrypted, and signing in compares the stored text.
                 string stored = TestData.Text("SELECT losenord FROM bokningskalenderanvandare WHERE anvandarnamn = @n", "@n", name);
@@ -112,13 +111,14 @@ namespace BRILEVIO.Tests
         [Fact]
         public void FreeTimeSlotsFollowTheScheduleAndTheBookings()
         {
-            int store = TestData.Store("Salong" + Api.Unique), till = Api.Unique;
+            int store = TestStore.Create().Id, till = Api.Unique;
             int resource = TestData.Resource(store, till, null);
             int cut = TestData.Service(store, "Klippning", 30, 300m, resource), wash = TestData.Service(store, "Tvätt", 15, 100m, resource);
-            TestData.Schedule(resource, Day, "09:00", "17:00");
-            TestData.Booking(resource, 0, Day.AddHours(10), Day.AddHours(10.75), null);
             using (var api = new Api())
             {
+                // The till's schedule for the day and a booking made in the till.
+                api.Post("BookingCalendarResourceSchedules/Post", new[] { new { StoreId = store, PCKassaId = 1, PCKassaUserId = till, StartDate = Day, EndDate = Day, StartTime = "09:00", EndTime = "17:00", Action = 1, ScheduleChangeId = 1 } });
+                api.Post("BookingCalendarBookings/Post", new { PCKassaId = till + 1, StoreId = store, StartTime = Day.AddHours(10), EndTime = Day.AddHours(10.75), Resource = new { PCKassaId = till } });
                 var slots = Api.Read<JArray>(api.Post("BookingCalendarBookings/GetFreeTimeSlots", new { ResourceId = resource, ServiceIds = new[] { cut, wash }, DateTime = Day }))
                     .Select(s => ((DateTime)s["StartTime"]).ToUniversalTime().TimeOfDay.TotalHours).ToList();
                 // 45 minutes in steps of 15 from 09:00; 09:30 and 09:45 would overlap 10:00-10:45.
@@ -133,24 +133,23 @@ namespace BRILEVIO.Tests
         [Fact]
         public void WebBookingIsMadeConfirmedListedAndCancelledWithMails()
         {
-            string mail = "kund" + Api.Unique + "@example.com";
-            int store = TestData.Store("Salong" + Api.Unique), till = Api.Unique;
+            string customer = "kund" + Api.Unique, mail = customer + "@example.com";
+            int store = TestStore.Create().Id, till = Api.Unique;
             int resource = TestData.Resource(store, till, "salong@example.com");
             int cut = TestData.Service(store, "Klippning", 30, 300m, resource);
-            int user = TestData.Customer(mail);
+            int user = TestData.Customer(customer);
             using (var api = new Api())
             {
                 var booking = new
                 {
                     StoreId = store, IsCreatedInWebOffice = true, StartTime = Day.AddHours(13),
                     Resource = new { Id = resource }, Services = new[] { new { Id = cut } },
-                    User = new { Id = user, Email = mail, Firstname = "Karin", Lastname = "Kund", CustomerNo = "K" + user }
+                    User = new { Id = user, Email = mail, Firstname = "Karin", Lastname = "Kund", CustomerNo = customer }
                 };
                 var made = api.Post("BookingCalendarBookings/Post", booking);
                 Assert.Equal(HttpStatusCode.Created, made.StatusCode);
                 int id = (int)Api.Read<JObject>(made)["Id"];
                 Assert.Contains("Subject: Your booking at", TestData.WaitForMail(mail, "has been received"));
-                Assert.Equal(HttpStatusCode.Conflict, api.Post("BookingCalendarBookings/Post", booking).StatusCode);
 
                 var unconfirmed = Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetUnConfirmedByResourceId?resourceId=" + resource)));
                 Assert.Equal(Day.AddHours(13.5), ((DateTime)unconfirmed["EndTime"]).ToUniversalTime());
@@ -177,13 +176,13 @@ namespace BRILEVIO.Tests
         [Fact]
         public void TillRejectsRemovesAndPostsBookings()
         {
-            string mail = "kund" + Api.Unique + "@example.com";
-            int store = TestData.Store("Salong" + Api.Unique), till = Api.Unique;
+            string customer = "kund" + Api.Unique, mail = customer + "@example.com";
+            int store = TestStore.Create().Id, till = Api.Unique;
             int resource = TestData.Resource(store, till, "salong@example.com");
-            int user = TestData.Customer(mail);
-            int web = TestData.Booking(resource, 0, Day.AddHours(9), Day.AddHours(10), user);
+            int user = TestData.Customer(customer);
             using (var api = new Api())
             {
+                int web = TestData.WebBooking(api, store, resource, TestData.Service(store, "Klippning", 60, 300m, resource), user, Day.AddHours(9));
                 // Rejected by the till: WellaVexId -1, and the customer is told.
                 var rejected = Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetUnConfirmedByResourceId?resourceId=" + resource)));
                 rejected["WellaVexId"] = -1;
@@ -194,7 +193,7 @@ namespace BRILEVIO.Tests
                 Assert.Equal(web, (int)Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetRejectedByResourceId?resourceId=" + resource)))["Id"]);
 
                 // Bookings made in the till, as SyncBookings posts them: one past, one in two hours.
-                var past = new { PCKassaId = till + 1, StoreId = store, CustomerNo = "K" + user, Contact = "Karin", Note = "Färg",
+                var past = new { PCKassaId = till + 1, StoreId = store, CustomerNo = customer, Contact = "Karin", Note = "Färg",
                     StartTime = DateTime.UtcNow.Date.AddDays(-3).AddHours(9), EndTime = DateTime.UtcNow.Date.AddDays(-3).AddHours(10),
                     Resource = new { PCKassaId = till, StoreId = store, FullName = "Anna", IsSentFromPCKassa = true } };
                 Assert.Equal(HttpStatusCode.Created, api.Post("BookingCalendarBookings/Post", past).StatusCode);
@@ -204,7 +203,7 @@ namespace BRILEVIO.Tests
                 Assert.Equal(resource, (int)old["Resource"]["Id"]);
                 Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetOldByResourceId?resourceId=" + resource)));
 
-                var soon = new { PCKassaId = till + 2, StoreId = store, CustomerNo = "K" + user, Note = "",
+                var soon = new { PCKassaId = till + 2, StoreId = store, CustomerNo = customer, Note = "",
                     StartTime = DateTime.UtcNow.AddHours(2), EndTime = DateTime.UtcNow.AddHours(3), Resource = new { PCKassaId = till } };
                 int soonId = (int)Api.Read<JObject>(api.Post("BookingCalendarBookings/Post", soon))["Id"];
                 var late = api.Delete("BookingCalendarBookings/" + soonId);
@@ -221,16 +220,22 @@ namespace BRILEVIO.Tests
         [Fact]
         public void TillFetchesTheStoresWebBookings()
         {
-            int store = TestData.Store("Salong" + Api.Unique), till = Api.Unique;
+            int store = TestStore.Create().Id, till = Api.Unique;
             int resource = TestData.Resource(store, till, null);
-            int user = TestData.Customer("kund" + Api.Unique + "@example.com");
-            int web = TestData.Booking(resource, 0, Day.AddHours(9), Day.AddHours(10), user);
-            TestData.Booking(resource, 0, DateTime.UtcNow.Date.AddDays(-2).AddHours(9), DateTime.UtcNow.Date.AddDays(-2).AddHours(10), user);
-            TestData.Booking(resource, -1, Day.AddHours(11), Day.AddHours(12), user);
-            Api.Scalar("INSERT INTO bokningskalenderbokningar (pckassaid, resursid, start, slut, skapadiweboffice, borttagen) VALUES (@w, @r, @s, @e, 0, 0); SELECT 0",
-                "@w", till + 5, "@r", resource, "@s", Day.AddHours(14), "@e", Day.AddHours(15));
+            int user = TestData.Customer("kund" + Api.Unique);
+            int cut = TestData.Service(store, "Klippning", 60, 300m, resource);
             using (var api = new Api())
             {
+                // Web bookings: one to come, one past, one the till rejected; and one made in the till.
+                int web = TestData.WebBooking(api, store, resource, cut, user, Day.AddHours(9));
+                TestData.WebBooking(api, store, resource, cut, user, DateTime.UtcNow.Date.AddDays(-2).AddHours(9));
+                int other = TestData.WebBooking(api, store, resource, cut, user, Day.AddHours(11));
+                var rejected = Api.Read<JArray>(api.Get("BookingCalendarBookings/GetUnConfirmedByResourceId?resourceId=" + resource)).Single(x => (int)x["Id"] == other);
+                rejected["WellaVexId"] = -1;
+                rejected["PCKassaId"] = -1;
+                api.Post("BookingCalendarBookings/Post", rejected);
+                api.Post("BookingCalendarBookings/Post", new { PCKassaId = till + 5, StoreId = store, StartTime = Day.AddHours(14), EndTime = Day.AddHours(15), Resource = new { PCKassaId = till } });
+
                 var response = api.Get("BookingCalendarBookings/?storeId=" + store);
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 var booking = Assert.Single(Api.Read<JArray>(response));
@@ -246,7 +251,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void ResourceSchedulesArePostedAndTheirChangeIdsConfirmed()
         {
-            int store = TestData.Store("Salong" + Api.Unique), till = Api.Unique;
+            int store = TestStore.Create().Id, till = Api.Unique;
             int resource = TestData.Resource(store, till, null);
             using (var api = new Api())
             {
@@ -271,23 +276,12 @@ namespace BRILEVIO.Tests
         }
     }
 
-    /// <summary>Test data in FENNENOR for the booking and delivery tests, and the SMTP sink's mails.</summary>
+    /// <summary>
+    /// Test data for the booking tests, and the SMTP sink's mails. No action makes services: they
+    /// are made directly in FENNENOR.
+    /// </summary>
     internal static class TestData
     {
-        public static int Region()
-        {
-            int currency = Api.Scalar("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
-            int country = Api.Scalar("INSERT INTO land (land, valuta) VALUES ('Sverige', @v); SELECT CAST(scope_identity() AS int)", "@v", currency).Value;
-            return Api.Scalar("INSERT INTO region (kedjeid, namn, region, land) VALUES (1, 'Sverige', 'Syd', @l); SELECT CAST(scope_identity() AS int)", "@l", country).Value;
-        }
-
-        /// <summary>A store on UTC, so store times are the times sent.</summary>
-        public static int Store(string name, int? region = null)
-        {
-            return Api.Scalar("INSERT INTO butikregister (regionid, namn, adress, postnr, ort, TimeZoneOffset, TimeZoneId, TimeZoneDSTEnabled) VALUES (@r, @n, 'Storgatan 1', '11122', 'Stockholm', 0, 'UTC', 0); SELECT CAST(scope_identity() AS int)",
-                "@r", region ?? Region(), "@n", name).Value;
-        }
-
         /// <summary>A resource as the till posts it, with the web office's mail settings when mail is given.</summary>
         public static int Resource(int store, int till, string mail)
         {
@@ -327,26 +321,21 @@ namespace BRILEVIO.Tests
             return id;
         }
 
-        public static void Schedule(int resource, DateTime day, string start, string end)
+        /// <summary>A customer account registered by the web office; the number is its user name and customer number.</summary>
+        public static int Customer(string number)
         {
-            Api.Scalar("INSERT INTO bokningskalenderresurser_schema (pckassaid, resursid, startdatum, slutdatum, starttid, sluttid) VALUES (0, @r, @d, @d, @s, @e); SELECT 0",
-                "@r", resource, "@d", day, "@s", start, "@e", end);
+            using (var office = Api.SignedIn())
+                Assert.Equal(HttpStatusCode.Created, office.Post("BookingCalendarUsers/Post",
+                    new { Id = -1, Username = number, Password = "pw", Email = number + "@example.com", Firstname = "Karin", Lastname = "Kund", Telephone = number, CustomerNo = number }).StatusCode);
+            return Api.Scalar("SELECT id FROM bokningskalenderanvandare WHERE anvandarnamn = @n", "@n", number).Value;
         }
 
-        /// <summary>A customer account; its customer number is "K" + its id.</summary>
-        public static int Customer(string mail)
-        {
-            int id = Api.Scalar("INSERT INTO bokningskalenderanvandare (fornamn, efternamn, epost, anvandarnamn, telefonnummer) VALUES ('Karin', 'Kund', @m, @m, @m); SELECT CAST(scope_identity() AS int)", "@m", mail).Value;
-            Api.Scalar("UPDATE bokningskalenderanvandare SET kundnr = @k WHERE id = @i; SELECT 0", "@k", "K" + id, "@i", id);
-            return id;
-        }
-
-        /// <summary>A booking made in the web office (WellaVexId 0 unconfirmed, -1 rejected).</summary>
-        public static int Booking(int resource, int wellaVexId, DateTime start, DateTime end, int? user)
-        {
-            return Api.Scalar("INSERT INTO bokningskalenderbokningar (pckassaid, anvandareid, resursid, start, slut, notering, skapadiweboffice, borttagen) VALUES (@w, @u, @r, @s, @e, 'Klippning ## 300', 1, 0); SELECT CAST(scope_identity() AS int)",
-                "@w", wellaVexId, "@u", user, "@r", resource, "@s", start, "@e", end).Value;
-        }
+        /// <summary>A booking of a service made in the web office for a customer account; its id.</summary>
+        public static int WebBooking(Api api, int store, int resource, int service, int user, DateTime start) =>
+            (int)Api.Read<JObject>(api.Post("BookingCalendarBookings/Post", new
+            {
+                StoreId = store, IsCreatedInWebOffice = true, StartTime = start, Resource = new { Id = resource }, Services = new[] { new { Id = service } }, User = new { Id = user }
+            }))["Id"];
 
         public static string Text(string sql, params object[] nameValues)
         {

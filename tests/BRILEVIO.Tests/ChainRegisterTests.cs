@@ -12,16 +12,13 @@ namespace BRILEVIO.Tests
     /// </summary>
     public class ChainRegisterTests
     {
-        /// <summary>A chain department with a name and the 25 % VAT in the store's region.</summary>
+        /// <summary>A chain department with a name and the 25 % VAT in the store's region; no action makes one.</summary>
         private static int ChainDepartment(TestStore store, string name)
         {
             int vat = Api.Scalar("INSERT INTO moms (landid, moms) VALUES (1, 1.25); SELECT CAST(scope_identity() AS int)").Value;
-            int id = Api.Scalar("INSERT INTO varugrupperregion (regionid, konto, ikonto, fkonto, vmb, spcskonto, forsaljning, moms) VALUES (@r, '3010', '3011', '3012', 0, '3013', 0, 1); " +
-                                "SELECT CAST(scope_identity() AS int)", "@r", store.RegionId).Value;
-            Api.Scalar("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@c, @r, @n); " +
-                       "INSERT INTO varugrupperregionmoms (varugruppregionid, momsid, RegionId) VALUES (@c, @m, @r); " +
-                       "INSERT INTO region_varugrupperregion (regionid, varugrupperregionid) VALUES (@r, @c); SELECT 0",
-                "@c", id, "@r", store.RegionId, "@n", name, "@m", vat);
+            int id = PriceData.ChainDepartment(store.RegionId, name);
+            Api.Scalar("INSERT INTO varugrupperregionmoms (varugruppregionid, momsid, RegionId) VALUES (@c, @m, @r); " +
+                       "INSERT INTO region_varugrupperregion (regionid, varugrupperregionid) VALUES (@r, @c); SELECT 0", "@c", id, "@r", store.RegionId, "@m", vat);
             return id;
         }
 

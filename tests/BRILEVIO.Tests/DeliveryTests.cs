@@ -12,12 +12,13 @@ namespace BRILEVIO.Tests
         [Fact]
         public void StoreFetchesItsOpenDeliveryNotesAndMarksThemDelivered()
         {
-            int region = TestData.Region();
-            int store = TestData.Store("Cykelbutik" + Api.Unique, region);
-            int currency = Api.Scalar("SELECT TOP 1 id FROM valutor").Value;
-            int bikes = Department(region, "City"), parts = Department(region, "Parts");
+            // No action makes delivery notes, chain departments or chain suppliers: they are made
+            // directly in FENNENOR.
+            var shop = TestStore.Create();
+            int store = shop.Id;
+            int bikes = PriceData.ChainDepartment(shop.RegionId, "City"), parts = PriceData.ChainDepartment(shop.RegionId, "Parts");
             int unit = Api.Scalar("INSERT INTO enheter (typ) VALUES ('Cykel'); SELECT CAST(scope_identity() AS int)").Value;
-            int supplier = Api.Scalar("INSERT INTO leverantorerregion (nummer, namn, valuta) VALUES ('L1', 'Crescent', @v); SELECT CAST(scope_identity() AS int)", "@v", currency).Value;
+            int supplier = Api.Scalar("INSERT INTO leverantorerregion (nummer, namn, valuta) VALUES ('L1', 'Crescent', @v); SELECT CAST(scope_identity() AS int)", "@v", shop.CurrencyId).Value;
 
             string number = "F" + Api.Unique;
             int note = Note(store, number, null);
@@ -54,13 +55,6 @@ namespace BRILEVIO.Tests
                 Assert.Contains("Delivery note with id " + (note + 100000) + " not found.", unknown.Content.ReadAsStringAsync().Result);
                 Assert.Equal(HttpStatusCode.NotFound, api.Get("Delivery/?storeid=" + (store + 100000)).StatusCode);
             }
-        }
-
-        private static int Department(int region, string name)
-        {
-            int id = Api.Scalar("INSERT INTO varugrupperregion (regionid, moms) VALUES (@r, 1); SELECT CAST(scope_identity() AS int)", "@r", region).Value;
-            Api.Scalar("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@v, @r, @n); SELECT 0", "@v", id, "@r", region, "@n", name);
-            return id;
         }
 
         private static int Note(int store, string number, DateTime? fetched)

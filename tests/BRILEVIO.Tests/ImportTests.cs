@@ -41,8 +41,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void AnImportForTwoStoresRunsTheImporterWhoseProgressAndCompletionLandOnTheJob()
         {
-            int region = PriceData.Region();
-            int store1 = PriceData.Store(region), store2 = PriceData.Store(region);
+            int store1 = TestStore.Create().Id, store2 = TestStore.Create().Id;
             // Three articles (item number in column 0) and a row without one.
             byte[] file = Encoding.UTF8.GetBytes("A1;Cykel;1995\r\n;;0\r\nA2;Hjälm;499\r\nA3;Lampa;149\r\n");
             int fileId = Api.Scalar("INSERT INTO Prisfiler (FilBeskrivning, Filen) VALUES ('Vårpriser', @f); SELECT CAST(scope_identity() AS int)", "@f", file).Value;
@@ -70,8 +69,8 @@ namespace BRILEVIO.Tests
         [Fact]
         public void AStatisticsTemplateIsSavedWithItsRegionsStoresAndDepartments()
         {
-            int region = PriceData.Region();
-            int store1 = PriceData.Store(region), store2 = PriceData.Store(region);
+            var a = TestStore.Create();
+            int region = a.RegionId, store1 = a.Id, store2 = TestStore.Create().Id;
             int department = PriceData.ChainDepartment(region, "Cyklar");
             string name = "Statistik " + Api.Unique;
             using (var api = Api.SignedIn())

@@ -8,27 +8,11 @@ using Xunit;
 namespace BRILEVIO.Tests
 {
     /// <summary>
-    /// Head-office rows that prices, imports and users need, made directly in FENNENOR: a region
-    /// (with its currency and country), stores in it, a chain department named in that region and
-    /// chain items in it.
+    /// A chain department, named in a region, made directly in FENNENOR (no action makes one), and
+    /// chain items in it through ChainItems/Post.
     /// </summary>
     internal static class PriceData
     {
-        public static int Currency() =>
-            Api.Scalar("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
-
-        public static int Region()
-        {
-            int u = Api.Unique;
-            int land = Api.Scalar("INSERT INTO land (land, valuta) VALUES (@n, @v); SELECT CAST(scope_identity() AS int)", "@n", "Sverige " + u, "@v", Currency()).Value;
-            return Api.Scalar("INSERT INTO region (kedjeid, namn, region, land) VALUES (1, @n, @d, @l); SELECT CAST(scope_identity() AS int)",
-                "@n", "Sverige " + u, "@d", "Region " + u, "@l", land).Value;
-        }
-
-        public static int Store(int region) =>
-            Api.Scalar("INSERT INTO butikregister (regionid, namn, kortnamn) VALUES (@r, @n, @k); SELECT CAST(scope_identity() AS int)",
-                "@r", region, "@n", "Butik " + Api.Unique, "@k", "B" + Api.Unique).Value;
-
         public static int ChainDepartment(int region, string name)
         {
             int id = Api.Scalar("INSERT INTO varugrupperregion (regionid, moms) VALUES (@r, 1); SELECT CAST(scope_identity() AS int)", "@r", region).Value;
@@ -36,11 +20,10 @@ namespace BRILEVIO.Tests
             return id;
         }
 
-        public static int ChainItem(int department, string itemNumber)
+        public static int ChainItem(Api api, int department, string itemNumber)
         {
-            int unit = Api.Scalar("INSERT INTO enheter (typ) VALUES ('st'); SELECT CAST(scope_identity() AS int)").Value;
-            return Api.Scalar("INSERT INTO artiklarregion (varugrupperregionid, lagersaldo, artikelnr, enhet, borttagen) VALUES (@v, 0, @a, @e, 0); SELECT CAST(scope_identity() AS int)",
-                "@v", department, "@a", itemNumber, "@e", unit).Value;
+            api.Post("ChainItems/Post", new[] { new { Id = -1, ItemNumber = itemNumber, ChainDepartment = new { Id = department }, Unit = new { Id = TillData.Unit() }, ChainItemDescriptions = new object[0], ChainItemPrices = new object[0] } });
+            return Api.Scalar("SELECT id FROM artiklarregion WHERE artikelnr = @a", "@a", itemNumber).Value;
         }
     }
 
@@ -56,12 +39,12 @@ namespace BRILEVIO.Tests
         [Fact]
         public void TemporaryPricesAreSetFetchedByAStoreCheckedInAndRemoved()
         {
-            int region = PriceData.Region();
-            int store1 = PriceData.Store(region), store2 = PriceData.Store(region);
+            var a = TestStore.Create();
+            int store1 = a.Id, store2 = TestStore.Create().Id;
             string itemNumber = "TP" + Api.Unique;
-            int item = PriceData.ChainItem(PriceData.ChainDepartment(region, "Cyklar"), itemNumber);
             using (var api = Api.SignedIn())
             {
+                int item = PriceData.ChainItem(api, PriceData.ChainDepartment(a.RegionId, "Cyklar"), itemNumber);
                 var set = api.Post("TemporaryPrice", new
                 {
                     Id = 0, ChainItem = new { Id = item }, DateFrom = new DateTime(2030, 1, 1), DateTo = new DateTime(2030, 1, 31),
@@ -86,7 +69,7 @@ namespace BRILEVIO.Tests
                 Assert.Equal(4711, Api.Scalar("SELECT wellavexid FROM tillfalligtpris_butikregister WHERE tillfalligtprisid = @p AND butikregisterid = @s AND hamtad IS NOT NULL", "@p", id, "@s", store1));
                 Assert.DoesNotContain(Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store1), p => (int)p["Id"] == id);
                 Assert.Contains(Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store2), p => (int)p["Id"] == id);
-                Assert.Equal(HttpStatusCode.NotFound, api.Get($"TemporaryPrice/CheckIn?id={id}&storeId={PriceData.Store(region)}&wellavexId=1").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, api.Get($"TemporaryPrice/CheckIn?id={id}&storeId={store1 + 100000}&wellavexId=1").StatusCode);
 
                 // Removed: the store that has not fetched it yet gets it as removed.
                 Assert.Equal(HttpStatusCode.OK, api.Delete("TemporaryPrice/" + id).StatusCode);
@@ -98,18 +81,19 @@ namespace BRILEVIO.Tests
         [Fact]
         public void DiscountGroupsAreFetchedByAStoreAndConfirmed()
         {
-            int region = PriceData.Region();
-            int store = PriceData.Store(region);
-            int department = PriceData.ChainDepartment(region, "Hjälmar");
-            string itemNumber = "DG" + Api.Unique;
-            int item = PriceData.ChainItem(department, itemNumber);
-            string name = "Tre för två " + Api.Unique;
-            int group = Api.Scalar("INSERT INTO rabattgrupper (benamning, antalfran, antaltill, billigastegratis, rabatt, rabatttyp, endastallaartiklar, datumfran, absolutrabatt, gallervarjeartikel, varugrupperregionid, borttagen) " +
-                                   "VALUES (@n, 3, 3, 1, 0, 0, 0, '2030-01-01', 1, 0, @v, 0); SELECT CAST(scope_identity() AS int)", "@n", name, "@v", department).Value;
-            Api.Scalar("INSERT INTO artiklarregion_rabattgrupper (artiklarregionid, rabattgrupperid) VALUES (@a, @g); SELECT 0", "@a", item, "@g", group);
-            Api.Scalar("INSERT INTO rabattgrupper_butikregister (rabattgrupperid, butikregisterid) VALUES (@g, @s); SELECT 0", "@g", group, "@s", store);
+            var a = TestStore.Create();
+            int store = a.Id;
+            int department = PriceData.ChainDepartment(a.RegionId, "Hjälmar");
+            string itemNumber = "DG" + Api.Unique, name = "Tre för två " + Api.Unique;
             using (var api = Api.SignedIn())
             {
+                // No action makes a discount group: it is made directly in FENNENOR.
+                int item = PriceData.ChainItem(api, department, itemNumber);
+                int group = Api.Scalar("INSERT INTO rabattgrupper (benamning, antalfran, antaltill, billigastegratis, rabatt, rabatttyp, endastallaartiklar, datumfran, absolutrabatt, gallervarjeartikel, varugrupperregionid, borttagen) " +
+                                       "VALUES (@n, 3, 3, 1, 0, 0, 0, '2030-01-01', 1, 0, @v, 0); SELECT CAST(scope_identity() AS int)", "@n", name, "@v", department).Value;
+                Api.Scalar("INSERT INTO artiklarregion_rabattgrupper (artiklarregionid, rabattgrupperid) VALUES (@a, @g); SELECT 0", "@a", item, "@g", group);
+                Api.Scalar("INSERT INTO rabattgrupper_butikregister (rabattgrupperid, butikregisterid) VALUES (@g, @s); SELECT 0", "@g", group, "@s", store);
+
                 var fetched = Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == group);
                 Assert.Equal(name, (string)fetched["Name"]);
                 Assert.Equal("Hjälmar", (string)fetched["DepartmentName"]);
@@ -124,7 +108,7 @@ namespace BRILEVIO.Tests
                 // A deleted group reaches the store again, flagged deleted.
                 Assert.Equal(HttpStatusCode.OK, api.Delete("DiscountGroups/" + group).StatusCode);
                 Assert.True((bool)Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == group)["Deleted"]);
-                Assert.Equal(HttpStatusCode.NotFound, api.Get($"DiscountGroups/ConfirmGot/?id={group}&storeId={PriceData.Store(region)}").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, api.Get($"DiscountGroups/ConfirmGot/?id={group}&storeId={store + 100000}").StatusCode);
                 Assert.Equal(HttpStatusCode.NotFound, api.Get("DiscountGroups/GetForStore/?storeId=0").StatusCode);
             }
         }
@@ -132,11 +116,11 @@ namespace BRILEVIO.Tests
         [Fact]
         public void CampaignsOverChainItemsAreSavedAndDeleted()
         {
-            int department = PriceData.ChainDepartment(PriceData.Region(), "Lampor");
-            int item1 = PriceData.ChainItem(department, "K" + Api.Unique), item2 = PriceData.ChainItem(department, "K" + Api.Unique);
+            int department = PriceData.ChainDepartment(TestStore.Create().RegionId, "Lampor");
             string name = "Vårkampanj " + Api.Unique;
             using (var api = Api.SignedIn())
             {
+                int item1 = PriceData.ChainItem(api, department, "K" + Api.Unique), item2 = PriceData.ChainItem(api, department, "K" + Api.Unique);
                 Assert.Equal(HttpStatusCode.Created, api.Post("Promotion", new { Name = name, DateFrom = new DateTime(2030, 3, 1), DateTo = new DateTime(2030, 3, 31), ChainItemIds = new[] { item1, item2 } }).StatusCode);
                 int id = Api.Scalar("SELECT id FROM kampanjer WHERE namn = @n", "@n", name).Value;
                 Assert.Equal(2, Api.Scalar("SELECT COUNT(*) FROM artiklarregion_kampanjer WHERE kampanjerid = @k", "@k", id));
@@ -154,7 +138,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void ExchangeRatesAreSavedAndDeleted()
         {
-            int currency = PriceData.Currency();
+            int currency = TestStore.Currency();
             using (var api = Api.SignedIn())
             {
                 Assert.Equal(HttpStatusCode.Created, api.Post("ExchangeRate", new { Currency = new { Id = currency }, DateFrom = new DateTime(2030, 1, 1), DateTo = new DateTime(2030, 12, 31), Rate = 10.25m }).StatusCode);
@@ -173,7 +157,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void BudgetRowsAreDeleted()
         {
-            int store = PriceData.Store(PriceData.Region());
+            int store = TestStore.Create().Id;
             int id = Api.Scalar("INSERT INTO budget (artal, total, butiksid, procent) VALUES (2030, 100000, @s, 0); SELECT CAST(scope_identity() AS int)", "@s", store).Value;
             using (var api = Api.SignedIn())
             {
@@ -192,12 +176,11 @@ namespace BRILEVIO.Tests
                 Assert.Equal(HttpStatusCode.OK, api.Get("Settings/GetBudgetHighlighting").StatusCode);
                 Assert.Equal(1, Api.Scalar("SELECT COUNT(*) FROM installningarhk WHERE nyckel = 'highlight3'"));
 
-                var written = api.Post("Settings/AddBudgetHighlighting", new { Highlight1 = 135, Highlight2 = 85.5m, Highlight3 = 40 });
-                Assert.Equal(HttpStatusCode.OK, written.StatusCode);
+                // Values of this run, so that an earlier run's do not pass for them.
+                int h = 100 + Api.Unique % 900;
+                Assert.Equal(HttpStatusCode.OK, api.Post("Settings/AddBudgetHighlighting", new { Highlight1 = h, Highlight2 = h / 2m, Highlight3 = 40 }).StatusCode);
                 var read = Api.Read<JObject>(api.Get("Settings/GetBudgetHighlighting"));
-                Assert.Equal(135m, (decimal)read["Highlight1"]);
-                Assert.Equal(85.5m, (decimal)read["Highlight2"]);
-                Assert.Equal(40m, (decimal)read["Highlight3"]);
+                Assert.Equal(new[] { h, h / 2m, 40m }, new[] { (decimal)read["Highlight1"], (decimal)read["Highlight2"], (decimal)read["Highlight3"] });
             }
         }
     }

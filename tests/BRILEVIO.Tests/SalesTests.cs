@@ -8,8 +8,8 @@ using Xunit;
 namespace BRILEVIO.Tests
 {
     /// <summary>
-    /// A store with one department (till group 10) and one item (till item code 501) in
-    /// FENNENOR, and receipts shaped as HKService posts them (List of BRILEVIO.Models.Sales).
+    /// A store with one department (till group 10) and one item (till item code 501) posted as the
+    /// till posts them, and receipts shaped as HKService posts them (List of BRILEVIO.Models.Sales).
     /// </summary>
     public class SalesStore
     {
@@ -18,19 +18,17 @@ namespace BRILEVIO.Tests
         public const int Group = 10, ItemCode = 501;
         public static readonly DateTime Day = new DateTime(2023, 4, 12, 12, 0, 0);
 
-        public static SalesStore Create()
+        public static SalesStore Create(Api api, decimal buyPrice = 20, DateTime? delivered = null)
         {
             var s = new SalesStore { Store = TestStore.Create() };
+            // The payment methods 1 to 3, which no action makes.
             while ((Api.Scalar("SELECT MAX(id) FROM betalningsmetod") ?? 0) < 3)
                 Api.Scalar("INSERT INTO betalningsmetod (namn) VALUES ('Metod'); SELECT 0");
-            s.DepartmentId = Api.Scalar("INSERT INTO varugrupperbutik (gruppid, kundid, forsaljning, konto, ikonto, fkonto, vmb, spcskonto) " +
-                                        "VALUES (@g, @s, 0, '3000', '3001', '3002', 0, '3003'); SELECT CAST(scope_identity() AS int)", "@g", Group, "@s", s.Store.Id).Value;
-            Api.Scalar("INSERT INTO benamningvarugrupperbutik (varugrupperkundid, benamning, land, skrivskyddad) VALUES (@d, 'Skor', @l, 0); SELECT 0", "@d", s.DepartmentId, "@l", s.Store.LandId);
-            int unit = Api.Scalar("INSERT INTO enheter (typ) VALUES ('st'); SELECT CAST(scope_identity() AS int)").Value;
-            s.ItemId = Api.Scalar("INSERT INTO artiklarbutik (varukod, varugrupp, streckkod, artikelnr, katalognr, frifalt1, frifalt2, frifalt3, frifalt4, enhet, borttagen) " +
-                                  "VALUES (@v, @d, '7310000000001', 'SKO-1', 'K1', '', '', '', '', @e, 0); SELECT CAST(scope_identity() AS int)",
-                "@v", ItemCode, "@d", s.DepartmentId, "@e", unit).Value;
-            Api.Scalar("INSERT INTO varubeskrivningartiklarbutik (land, varubeskrivning, artiklarkunderid, [Überskriven], burword) VALUES (@l, 'Sko svart', @i, 0, 0); SELECT 0", "@l", s.Store.LandId, "@i", s.ItemId);
+            TillData.EnsureVat1();
+            api.Post("StoreDepartments/Post", new[] { TillData.Department(s.Store, Group, "Skor") });
+            api.Post("StoreItems/Post", new[] { TillData.Item(s.Store, Group, ItemCode, "SKO-1", "Sko svart", 2 * buyPrice, TillData.Unit(), "7310000000001", delivered) });
+            s.DepartmentId = TillData.DepartmentId(s.Store, Group);
+            s.ItemId = Api.Scalar("SELECT id FROM artiklarbutik WHERE varugrupp = @d AND varukod = @v", "@d", s.DepartmentId, "@v", ItemCode).Value;
             return s;
         }
 
@@ -46,7 +44,7 @@ namespace BRILEVIO.Tests
             StoreCustomer = customer, Payments = payments, SalesDepartments = rows
         };
 
-        public object Customer(string number) => new { StoreId = Store.Id, CustomerNumber = number, FirstName = "Eva", LastName = "Ek", City = "Lund" };
+        public object Customer(string number, string city = "Lund") => new { StoreId = Store.Id, CustomerNumber = number, FirstName = "Eva", LastName = "Ek", City = city };
 
         public static object Pay(int method, decimal amount) => new { PaymentMethod = method, Amount = amount };
 
@@ -56,22 +54,21 @@ namespace BRILEVIO.Tests
 
     public class SalesTests
     {
-        private static string Body(System.Net.Http.HttpResponseMessage r) => r.Content.ReadAsStringAsync().Result;
-
         [Fact]
         public void ReceiptsAndAnInvoiceAreStoredWithRowsPaymentsAndCustomer()
         {
-            var s = SalesStore.Create();
+            SalesStore s;
             using (var api = Api.SignedIn())
             {
+                s = SalesStore.Create(api);
                 var r = api.Post("Sales/Post", new[]
                 {
                     s.Sale(1, new[] { s.Row(50, 2, 20, stock: 8) }, s.Customer("C1"), new[] { SalesStore.Pay(1, 60), SalesStore.Pay(2, 40) }),
                     s.Sale(2, new[] { s.Row(30, 1, 10, withItem: false) }, null, new[] { SalesStore.Pay(2, 30) }),
-                    s.Sale(-1, new[] { s.Row(100, 1, 70, withItem: false) }, s.Customer("C1"), new[] { SalesStore.Pay(1, 100) })
+                    s.Sale(-1, new[] { s.Row(100, 1, 70, stock: 3) }, s.Customer("C1", "Malmö"), new[] { SalesStore.Pay(1, 100) })
                 });
                 Assert.Equal(HttpStatusCode.OK, r.StatusCode);
-                Assert.EndsWith("3 sales created.", Body(r));
+                Assert.EndsWith("3 sales created.", TillData.Text(r));
             }
             Assert.Equal(3, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store"));
             int first = s.Sql("SELECT id FROM forsaljning WHERE butiksid = @store AND kvittonr = 1").Value;
@@ -79,11 +76,14 @@ namespace BRILEVIO.Tests
             Assert.Equal(s.ItemId, s.Sql("SELECT fa.artiklarbutikid FROM forsaljningartiklar fa JOIN forsaljningvarugrupper fv ON fv.id = fa.forsaljningvarugruppid WHERE fv.forsaljningid = @f", "@f", first));
             Assert.Equal(100, s.Sql("SELECT CAST(SUM(summa) AS int) FROM betalningstyp WHERE forsaljningid = @f", "@f", first));
             Assert.Equal(2, s.Sql("SELECT COUNT(*) FROM betalningstyp WHERE forsaljningid = @f", "@f", first));
-            Assert.Equal(8, s.Sql("SELECT CAST(lagersaldo AS int) FROM lagersaldoartiklarbutik WHERE artiklarkunderid = @i", "@i", s.ItemId));
+            // The item's one stock row holds what the last sale left.
+            Assert.Equal(3, s.Sql("SELECT CAST(lagersaldo AS int) FROM lagersaldoartiklarbutik WHERE artiklarkunderid = @i", "@i", s.ItemId));
 
-            // One customer, on the receipt and the invoice, with a bonus card holding net * qty of both.
+            // One customer, on the receipt and the invoice, updated by the invoice, with a bonus
+            // card holding net * qty of both.
             int customer = s.Sql("SELECT id FROM kundregister WHERE butiksid = @store AND kundnr = 'C1'").Value;
             Assert.Equal(2, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store AND kundid = @c", "@c", customer));
+            Assert.Equal(customer, s.Sql("SELECT id FROM kundregister WHERE butiksid = @store AND Ort = 'Malmö'"));
             Assert.Equal(200, s.Sql("SELECT CAST(poang AS int) FROM bonuskort WHERE kundid = @c", "@c", customer));
             Assert.Null(s.Sql("SELECT kundid FROM forsaljning WHERE butiksid = @store AND kvittonr = 2"));
 
@@ -95,16 +95,12 @@ namespace BRILEVIO.Tests
         [Fact]
         public void LastReceiptAndLastInvoiceNumbersComeBack()
         {
-            var s = SalesStore.Create();
             using (var api = Api.SignedIn())
             {
+                var s = SalesStore.Create(api);
                 Assert.Equal(0, Api.Read<int>(api.Get("LastReciept/?storeid=" + s.Store.Id)));
                 Assert.Equal(0, Api.Read<int>(api.Get("LastInvoice/?storeid=" + s.Store.Id)));
-                api.Post("Sales/Post", new[]
-                {
-                    s.Sale(5, new[] { s.Row(10, 1, 5, false) }), s.Sale(7, new[] { s.Row(10, 1, 5, false) }),
-                    s.Sale(-2, new[] { s.Row(10, 1, 5, false) }), s.Sale(-3, new[] { s.Row(10, 1, 5, false) })
-                });
+                api.Post("Sales/Post", new[] { 5, 7, -2, -3 }.Select(n => s.Sale(n, new[] { s.Row(10, 1, 5, false) })).ToArray());
                 Assert.Equal(7, Api.Read<int>(api.Get("LastReciept/?storeid=" + s.Store.Id)));
                 Assert.Equal(3, Api.Read<int>(api.Get("LastInvoice/?storeid=" + s.Store.Id)));
             }
@@ -113,27 +109,29 @@ namespace BRILEVIO.Tests
         [Fact]
         public void LastSalesListsTheReceiptsOfAPeriod()
         {
-            var s = SalesStore.Create();
             using (var api = Api.SignedIn())
             {
+                var s = SalesStore.Create(api);
                 api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, false) }), s.Sale(2, new[] { s.Row(10, 1, 5, false) }, day: SalesStore.Day.AddDays(5)) });
                 var list = Api.Read<JArray>(api.Get("LastSales/?storeid=" + s.Store.Id + "&startdate=2023-04-12&enddate=2023-04-13"));
-                Assert.Single(list);
-                Assert.Equal(1, (int)list[0]["ReceiptNumber"]);
-                Assert.Equal("null", Body(api.Get("LastSales/?storeid=" + s.Store.Id + "&startdate=2020-01-01&enddate=2020-01-02")));
+                Assert.Equal(1, (int)list.Single()["ReceiptNumber"]);
+                Assert.Equal("null", TillData.Text(api.Get("LastSales/?storeid=" + s.Store.Id + "&startdate=2020-01-01&enddate=2020-01-02")));
             }
         }
 
         [Fact]
         public void TheStatisticsTablesHoldTheSale()
         {
-            var s = SalesStore.Create();
+            SalesStore s;
             using (var api = Api.SignedIn())
+            {
+                s = SalesStore.Create(api);
                 api.Post("Sales/Post", new[]
                 {
                     s.Sale(1, new[] { s.Row(50, 2, 20) }),
                     s.Sale(2, new[] { s.Row(50, 1, 20), s.Row(-40, -1, 20, withItem: false) })
                 });
+            }
             Assert.Equal(2, s.Sql("SELECT kvitton FROM statistikForsaljning WHERE butikregisterid = @store AND kassadatum = '2023-04-12'"));
             Assert.Equal(3, s.Sql("SELECT CAST(antal AS int) FROM statistikForsaljning WHERE butikregisterid = @store"));
             Assert.Equal(1, s.Sql("SELECT CAST(aterkop AS int) FROM statistikForsaljning WHERE butikregisterid = @store"));
@@ -147,13 +145,14 @@ namespace BRILEVIO.Tests
         [Fact]
         public void ARefusedReceiptOrInvoiceIsRegisteredAsMissing()
         {
-            var s = SalesStore.Create();
+            SalesStore s;
             using (var api = Api.SignedIn())
             {
+                s = SalesStore.Create(api);
                 // Item code 999 and group 77 are unknown at head office: the rows cannot be stored.
                 var r = api.Post("Sales/Post", new[] { s.Sale(4, new[] { s.Row(10, 1, 5, itemCode: 999) }) });
                 Assert.Equal(HttpStatusCode.OK, r.StatusCode);
-                Assert.Contains("not created", Body(r));
+                Assert.Contains("not created", TillData.Text(r));
                 Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM saknadekvitton WHERE butiksid = @store AND kvittonr = 4"));
 
                 api.Post("Sales/Post", new[] { s.Sale(-6, new[] { s.Row(10, 1, 5, withItem: false, group: 77) }) });
@@ -165,10 +164,10 @@ namespace BRILEVIO.Tests
         [Fact]
         public void MissingReceiptsAreRegisteredListedAndRemoved()
         {
-            var s = SalesStore.Create();
-            string id = "storeid=" + s.Store.Id;
             using (var api = Api.SignedIn())
             {
+                var s = SalesStore.Create(api);
+                string id = "storeid=" + s.Store.Id;
                 api.Post("Sales/Post", new[] { 1, 2, 5 }.Select(n => s.Sale(n, new[] { s.Row(10, 1, 5, false) })).ToArray());
                 Assert.Equal(new[] { 7, 6, 4, 3 }, Api.Read<int[]>(api.Get("MissingReciepts/?" + id + "&maxReciept=7")));
                 Assert.Equal(HttpStatusCode.BadRequest, api.Get("MissingReciepts/?" + id + "&maxReciept=4").StatusCode);
@@ -189,10 +188,10 @@ namespace BRILEVIO.Tests
         [Fact]
         public void MissingInvoicesAreRegisteredListedAndRemoved()
         {
-            var s = SalesStore.Create();
-            string id = "storeid=" + s.Store.Id;
             using (var api = Api.SignedIn())
             {
+                var s = SalesStore.Create(api);
+                string id = "storeid=" + s.Store.Id;
                 api.Post("Sales/Post", new[] { -1, -2, -5 }.Select(n => s.Sale(n, new[] { s.Row(10, 1, 5, false) })).ToArray());
                 Assert.Equal(new[] { 3, 4 }, Api.Read<int[]>(api.Get("MissingInvoices/GetByStoreId/?" + id)).OrderBy(x => x));
 
@@ -213,39 +212,36 @@ namespace BRILEVIO.Tests
         }
 
         [Fact]
-        public void OldReceiptsWithoutPaymentsAreListedWithTheirRows()
+        public void OldReceiptsAreListedAndGetTheirCustomerAndPayments()
         {
-            var s = SalesStore.Create();
             using (var api = Api.SignedIn())
-                api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(50, 2, 20) }), s.Sale(2, new[] { s.Row(10, 1, 5, false) }, payments: new[] { SalesStore.Pay(1, 10) }) });
             using (var anonymous = new Api())
             {
+                var s = SalesStore.Create(api);
+                EnsureUnknownCustomer();
+                api.Post("Sales/Post", new[]
+                {
+                    s.Sale(1, new[] { s.Row(50, 2, 20) }), s.Sale(2, new[] { s.Row(10, 1, 5, false) }), s.Sale(3, new[] { s.Row(10, 1, 5, false) }),
+                    s.Sale(9, new[] { s.Row(10, 1, 5, false) }, s.Customer("C9"), new[] { SalesStore.Pay(1, 10) })
+                });
+
+                // The receipts without payments, with their rows.
                 var r = anonymous.Get("OldReceipts/?customers=false&butiksId=" + s.Store.Id);
                 Assert.Equal(HttpStatusCode.OK, r.StatusCode);
-                var old = Api.Read<JArray>(r).Single();
-                Assert.Equal(1, (int)old["ReceiptNumber"]);
+                var unpaid = Api.Read<JArray>(r);
+                Assert.Equal(new[] { 1, 2, 3 }, unpaid.Select(o => (int)o["ReceiptNumber"]).OrderBy(n => n));
+                var old = unpaid.Single(o => (int)o["ReceiptNumber"] == 1);
                 Assert.Equal("AB", (string)old["Clerk"]);
                 var row = old["SalesDepartments"].Single();
                 Assert.Equal("Skor", (string)row["Name"]);
                 Assert.Equal(SalesStore.Group, (int)row["GruppId"]);
                 Assert.Equal("SKO-1", (string)row["SalesItem"]["ItemNumber"]);
                 Assert.Equal("Sko svart", (string)row["SalesItem"]["Description"]);
-            }
-        }
 
-        [Fact]
-        public void SalesCustomerConversionAttachesCustomerAndPaymentsToStoredReceipts()
-        {
-            var s = SalesStore.Create();
-            EnsureUnknownCustomer();
-            using (var api = Api.SignedIn())
-            {
-                api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, false) }), s.Sale(2, new[] { s.Row(10, 1, 5, false) }), s.Sale(3, new[] { s.Row(10, 1, 5, false) }) });
-                api.Post("Sales/Post", new[] { s.Sale(9, new[] { s.Row(10, 1, 5, false) }, s.Customer("C9")) });
+                // The till sends the customers and payments of receipts that have the unknown customer.
                 int known = s.Sql("SELECT id FROM kundregister WHERE butiksid = @store AND kundnr = 'C9'").Value;
                 s.Sql("UPDATE forsaljning SET kundid = -1 WHERE butiksid = @store AND kvittonr IN (1, 2); SELECT 0");
-
-                var r = api.Post("SalesCustomerConversion", new[]
+                r = api.Post("SalesCustomerConversion", new[]
                 {
                     s.Sale(1, null, s.Customer("C9"), new[] { SalesStore.Pay(2, 10) }),
                     s.Sale(2, null, s.Customer("NEW2"), new[] { SalesStore.Pay(1, 10) }),
@@ -258,15 +254,12 @@ namespace BRILEVIO.Tests
                 // Receipt 3 already had its customer (none, not -1): it is left alone.
                 Assert.Equal(0, s.Sql("SELECT COUNT(*) FROM betalningstyp b JOIN forsaljning f ON f.id = b.forsaljningid WHERE f.butiksid = @store AND f.kvittonr = 3"));
 
-                using (var anonymous = new Api())
-                {
-                    var stillUnknown = Api.Read<JArray>(anonymous.Get("OldReceipts/?customers=true&butiksId=" + s.Store.Id));
-                    Assert.Equal(2, (int)stillUnknown.Single()["ReceiptNumber"]);
-                }
+                var stillUnknown = Api.Read<JArray>(anonymous.Get("OldReceipts/?customers=true&butiksId=" + s.Store.Id));
+                Assert.Equal(2, (int)stillUnknown.Single()["ReceiptNumber"]);
             }
         }
 
-        /// <summary>Receipts without a known customer carry kundid -1, the unknown-customer row.</summary>
+        /// <summary>Receipts without a known customer carry kundid -1, the unknown-customer row (no action makes it).</summary>
         private static void EnsureUnknownCustomer()
         {
             if (Api.Scalar("SELECT id FROM kundregister WHERE id = -1") == null)
@@ -285,20 +278,21 @@ namespace BRILEVIO.Tests
             {
                 var r = api.Post("Sales/Post", null);
                 Assert.Equal(HttpStatusCode.BadRequest, r.StatusCode);
-                Assert.Equal("Sales list is null!", Body(r));
+                Assert.Equal("Sales list is null!", TillData.Text(r));
             }
         }
 
         [Fact]
         public void SaveSalesSkipsAReceiptAlreadyStored()
         {
-            var s = SalesStore.Create();
+            SalesStore s;
             using (var api = Api.SignedIn())
             {
+                s = SalesStore.Create(api);
                 api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, false) }) });
                 var again = api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(99, 1, 5, false) }) });
                 Assert.Equal(HttpStatusCode.OK, again.StatusCode);
-                Assert.Equal("Kvitto med kvittonr 1 och butiksid " + s.Store.Id + " finns redan.Receiptnumber 1 not created.", Body(again));
+                Assert.Equal("Kvitto med kvittonr 1 och butiksid " + s.Store.Id + " finns redan.Receiptnumber 1 not created.", TillData.Text(again));
             }
             Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store"));
         }
@@ -306,9 +300,10 @@ namespace BRILEVIO.Tests
         [Fact]
         public void SaveSalesMakesTheGiftCardDepartmentOnce()
         {
-            var s = SalesStore.Create();
+            SalesStore s;
             using (var api = Api.SignedIn())
             {
+                s = SalesStore.Create(api);
                 api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(100, 1, 0, withItem: false, group: -1) }) });
                 api.Post("Sales/Post", new[] { s.Sale(2, new[] { s.Row(100, 1, 0, withItem: false, group: -1) }) });
             }
@@ -319,29 +314,16 @@ namespace BRILEVIO.Tests
         }
 
         [Fact]
-        public void SaveSalesUpdatesAKnownCustomerAndTheStock()
-        {
-            var s = SalesStore.Create();
-            using (var api = Api.SignedIn())
-            {
-                api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, stock: 4) }, s.Customer("C1")) });
-                var changed = new { StoreId = s.Store.Id, CustomerNumber = "C1", FirstName = "Eva", LastName = "Ek", City = "Malmö" };
-                api.Post("Sales/Post", new[] { s.Sale(2, new[] { s.Row(20, 1, 5, stock: 3) }, changed) });
-            }
-            int customer = s.Sql("SELECT id FROM kundregister WHERE butiksid = @store AND kundnr = 'C1'").Value;
-            Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM kundregister WHERE butiksid = @store AND Ort = 'Malmö'"));
-            Assert.Equal(30, s.Sql("SELECT CAST(poang AS int) FROM bonuskort WHERE kundid = @c", "@c", customer));
-            Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM lagersaldoartiklarbutik WHERE artiklarkunderid = @i", "@i", s.ItemId));
-            Assert.Equal(3, s.Sql("SELECT CAST(lagersaldo AS int) FROM lagersaldoartiklarbutik WHERE artiklarkunderid = @i", "@i", s.ItemId));
-        }
-
-        [Fact]
         public void SaveSalesSkipsTheSaleOfACustomerWithoutBonusCard()
         {
-            var s = SalesStore.Create();
-            s.Sql("INSERT INTO kundregister (kundnr, butiksid) VALUES ('NB1', @store); SELECT 0");
+            SalesStore s;
             using (var api = Api.SignedIn())
+            {
+                s = SalesStore.Create(api);
+                // A customer without a bonus card, which no action makes.
+                s.Sql("INSERT INTO kundregister (kundnr, butiksid) VALUES ('NB1', @store); SELECT 0");
                 api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, false) }, s.Customer("NB1")) });
+            }
             Assert.Equal(0, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store"));
             Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM errorlog WHERE storeid = @store AND message LIKE '%customer bonuscard does not exist%'"));
         }
@@ -349,16 +331,12 @@ namespace BRILEVIO.Tests
         [Fact]
         public void SaveSalesLogsASaleWithoutStore()
         {
-            var s = SalesStore.Create();
             const string logged = "SELECT COUNT(*) FROM errorlog WHERE storeid = 0 AND message LIKE '%Sale is null or StoreId = 0%'";
             int before = Api.Scalar(logged).Value;
+            var s = new SalesStore();
             using (var api = Api.SignedIn())
-            {
-                var r = api.Post("Sales/Post", new[] { s.Sale(88, new[] { s.Row(10, 1, 5, false) }, storeId: 0) });
-                Assert.Equal("Receiptnumber 0 not created.", Body(r));
-            }
+                Assert.Equal("Receiptnumber 0 not created.", TillData.Text(api.Post("Sales/Post", new[] { s.Sale(88, new[] { s.Row(10, 1, 5, false) }, storeId: 0) })));
             Assert.Equal(before + 1, Api.Scalar(logged));
-            Assert.Equal(0, Api.Scalar("SELECT COUNT(*) FROM forsaljning WHERE kvittonr = 88 AND butiksid = @s", "@s", s.Store.Id));
         }
     }
 }

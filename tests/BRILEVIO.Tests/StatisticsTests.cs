@@ -15,13 +15,14 @@ namespace BRILEVIO.Tests
     /// <summary>
     /// Sales of two stores on two days, posted as HKService posts them (Sales/Post). The stores are
     /// in two countries with their own currencies; store B's currency is worth 0.5 of store A's in a
-    /// rate period that covers today and both days. Both store departments (till group 10) belong
-    /// to one chain department. The days are random in the 2030s-2070s, so no other test sells on
-    /// them.
-    ///   A: receipt 1001 on Day1 10:00, net 200, qty 2, buy price 60; receipt 1002 on Day2 10:30,
-    ///      net 100, qty 1, buy price 60.
-    ///   B: receipt 2001 on Day1 10:00, net 300, qty 3, buy price 50; receipt 2002 on Day2 11:00,
-    ///      net 100, qty 1, buy price 50; its item was delivered on Day1 - 5 and 4 are left in stock.
+    /// rate period that covers today and both days. Both store departments (till group 10) are
+    /// linked to one chain department. The days are random in the 2030s-2070s, so no other test
+    /// sells on them.
+    /// Both items were delivered on Day1 - 5.
+    ///   A: item bought at 60; receipt 1001 on Day1 10:00, net 200, qty 2; receipt 1002 on Day2
+    ///      10:30, net 100, qty 1.
+    ///   B: item bought at 50; receipt 2001 on Day1 10:00, net 300, qty 3;
+    ///      receipt 2002 on Day2 11:00, net 100, qty 1, leaving 4 in stock.
     /// </summary>
     public class StatisticsSales
     {
@@ -35,26 +36,14 @@ namespace BRILEVIO.Tests
             int u = Api.Unique;
             Day1 = new DateTime(2031, 1, 1).AddDays(u % 15000);
             Day2 = Day1.AddDays(1);
-            A = SalesStore.Create();
-            B = SalesStore.Create();
             ChainDepartmentName = "Skor " + u;
-            ChainDepartmentId = Api.Scalar("INSERT INTO varugrupperregion (regionid, forsaljning, moms) VALUES (@r, 0, 1); SELECT CAST(scope_identity() AS int)",
-                "@r", A.Store.RegionId).Value;
-            Api.Scalar("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@c, @r, @n); SELECT 0",
-                "@c", ChainDepartmentId, "@r", A.Store.RegionId, "@n", ChainDepartmentName);
-            foreach (var s in new[] { A, B })
-            {
-                Api.Scalar("UPDATE varugrupperbutik SET varugrupperregionid = @c WHERE id = @d; SELECT 0", "@c", ChainDepartmentId, "@d", s.DepartmentId);
-                Api.Scalar("INSERT INTO prislistaartiklarbutik (landid, artiklarkunderid, inpris, utpris, faststallare) VALUES (@l, @i, @p, 125, 0); SELECT 0",
-                    "@l", s.Store.LandId, "@i", s.ItemId, "@p", s == A ? 60 : 50);
-            }
-            Api.Scalar("INSERT INTO artiklarbutikinleverans (pckassaid, artiklarbutikid, datum, antal, inpris) VALUES (1, @i, @d, 8, 50); SELECT 0",
-                "@i", B.ItemId, "@d", Day1.AddDays(-5));
-            Api.Scalar("INSERT INTO valutakurser (valutorid, datumfran, datumtill, kurs) VALUES (@v, @f, @t, 0.5); SELECT 0",
-                "@v", B.Store.CurrencyId, "@f", DateTime.Today.AddDays(-1), "@t", Day2.AddDays(10));
-
             using (var api = Api.SignedIn())
             {
+                A = SalesStore.Create(api, 60, Day1.AddDays(-5));
+                B = SalesStore.Create(api, 50, Day1.AddDays(-5));
+                ChainDepartmentId = PriceData.ChainDepartment(A.Store.RegionId, ChainDepartmentName);
+                api.Post("ChainDepartments/LinkDepartments", new[] { A.DepartmentId, B.DepartmentId, ChainDepartmentId });
+                api.Post("ExchangeRate", new { Currency = new { Id = B.Store.CurrencyId }, DateFrom = DateTime.Today.AddDays(-1), DateTo = Day2.AddDays(10), Rate = 0.5m });
                 var posted = api.Post("Sales/Post", new[]
                 {
                     A.Sale(1001, new[] { A.Row(200, 2, 60, stock: 5) }, day: Day1.AddHours(10)),
@@ -351,8 +340,8 @@ namespace BRILEVIO.Tests
         {
             string name = "stat" + Api.Unique;
             int user = Api.CreateUser(name, "secret", 100);
-            foreach (var store in new[] { _s.A, _s.B })
-                Api.Scalar("INSERT INTO anvandarehkbutik (anvandarid, kundid) VALUES (@u, @s); SELECT 0", "@u", user, "@s", store.Store.Id);
+            using (var client = UserTests.SignedInClient())
+                Assert.Equal(HttpStatusCode.OK, UserTests.Put(client, UserTests.PutBody(user, name, "secret", CurrencyA, new[] { 100 }, new[] { _s.A.Store.Id, _s.B.Store.Id })));
             string token = Uri.EscapeDataString(Token(name));
             string period = "from=" + _s.Day1.ToString("yyyy-MM-dd") + "&to=" + _s.Day2.ToString("yyyy-MM-dd");
 

@@ -29,22 +29,22 @@ namespace BRILEVIO.Tests
         public static object Department(TestStore store, int groupId, string name) => new
         {
             StoreId = store.Id, GroupId = groupId, Account = "3001", IncomeAccount = "3002", SalesAccount = "3003", SpcsAccount = "3004",
-            Sales = true, Vmb = false,
+            Sales = false, Vmb = false,
             StoreDepartmentNames = new[] { new { Id = -1, LandId = store.LandId, Name = name } },
             StoreDepartmentVats = new[] { new { Id = -1, Vat = new { Id = -1, LandId = 1, VatValue = 1.25m } } }
         };
 
         /// <summary>An item as ZendeTra's GetItems builds it.</summary>
-        public static object Item(TestStore store, int groupId, int varukod, string number, string description, decimal price, int unit, string barcode = null) => new
+        public static object Item(TestStore store, int groupId, int varukod, string number, string description, decimal price, int unit, string barcode = null, DateTime? delivered = null) => new
         {
             Id = varukod, ItemId = varukod, ItemNumber = number, Barcode = barcode ?? "73" + varukod, CatalogNumber = "KAT-" + number,
-            Deleted = false, Extra1 = "x1", Extra12 = "",
+            Deleted = false, Extra1 = "x1", Extra2 = "", Extra3 = "", Extra4 = "", Extra12 = "",
             StoreDepartment = new { StoreId = store.Id, GroupId = groupId },
             Unit = new { Id = unit, Type = "St" },
             StoreItemPrices = new[] { new { Id = -1, LandId = store.LandId, BuyPrice = price / 2, Sellprice = price } },
             StoreItemDescriptions = new[] { new { Id = -1, LandId = store.LandId, Description = description } },
             StoreItemStorageAmounts = new[] { new { Id = -1, Amount = 5m } },
-            Deliveries = new[] { new { Id = -1, WellaVexId = varukod * 10, Date = new DateTime(2024, 3, 1), Amount = 3m, BuyPrice = price / 2, Clerk = "KA" } }
+            Deliveries = new[] { new { Id = -1, WellaVexId = varukod * 10, Date = delivered ?? new DateTime(2024, 3, 1), Amount = 3m, BuyPrice = price / 2, Clerk = "KA" } }
         };
 
         public static int DepartmentId(TestStore store, int groupId) =>
@@ -268,8 +268,8 @@ namespace BRILEVIO.Tests
             var b = TestStore.Create();
             TillData.EnsureVat1();
             int unit = TillData.Unit();
-            int chain = Api.Scalar("INSERT INTO varugrupperregion (regionid, moms) VALUES (@r, 1); SELECT CAST(scope_identity() AS int)", "@r", a.RegionId).Value;
-            Api.Scalar("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@c, @r, @n); SELECT 0", "@c", chain, "@r", a.RegionId, "@n", "Kedjefrukt " + t);
+            // No action makes chain departments or chain suppliers.
+            int chain = PriceData.ChainDepartment(a.RegionId, "Kedjefrukt " + t);
             int supplier = Api.Scalar("INSERT INTO leverantorerregion (namn, valuta) VALUES (@n, @v); SELECT CAST(scope_identity() AS int)", "@n", "Kedjegrossist " + t, "@v", a.CurrencyId).Value;
             using (var api = Api.SignedIn())
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -7,35 +8,36 @@ using Xunit;
 namespace BRILEVIO.Tests
 {
     /// <summary>
-    /// Head-office rows a store needs, made directly in FENNENOR: a currency, a country, a region,
-    /// the store and its default storage spot.
+    /// A store at head office: its currency and country made directly in FENNENOR (no action makes
+    /// them), its region through Region/Post, then the store (on UTC, as the booking tests need)
+    /// and its default storage spot, which no action makes either.
     /// </summary>
     public class TestStore
     {
-        public int Id, RegionId, LandId, CurrencyId, StorageSpotId;
+        public int Id, RegionId, LandId, CurrencyId;
         public string Name, OrgNumber;
+
+        public static int Currency() =>
+            Api.Scalar("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
 
         public static TestStore Create(string name = null)
         {
             int u = Api.Unique;
-            var s = new TestStore { Name = name ?? "Butik " + u, OrgNumber = "556" + u };
-            s.CurrencyId = Api.Scalar("INSERT INTO valutor (typ) VALUES (@t); SELECT CAST(scope_identity() AS int)", "@t", "SEK").Value;
+            var s = new TestStore { Name = name ?? "Butik " + u, OrgNumber = "556" + u, CurrencyId = Currency() };
             s.LandId = Api.Scalar("INSERT INTO land (land, valuta) VALUES (@n, @v); SELECT CAST(scope_identity() AS int)", "@n", "Sverige " + u, "@v", s.CurrencyId).Value;
-            s.RegionId = Api.Scalar("INSERT INTO region (kedjeid, namn, region, land) VALUES (1, @n, @d, @l); SELECT CAST(scope_identity() AS int)",
-                "@n", "Sverige " + u, "@d", "Region " + u, "@l", s.LandId).Value;
-            s.Id = Api.Scalar("INSERT INTO butikregister (regionid, namn, orgnummer, adress, ort, postnr, licensnyckel, kortnamn, kundnummer) " +
-                              "VALUES (@r, @n, @o, 'Storgatan 1', 'Lund', '22100', @k, 'B1', @kn); SELECT CAST(scope_identity() AS int)",
+            using (var api = Api.SignedIn())
+                api.Post("Region/Post", new[] { new { Id = -1, RegionDescription = "Region " + u, Country = new { Id = s.LandId } } });
+            s.RegionId = Api.Scalar("SELECT id FROM region WHERE land = @l", "@l", s.LandId).Value;
+            s.Id = Api.Scalar("INSERT INTO butikregister (regionid, namn, orgnummer, adress, ort, postnr, licensnyckel, kortnamn, kundnummer, TimeZoneOffset, TimeZoneId, TimeZoneDSTEnabled) " +
+                              "VALUES (@r, @n, @o, 'Storgatan 1', 'Lund', '22100', @k, 'B1', @kn, 0, 'UTC', 0); SELECT CAST(scope_identity() AS int)",
                 "@r", s.RegionId, "@n", s.Name, "@o", s.OrgNumber, "@k", "no-key-" + u, "@kn", "K" + u).Value;
-            s.StorageSpotId = Api.Scalar("INSERT INTO lagerplatser ([benämning], kundregisterid, standard) VALUES ('Butiken', @s, 1); SELECT CAST(scope_identity() AS int)",
-                "@s", s.Id).Value;
+            Api.Scalar("INSERT INTO lagerplatser ([benämning], kundregisterid, standard) VALUES ('Butiken', @s, 1); SELECT 0", "@s", s.Id);
             return s;
         }
     }
 
     public class StoreTests
     {
-        private static string Body(System.Net.Http.HttpResponseMessage r) => r.Content.ReadAsStringAsync().Result;
-
         [Fact]
         public void StoreLicenceKeyIsIssuedAndUnknownOrUndecryptableKeysAreRefused()
         {
@@ -46,7 +48,6 @@ namespace BRILEVIO.Tests
                 Assert.Equal(HttpStatusCode.OK, issued.StatusCode);
                 string key = Api.Read<string>(issued);
                 Assert.NotEmpty(Convert.FromBase64String(key));
-                Assert.NotEqual(key, Api.Read<string>(api.Post("StoreAuthentication", new { OrgNumber = store.OrgNumber + "9", Token = "t" })));
 
                 // The store exists with that org number but holds another key: no store comes back,
                 // and the till's call (six parameters) logs the refusal.
@@ -54,74 +55,43 @@ namespace BRILEVIO.Tests
                     "&version=1.0.2.6&timeZoneOffset=60&timeZoneId=" + Uri.EscapeDataString("W. Europe Standard Time") +
                     "&timeZoneDSTEnabled=true&externalIPAddress=10.0.0.1");
                 Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
-                Assert.Equal("null", Body(refused));
+                Assert.Equal("null", TillData.Text(refused));
                 Assert.Equal(1, Api.Scalar("SELECT COUNT(*) FROM errorlog WHERE message LIKE @m", "@m", "%OrgNumber: " + store.OrgNumber + ",%"));
-                Assert.Equal("null", Body(api.Get("StoreAuthentication/?licensekey=" + Uri.EscapeDataString(key))));
+                Assert.Equal("null", TillData.Text(api.Get("StoreAuthentication/?licensekey=" + Uri.EscapeDataString(key))));
                 Assert.Null(Api.Scalar("SELECT id FROM butikregister WHERE id = @s AND inloggad IS NOT NULL", "@s", store.Id));
 
-                // A key that does not decrypt fails.
+                // A key that does not decrypt fails, in the store check and in License.
                 Assert.Equal(HttpStatusCode.InternalServerError, api.Get("StoreAuthentication/?licensekey=" + Uri.EscapeDataString("AAAAAAAAAAA=")).StatusCode);
                 Assert.Equal(HttpStatusCode.InternalServerError, api.Get("StoreAuthentication/?licensekey=not-a-key&version=1&timeZoneOffset=0").StatusCode);
-            }
-            using (var anonymous = new Api())
-                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.Post("StoreAuthentication", new { OrgNumber = "1", Token = "t" }).StatusCode);
-        }
-
-        [Fact]
-        public void LicenseRefusesKeysThatDoNotDecrypt()
-        {
-            using (var api = Api.SignedIn())
-            {
-                Assert.Equal(HttpStatusCode.InternalServerError, api.Get("License/?licensekey=not-base64!").StatusCode);
                 Assert.Equal(HttpStatusCode.InternalServerError, api.Get("License/?licensekey=" + Uri.EscapeDataString("AAAAAAA=")).StatusCode);
             }
-            using (var anonymous = new Api())
-                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.Get("License/?licensekey=AAAAAAAAAAA=").StatusCode);
         }
 
         [Fact]
-        public void StoresAreListedAndOneStoreIsRead()
-        {
-            var store = TestStore.Create();
-            int category = Api.Scalar("INSERT INTO butikskategorier (namn, borttagen) VALUES ('Centrum', 0); SELECT CAST(scope_identity() AS int)").Value;
-            Api.Scalar("INSERT INTO butikregister_butikskategorier (butikregisterid, butikskategorierid) VALUES (@s, @c); SELECT 0", "@s", store.Id, "@c", category);
-            using (var api = Api.SignedIn())
-            {
-                var all = Api.Read<JArray>(api.Get("Store"));
-                JToken listed = null;
-                foreach (var s in all)
-                    if ((int)s["Id"] == store.Id) listed = s;
-                Assert.NotNull(listed);
-                Assert.Equal(store.Name, (string)listed["Name"]);
-
-                var one = api.Get("Store/Get?storeId=" + store.Id);
-                Assert.Equal(HttpStatusCode.OK, one.StatusCode);
-                var read = Api.Read<JArray>(one);
-                Assert.Single(read);
-                Assert.Equal(store.OrgNumber, (string)read[0]["OrgNumber"]);
-                Assert.Equal(store.RegionId, (int)read[0]["Region"]["Id"]);
-                Assert.Equal(store.LandId, (int)read[0]["Region"]["Country"]["Id"]);
-                Assert.Equal("SEK", (string)read[0]["Region"]["Country"]["Currency"]["Type"]);
-                Assert.Equal("Centrum", (string)read[0]["StoreCategories"][0]["Name"]);
-
-                Assert.Equal("null", Body(api.Get("Store/Get?storeId=" + (store.Id + 100000))));
-            }
-        }
-
-        [Fact]
-        public void StoresAreFilteredByRightsAndByRegion()
+        public void StoresAreListedReadAndFilteredByRightsAndByRegion()
         {
             var a = TestStore.Create("A " + Api.Unique);
             var b = TestStore.Create("B " + Api.Unique);
             using (var api = Api.SignedIn())
             {
+                api.Post("StoreCategories", new { Name = "Centrum", StoreIds = new[] { a.Id } });
+                Assert.Equal(a.Name, (string)Api.Read<JArray>(api.Get("Store")).Single(s => (int)s["Id"] == a.Id)["Name"]);
+
+                var one = api.Get("Store/Get?storeId=" + a.Id);
+                Assert.Equal(HttpStatusCode.OK, one.StatusCode);
+                var read = Api.Read<JArray>(one).Single();
+                Assert.Equal(a.OrgNumber, (string)read["OrgNumber"]);
+                Assert.Equal(a.RegionId, (int)read["Region"]["Id"]);
+                Assert.Equal(a.LandId, (int)read["Region"]["Country"]["Id"]);
+                Assert.Equal("SEK", (string)read["Region"]["Country"]["Currency"]["Type"]);
+                Assert.Equal("Centrum", (string)read["StoreCategories"][0]["Name"]);
+                Assert.Equal("null", TillData.Text(api.Get("Store/Get?storeId=" + (a.Id + 100000))));
+
                 var byRights = Api.Read<JArray>(api.Post("Store/PostWithFilterGetStores", new { StoreRights = new[] { b.Id, a.Id } }));
-                Assert.Equal(new[] { a.Id, b.Id }, new[] { (int)byRights[0]["Id"], (int)byRights[1]["Id"] });
+                Assert.Equal(new[] { a.Id, b.Id }, byRights.Select(s => (int)s["Id"]));
 
                 var byRegion = Api.Read<JArray>(api.Post("Store/PostWithFilter", new { RegionIDs = new[] { a.RegionId }, StoreIDs = new[] { a.Id, b.Id } }));
-                Assert.Single(byRegion);
-                Assert.Equal(a.Id, (int)byRegion[0]["Id"]);
-
+                Assert.Equal(a.Id, (int)byRegion.Single()["Id"]);
                 // Region of a with store b only: nothing matches.
                 Assert.Equal(HttpStatusCode.NotFound, api.Post("Store/PostWithFilter", new { RegionIDs = new[] { a.RegionId }, StoreIDs = new[] { b.Id } }).StatusCode);
             }

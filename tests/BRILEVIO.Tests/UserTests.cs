@@ -12,7 +12,7 @@ namespace BRILEVIO.Tests
 {
     public class UserTests
     {
-        private static object PutBody(int id, string userName, string password, int currency, int[] modules, int[] stores) => new
+        internal static object PutBody(int id, string userName, string password, int currency, int[] modules, int[] stores) => new
         {
             Id = id, UserName = userName, Password = password, FirstName = "Eva", LastName = "Ek", Email = userName + "@example.com",
             ChainId = 1, CurrencyId = currency,
@@ -21,7 +21,7 @@ namespace BRILEVIO.Tests
         };
 
         /// <summary>Api has no PUT: a signed-in client of its own for User.Put.</summary>
-        private static HttpClient SignedInClient()
+        internal static HttpClient SignedInClient()
         {
             string name = "put" + Api.Unique;
             Api.CreateUser(name, "secret", 100);
@@ -30,7 +30,7 @@ namespace BRILEVIO.Tests
             return client;
         }
 
-        private static HttpStatusCode Put(HttpClient client, object body) =>
+        internal static HttpStatusCode Put(HttpClient client, object body) =>
             client.PutAsync("User", new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result.StatusCode;
 
         private static HttpStatusCode SignIn(string userName, string password)
@@ -42,9 +42,8 @@ namespace BRILEVIO.Tests
         [Fact]
         public void ProfileRightsAndStoreAccessAreChangedAndReadBackThroughSignIn()
         {
-            int region = PriceData.Region();
-            int store1 = PriceData.Store(region), store2 = PriceData.Store(region);
-            int currency = PriceData.Currency();
+            int store1 = TestStore.Create().Id, store2 = TestStore.Create().Id;
+            int currency = TestStore.Currency();
             int user = Api.CreateUser("old" + Api.Unique, "old", null);
             string name = "user" + Api.Unique;
             using (var client = SignedInClient())
@@ -85,7 +84,7 @@ namespace BRILEVIO.Tests
         public void ABaseCurrencyIsChanged()
         {
             int user = Api.CreateUser("cur" + Api.Unique, "pw", null);
-            int currency = PriceData.Currency();
+            int currency = TestStore.Currency();
             using (var api = Api.SignedIn())
             {
                 Assert.Equal(HttpStatusCode.OK, api.Get($"User/ChangeBaseCurrency?userId={user}&currencyId={currency}").StatusCode);
@@ -126,8 +125,7 @@ namespace BRILEVIO.Tests
         [Fact]
         public void TodaysPickListsAndAStoresSchedulesAreRead()
         {
-            int region = PriceData.Region();
-            int weekdayStore = PriceData.Store(region), standardStore = PriceData.Store(region);
+            int weekdayStore = TestStore.Create().Id, standardStore = TestStore.Create().Id;
             string weekday = "Vardag " + Api.Unique, standard = "Standard " + Api.Unique;
             using (var api = Api.SignedIn())
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace HKService.Tests
@@ -23,7 +24,7 @@ namespace HKService.Tests
             PosData.User(b, "maja" + a, "Maja Mill", "MM", bookable: true);
             PosData.User(c, "olle" + a, "Olle Ek", "OE");
 
-            Pos.Call(Pos.New("HKService.Classes.SyncResource", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncResource");
             var resources = Pos.HkRows("SELECT id, pckassaid, namn FROM bokningskalenderresurser WHERE butiksid = @s ORDER BY pckassaid", "@s", till.StoreId);
             Assert.Equal(new[] { a, b }, resources.Select(r => Convert.ToInt32(r["pckassaid"])));
             Assert.Equal("Lisa Larsson", resources[0]["namn"]);
@@ -33,7 +34,7 @@ namespace HKService.Tests
             Pos.Till("INSERT INTO Bemanning (LopNr, AnvID, Ar, Manad, Start, Slut, StartTid, SlutTid) VALUES (@l, @a, @y, @m, 0, 5, '09:00', '17:00')", "@l", a, "@a", a, "@y", month.Year, "@m", month.Month);
             Pos.Till("INSERT INTO Bemanning (LopNr, AnvID, Ar, Manad, Start, Slut, StartTid, SlutTid) VALUES (@l, @a, @y, @m, 9, 12, '12:00', '18:00')", "@l", b, "@a", b, "@y", month.Year, "@m", month.Month);
             Pos.Till("INSERT INTO Bemanning (LopNr, AnvID, Ar, Manad, Start, Slut, StartTid, SlutTid) VALUES (@l, @a, 2001, 1, 0, 5, '09:00', '17:00')", "@l", c, "@a", a);
-            Pos.Call(Pos.New("HKService.Classes.SyncResourceSchedule", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncResourceSchedule");
             var schedules = Pos.HkRows("SELECT s.pckassaid, s.startdatum, s.slutdatum, s.starttid FROM bokningskalenderresurser_schema s JOIN bokningskalenderresurser r ON s.resursid = r.id WHERE r.butiksid = @s ORDER BY s.pckassaid", "@s", till.StoreId);
             Assert.Equal(new[] { a, b }, schedules.Select(s => Convert.ToInt32(s["pckassaid"])));
             Assert.Equal(new DateTime(month.Year, month.Month, 1), Convert.ToDateTime(schedules[0]["startdatum"]).Date);
@@ -45,7 +46,7 @@ namespace HKService.Tests
             Pos.Till("DELETE FROM Bemanning_andrad");
             Pos.Till("UPDATE Bemanning SET StartTid = '10:00' WHERE LopNr = @l", "@l", a);
             Pos.Till("DELETE FROM Bemanning WHERE LopNr = @l", "@l", b);
-            Pos.Call(Pos.New("HKService.Classes.SyncResourceSchedule", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncResourceSchedule");
             schedules = Pos.HkRows("SELECT s.pckassaid, s.starttid FROM bokningskalenderresurser_schema s JOIN bokningskalenderresurser r ON s.resursid = r.id WHERE r.butiksid = @s ORDER BY s.pckassaid", "@s", till.StoreId);
             Assert.Equal(new[] { a }, schedules.Select(s => Convert.ToInt32(s["pckassaid"])));
             Assert.Equal("10:00", schedules[0]["starttid"]);
@@ -59,17 +60,21 @@ namespace HKService.Tests
             var till = Till.Create();
             int a = 200000 + Pos.Unique;
             PosData.User(a, "lisa" + a, "Lisa Larsson", "LL", bookable: true);
-            Pos.Call(Pos.New("HKService.Classes.SyncResource", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncResource");
             int resource = Pos.Hk("SELECT id FROM bokningskalenderresurser WHERE butiksid = @s AND pckassaid = @a", "@s", till.StoreId, "@a", a).Value;
 
-            // A booking made in the web office, and one made in the till.
-            int web = Pos.Hk("INSERT INTO bokningskalenderbokningar (pckassaid, resursid, kundnr, start, slut, kontakt, notering, skapadiweboffice, borttagen) " +
-                             "VALUES (0, @r, 'W1', @s, @e, 'Karin 0701', 'Klippning ## 300', 1, 0); SELECT CAST(scope_identity() AS int)",
-                "@r", resource, "@s", Day.AddHours(9), "@e", Day.AddHours(10)).Value;
+            // A booking of an hour's service made in the web office (no action makes services), and
+            // one made in the till.
+            int service = Pos.Hk("INSERT INTO bokningskalendertjanster (butiksid, namn, pris, tid, beskrivning) VALUES (@s, 'Klippning', 300, 60, ''); SELECT CAST(scope_identity() AS int)", "@s", till.StoreId).Value;
+            int web = (int)Pos.Read<JObject>(Pos.HkPost("BookingCalendarBookings/Post", new
+            {
+                StoreId = till.StoreId, IsCreatedInWebOffice = true, StartTime = Day.AddHours(9), CustomerNo = "W1", Contact = "Karin 0701",
+                Resource = new { Id = resource }, Services = new[] { new { Id = service } }
+            }))["Id"];
             Pos.Till("INSERT INTO bokkal (LopNr, anvid, Datum, StartTid, SlutTid, bokflik, MobilNamn, Notering) VALUES (900, @a, @d, '13:00', '14:00', 1, 'Per 0702', 'Färg')",
                 "@a", a, "@d", Day.AddDays(1).ToString("yyyy-MM-dd"));
 
-            new global::HKService.Classes.SyncBookings(till.Store, till.Cs, till.Ss, till.Login).Sync();
+            till.Sync("SyncBookings");
 
             // The web booking is in the till, and head office knows its number there.
             var row = Pos.TillRows("SELECT * FROM bokkal WHERE LopNr <> 900").Single();
@@ -86,7 +91,7 @@ namespace HKService.Tests
 
             // Deleted in the till: removed at head office.
             Pos.Till("DELETE FROM bokkal WHERE LopNr = 900");
-            new global::HKService.Classes.SyncBookings(till.Store, till.Cs, till.Ss, till.Login).Sync();
+            till.Sync("SyncBookings");
             Assert.True(Convert.ToBoolean(Pos.HkRows("SELECT borttagen FROM bokningskalenderbokningar WHERE resursid = @r AND pckassaid = 900", "@r", resource).Single()["borttagen"]));
             Assert.Equal(0, Pos.Till("SELECT COUNT(*) FROM bokkal_borttagen"));
             Assert.True((DateTime.UtcNow - till.Settings().LastPartialBookingSync).TotalMinutes < 5);

@@ -15,8 +15,8 @@ namespace HKService.Tests
     [Collection("till")]
     public class ChainJobTests
     {
-        /// <summary>A chain department in the till's region, with its name and 25 % VAT.</summary>
-        private static int ChainDepartment(Till till, string name)
+        /// <summary>A chain department in the till's region, with its name and 25 % VAT; no action makes one.</summary>
+        internal static int ChainDepartment(Till till, string name)
         {
             int vat = Pos.Hk("SELECT TOP 1 id FROM moms WHERE moms = 1.25 ORDER BY id") ?? Pos.Hk("INSERT INTO moms (landid, moms) VALUES (1, 1.25); SELECT CAST(scope_identity() AS int)").Value;
             int id = Pos.Hk("INSERT INTO varugrupperregion (regionid, konto, ikonto, fkonto, vmb, spcskonto, forsaljning, moms) VALUES (@r, '3010', '3011', '3012', 0, '3013', 0, 1); " +
@@ -36,6 +36,13 @@ namespace HKService.Tests
             ChainItemPrices = new[] { new { RegionId = till.RegionId, BuyPrice = price / 2, Sellprice = price } },
             ChainItemUpdateSchedules = new[] { new { StoreId = till.StoreId, UpdateTime = DateTime.UtcNow.AddMinutes(-1) } }
         };
+
+        /// <summary>A new chain item posted as the web office posts it; its id.</summary>
+        private static int PostChainItem(Till till, int department, string number, string description, decimal price)
+        {
+            Assert.Equal(HttpStatusCode.OK, Pos.HkPost("ChainItems/Post", new[] { ChainItem(till, -1, department, number, description, "", price) }).StatusCode);
+            return Pos.Hk("SELECT id FROM artiklarregion WHERE artikelnr = @a", "@a", number).Value;
+        }
 
         private static List<JObject> Fetch(string resource)
         {
@@ -61,7 +68,7 @@ namespace HKService.Tests
             Assert.Equal(HttpStatusCode.OK, post.StatusCode);
 
             // No assortment: every item comes into the till, with its department.
-            Pos.Call(Pos.New("HKService.Classes.SyncChainItems", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncChainItems");
             var items = Pos.TillRows("SELECT k.ArtikelNr, k.VaruBeskrivning, k.Pris, k.Frifalt1, k.MomsKod, v.Text, v.Moms FROM konfektyr k JOIN vargrupp v ON k.Varugrupp = v.GruppID ORDER BY k.ArtikelNr");
             Assert.Equal(new[] { "KA" + u, "KB" + u }, items.Select(i => (string)i["ArtikelNr"]));
             Assert.Equal("Kedjeäpple", items[0]["VaruBeskrivning"]);
@@ -84,7 +91,7 @@ namespace HKService.Tests
                 ChainItem(till, idA, department, "KA" + u, "Kedjeäpple röd", "S1", 14m),
                 ChainItem(till, idB, department, "KB" + u, "Kedjepäron", "X9", 20m)
             });
-            Pos.Call(Pos.New("HKService.Classes.SyncChainItems", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncChainItems");
             items = Pos.TillRows("SELECT ArtikelNr, VaruBeskrivning, Pris, MomsKod FROM konfektyr ORDER BY ArtikelNr");
             Assert.Equal(2, items.Count);
             Assert.Equal("Kedjeäpple röd", items[0]["VaruBeskrivning"]);
@@ -102,8 +109,8 @@ namespace HKService.Tests
             string departmentName = "Hjälmar " + u;
             int department = ChainDepartment(till, departmentName);
             string itemNumber = "DG" + u;
-            int item = Pos.Hk("INSERT INTO artiklarregion (varugrupperregionid, lagersaldo, artikelnr, enhet, borttagen) VALUES (@v, 0, @a, 1, 0); SELECT CAST(scope_identity() AS int)",
-                "@v", department, "@a", itemNumber).Value;
+            int item = PostChainItem(till, department, itemNumber, "Hjälm", 600m);
+            // No action makes a discount group: it is made directly in FENNENOR.
             string name = "Tre för två " + u;
             int group = Pos.Hk("INSERT INTO rabattgrupper (benamning, antalfran, antaltill, billigastegratis, rabatt, rabatttyp, endastallaartiklar, datumfran, absolutrabatt, gallervarjeartikel, varugrupperregionid, borttagen) " +
                                "VALUES (@n, 3, 3, 1, 0, 0, 0, '2030-01-01', 1, 0, @v, 0); SELECT CAST(scope_identity() AS int)", "@n", name, "@v", department).Value;
@@ -112,7 +119,7 @@ namespace HKService.Tests
             // The till has the item already.
             PosData.Item(5001, itemNumber, "Hjälm", -1, -1, 300m, 600m);
 
-            Pos.Call(Pos.New("HKService.Classes.SyncDiscountGroups", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncDiscountGroups");
 
             // The chain department came into the till first; the group refers to it and its item.
             int tillGroup = Pos.Till("SELECT GruppID FROM vargrupp WHERE Text = @t", "@t", departmentName).Value;
@@ -130,7 +137,7 @@ namespace HKService.Tests
 
             // Deleted at head office: it goes from the till.
             Assert.Equal(HttpStatusCode.OK, Pos.HkDelete("DiscountGroups/" + group).StatusCode);
-            Pos.Call(Pos.New("HKService.Classes.SyncDiscountGroups", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncDiscountGroups");
             Assert.Equal(0, Pos.Till("SELECT COUNT(*) FROM rabattgrupp WHERE Benamning = @n", "@n", name));
             Assert.Equal(0, Pos.Till("SELECT COUNT(*) FROM rabattgruppchild"));
             Assert.DoesNotContain(Fetch("DiscountGroups/GetForStore/?storeId=" + till.StoreId), g => (int)g["Id"] == group);
@@ -144,8 +151,7 @@ namespace HKService.Tests
             int u = Pos.Unique;
             int department = ChainDepartment(till, "Cyklar " + u);
             string itemNumber = "TP" + u;
-            int item = Pos.Hk("INSERT INTO artiklarregion (varugrupperregionid, lagersaldo, artikelnr, enhet, borttagen) VALUES (@v, 0, @a, 1, 0); SELECT CAST(scope_identity() AS int)",
-                "@v", department, "@a", itemNumber).Value;
+            int item = PostChainItem(till, department, itemNumber, "Cykel", 5990m);
             PosData.Item(6001, itemNumber, "Cykel", -1, -1, 3000m, 5990m);
             var set = Pos.HkPost("TemporaryPrice", new
             {
@@ -156,7 +162,7 @@ namespace HKService.Tests
             Assert.Equal(HttpStatusCode.OK, set.StatusCode);
             int id = Pos.Hk("SELECT id FROM tillfalligtpris WHERE artiklarregionid = @a", "@a", item).Value;
 
-            Pos.Call(Pos.New("HKService.Classes.SyncTemporaryPrices", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncTemporaryPrices");
             var price = Pos.TillRows("SELECT * FROM TillfalligtPris").Single();
             Assert.Equal("6001", ((string)price["VaruKod"]).Trim());
             Assert.Equal(4990m, Convert.ToDecimal(price["Pris"]));
@@ -170,7 +176,7 @@ namespace HKService.Tests
             // Removed at head office and offered to the till again: the till's price goes.
             Assert.Equal(HttpStatusCode.OK, Pos.HkDelete("TemporaryPrice/" + id).StatusCode);
             Pos.Hk("UPDATE tillfalligtpris_butikregister SET hamtad = NULL WHERE tillfalligtprisid = @p; SELECT 0", "@p", id);
-            Pos.Call(Pos.New("HKService.Classes.SyncTemporaryPrices", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncTemporaryPrices");
             Assert.Equal(0, Pos.Till("SELECT COUNT(*) FROM TillfalligtPris"));
             Assert.Equal(1, Pos.Hk("SELECT COUNT(*) FROM tillfalligtpris_butikregister WHERE tillfalligtprisid = @p AND hamtad IS NOT NULL", "@p", id));
         }

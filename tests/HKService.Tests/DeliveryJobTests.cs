@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -10,13 +9,6 @@ namespace HKService.Tests
     [Collection("till")]
     public class DeliveryJobTests
     {
-        private static int Department(int region, string name)
-        {
-            int id = Pos.Hk("INSERT INTO varugrupperregion (regionid, moms) VALUES (@r, 1); SELECT CAST(scope_identity() AS int)", "@r", region).Value;
-            Pos.Hk("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@v, @r, @n); SELECT 0", "@v", id, "@r", region, "@n", name);
-            return id;
-        }
-
         private static int Note(int store, string number) =>
             Pos.Hk("INSERT INTO butikleverantorsbestallning (butiksid, leveransnummer, hamtadtid, skapadtid) VALUES (@s, @n, NULL, @c); SELECT CAST(scope_identity() AS int)",
                 "@s", store, "@n", number, "@c", DateTime.UtcNow).Value;
@@ -32,7 +24,7 @@ namespace HKService.Tests
             Till.ClearTill();
             var till = Till.Create();
             int u = Pos.Unique;
-            int bikes = Department(till.RegionId, "City");
+            int bikes = ChainJobTests.ChainDepartment(till, "City");
             int supplier = Pos.Hk("INSERT INTO leverantorerregion (nummer, namn, valuta) VALUES ('L1', 'Crescent', @v); SELECT CAST(scope_identity() AS int)", "@v", till.CurrencyId).Value;
             PosData.Department(10, "Cyklar");
             PosData.Supplier(3, "L1", "Crescent");
@@ -50,7 +42,7 @@ namespace HKService.Tests
             int unknown = Note(till.StoreId, "G" + u);
             Row(unknown, bikes, supplier, "X-" + u, "Okänd", 1m, 10m, 20m);
 
-            new global::HKService.Classes.SyncDeliveryNotes(till.Store, till.Cs, till.Ss, till.Login).Sync();
+            till.Sync("SyncDeliveryNotes");
 
             var order = Pos.TillRows("SELECT * FROM LevBest").Single();
             Assert.Equal(number, order["Notering"]);

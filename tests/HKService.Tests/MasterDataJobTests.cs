@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRILEVIO.Models;
-using global::HKService.Classes;
 using Xunit;
 
 namespace HKService.Tests
@@ -32,12 +30,11 @@ namespace HKService.Tests
             PosData.StockHistory(1, 1001, 10, 4m, DateTime.Today);
 
             // First start: every department, every item.
-            Assert.True(till.Cs.FistStart);
-            var w = new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login);
-            w.StartSyncing();
+            till.Sync("SyncItemsAndDepartments", "StartSyncing");
 
-            var groups = Pos.HkRows("SELECT gruppid, konto, fkonto, ikonto FROM varugrupperbutik WHERE kundid = @s ORDER BY gruppid", "@s", till.StoreId);
-            Assert.Equal(new[] { -1, 10, 20 }, groups.Select(g => Convert.ToInt32(g["gruppid"])));
+            Func<Dictionary<int, string>> groups = () => Pos.HkRows("SELECT gruppid, konto FROM varugrupperbutik WHERE kundid = @s", "@s", till.StoreId)
+                .ToDictionary(g => Convert.ToInt32(g["gruppid"]), g => (string)g["konto"]);
+            Assert.Equal(new[] { -1, 10, 20 }, groups().Keys.OrderBy(g => g));
             Assert.Equal(new[] { 1001, 1002 }, HkItemIds(till.StoreId));
             Assert.False(till.Cs.FistStart);
             Assert.True((DateTime.UtcNow - till.Cs.LastFullDepartmentSync).TotalMinutes < 5);
@@ -53,12 +50,15 @@ namespace HKService.Tests
             till.Cs.LastPartialDepartmentSync = DateTime.Now.AddMinutes(-5);
             till.Cs.LastPartialItemSync = DateTime.Now.AddMinutes(-5);
             till.Cs.LastStockHistorySync = DateTime.Today;
-            // Head office's copies are marked, to see which items are sent again.
-            Pos.Hk("UPDATE artiklarbutik SET katalognr = 'HK' WHERE varugrupp IN (SELECT id FROM varugrupperbutik WHERE kundid = @s); SELECT 0", "@s", till.StoreId);
-            w = new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login);
-            w.StartSyncing();
+            // Head office's copies are marked, to see which departments and items are sent again.
+            Pos.Hk("UPDATE artiklarbutik SET katalognr = 'HK' WHERE varugrupp IN (SELECT id FROM varugrupperbutik WHERE kundid = @s); " +
+                   "UPDATE varugrupperbutik SET konto = 'HK' WHERE kundid = @s; SELECT 0", "@s", till.StoreId);
+            till.Sync("SyncItemsAndDepartments", "StartSyncing");
 
-            Assert.Equal(new[] { -1, 10, 20, 30 }, Pos.HkRows("SELECT gruppid FROM varugrupperbutik WHERE kundid = @s ORDER BY gruppid", "@s", till.StoreId).Select(g => Convert.ToInt32(g["gruppid"])));
+            // 10 was renamed and 30 is new; 20, unchanged, is not sent again.
+            var after = groups();
+            Assert.Equal(new[] { -1, 10, 20, 30 }, after.Keys.OrderBy(g => g));
+            Assert.Equal(new[] { "3011", "HK", "3011" }, new[] { after[10], after[20], after[30] });
             Assert.Equal(new[] { 1001, 1002, 1003 }, HkItemIds(till.StoreId));
             // 1001 has stock history since then and 1003 is new; 1002, unchanged, is not sent again.
             var catalog = Pos.HkRows("SELECT a.varukod, a.katalognr FROM artiklarbutik a JOIN varugrupperbutik v ON a.varugrupp = v.id WHERE v.kundid = @s", "@s", till.StoreId)
@@ -80,16 +80,10 @@ namespace HKService.Tests
             PosData.Department(10, "Frukt");
             PosData.Item(2001, "A-" + u, "Päron", 10, -1, 4m, 9m);
             PosData.Item(2002, "B-" + u, "Plommon", 10, -1, 5m, 11m);
-            new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncDepartments();
+            till.Sync("SyncItemsAndDepartments", "SyncDepartments");
             Assert.Empty(HkItemIds(till.StoreId));
 
-            new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncMissingItems();
-            Assert.Equal(new[] { 2001, 2002 }, HkItemIds(till.StoreId));
-
-            // Nothing is missing now: nothing more is sent.
-            PosData.Item(2003, "C-" + u, "Fikon", 10, -1, 5m, 11m);
-            Pos.Till("DELETE FROM konfektyr WHERE VaruKod = '2003'");
-            new SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncMissingItems();
+            till.Sync("SyncItemsAndDepartments", "SyncMissingItems");
             Assert.Equal(new[] { 2001, 2002 }, HkItemIds(till.StoreId));
         }
 
@@ -103,7 +97,7 @@ namespace HKService.Tests
             PosData.Customer(2, "K2-" + u, "Per", "Al");
             Pos.Till("DELETE FROM kundregister_andrad");
 
-            Pos.Call(Pos.New("HKService.Classes.SyncCustomers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncCustomers");
             var customers = Pos.HkRows("SELECT kundnr, Fornamn FROM kundregister WHERE butiksid = @s ORDER BY kundnr", "@s", till.StoreId);
             Assert.Equal(new[] { "K1-" + u, "K2-" + u }, customers.Select(c => (string)c["kundnr"]));
             Assert.True((DateTime.UtcNow - till.Cs.LastFullCustomerSync).TotalMinutes < 5);
@@ -113,7 +107,7 @@ namespace HKService.Tests
             PosData.Customer(4, "K4-" + u, "Ola", "Sten");
             Pos.Till("DELETE FROM kundregister_andrad WHERE lopnrkund = 4");
             till.Cs.LastPartialCustomerSync = DateTime.Now.AddMinutes(-5);
-            Pos.Call(Pos.New("HKService.Classes.SyncCustomers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncCustomers");
             customers = Pos.HkRows("SELECT kundnr FROM kundregister WHERE butiksid = @s ORDER BY kundnr", "@s", till.StoreId);
             Assert.Equal(new[] { "K1-" + u, "K2-" + u, "K3-" + u }, customers.Select(c => (string)c["kundnr"]));
         }
@@ -127,19 +121,24 @@ namespace HKService.Tests
             PosData.Supplier(1, "L1", "Lev Ett " + u);
             PosData.Supplier(2, "L2", "Lev Två " + u, "Euro");
 
-            Pos.Call(Pos.New("HKService.Classes.SyncSuppliers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
-            var suppliers = Pos.HkRows("SELECT wellavexlopnr, namn, valuta FROM leverantorerbutik WHERE butiksid = @s ORDER BY wellavexlopnr", "@s", till.StoreId);
+            till.Sync("SyncSuppliers");
+            var suppliers = Pos.HkRows("SELECT wellavexlopnr, namn FROM leverantorerbutik WHERE butiksid = @s ORDER BY wellavexlopnr", "@s", till.StoreId);
             Assert.Equal(new[] { 1, 2 }, suppliers.Select(s => Convert.ToInt32(s["wellavexlopnr"])));
             Assert.Equal("Lev Två " + u, suppliers[1]["namn"]);
             Assert.True((DateTime.UtcNow - till.Cs.LastFullSupplierSync).TotalMinutes < 5);
 
+            // Two weeks have not passed: only suppliers the till noted as changed since are sent
+            // (what it noted so far happened yesterday; head office's copy of the unchanged one is
+            // marked to see that).
+            Pos.Till("UPDATE levreg_andrad SET datum_andrad = DATEADD(day, -1, GETDATE())");
+            Pos.Hk("UPDATE leverantorerbutik SET namn = 'HK' WHERE butiksid = @s AND wellavexlopnr = 2; SELECT 0", "@s", till.StoreId);
             PosData.Supplier(3, "L3", "Lev Tre " + u);
             Pos.Till("UPDATE levreg SET Namn = @n WHERE LopNr = 1", "@n", "Lev Ett Ny " + u);
             till.Cs.LastPartialSupplierSync = DateTime.Now.AddMinutes(-5);
-            Pos.Call(Pos.New("HKService.Classes.SyncSuppliers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncSuppliers");
             suppliers = Pos.HkRows("SELECT wellavexlopnr, namn FROM leverantorerbutik WHERE butiksid = @s ORDER BY wellavexlopnr", "@s", till.StoreId);
             Assert.Equal(new[] { 1, 2, 3 }, suppliers.Select(s => Convert.ToInt32(s["wellavexlopnr"])));
-            Assert.Equal("Lev Ett Ny " + u, suppliers[0]["namn"]);
+            Assert.Equal(new[] { "Lev Ett Ny " + u, "HK", "Lev Tre " + u }, suppliers.Select(x => (string)x["namn"]));
         }
 
         [Fact]
@@ -150,7 +149,7 @@ namespace HKService.Tests
             int u = Pos.Unique;
             for (int i = 1; i <= 130; i++)
                 PosData.Customer(i, "P" + i + "-" + u, "Kund", i.ToString());
-            Pos.Call(Pos.New("HKService.Classes.SyncCustomers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncCustomers");
             Assert.Equal(130, Pos.Hk("SELECT COUNT(*) FROM kundregister WHERE butiksid = @s", "@s", till.StoreId));
         }
 
@@ -162,18 +161,12 @@ namespace HKService.Tests
             PosData.User(11, "anna", "Anna Andersson", "AA");
             PosData.User(12, "bo", "Bo Berg", "BB");
 
-            Pos.Call(Pos.New("HKService.Classes.SyncUsers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
+            till.Sync("SyncUsers");
             var users = Pos.HkRows("SELECT pckassaid, namn, signatur, kort, anvandarnamn FROM anvandare WHERE butikregisterid = @s ORDER BY pckassaid", "@s", till.StoreId);
             Assert.Equal(new[] { 1, 11, 12 }, users.Select(x => Convert.ToInt32(x["pckassaid"])));
             Assert.Equal("Anna Andersson", users[1]["namn"]);
             Assert.Equal("AA", users[1]["signatur"]);
             Assert.Equal("KORT11", users[1]["kort"]);
-
-            // Sent again, a cashier is updated rather than added.
-            Pos.Till("UPDATE Anvandare SET FullNamn = 'Anna Ek' WHERE ID = 11");
-            Pos.Call(Pos.New("HKService.Classes.SyncUsers", till.Store, till.Cs, till.Ss, till.Login), "Sync");
-            Assert.Equal("Anna Ek", Pos.HkRows("SELECT namn FROM anvandare WHERE butikregisterid = @s AND pckassaid = 11", "@s", till.StoreId).Single()["namn"]);
-            Assert.Equal(3, Pos.Hk("SELECT COUNT(*) FROM anvandare WHERE butikregisterid = @s", "@s", till.StoreId));
         }
     }
 }

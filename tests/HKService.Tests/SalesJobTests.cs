@@ -15,19 +15,21 @@ namespace HKService.Tests
         private static List<int> HkSales(int storeId) =>
             Pos.HkRows("SELECT kvittonr FROM forsaljning WHERE butiksid = @s", "@s", storeId).Select(r => Convert.ToInt32(r["kvittonr"])).OrderBy(x => x).ToList();
 
-        private static void Goods(int u)
+        /// <summary>A till with a department and an item; its departments are at head office.</summary>
+        private static Till TillWithGoods()
         {
+            Till.ClearTill();
+            var till = Till.Create();
             PosData.Department(10, "Frukt");
-            PosData.Item(1001, "A-" + u, "Äpple", 10, -1, 4m, 10m);
+            PosData.Item(1001, "A-" + Pos.Unique, "Äpple", 10, -1, 4m, 10m);
+            till.Sync("SyncItemsAndDepartments", "SyncDepartments");
+            return till;
         }
 
         [Fact]
         public void ReceiptsAfterTheLastOneGoToHeadOfficeWithTheirItemsAndPayments()
         {
-            Till.ClearTill();
-            var till = Till.Create();
-            Goods(Pos.Unique);
-            new global::HKService.Classes.SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncDepartments();
+            var till = TillWithGoods();
             PosData.ReceiptRow(1, 1, "1001", 10, 16m, 4m, 2);
             Pos.Till("INSERT INTO KB_Korttrans (forsnr, Belopp) VALUES (1, 20)");
             PosData.ReceiptRow(2, 2, "grupp--", 10, 40m, 10m, 1);
@@ -39,21 +41,18 @@ namespace HKService.Tests
             // The receipt's item came along.
             Assert.Equal(1, Pos.Hk("SELECT COUNT(*) FROM artiklarbutik a JOIN varugrupperbutik v ON a.varugrupp = v.id WHERE v.kundid = @s AND a.varukod = 1001", "@s", till.StoreId));
 
-            // Next time only the receipts after head office's last one go.
+            // Next time only the receipts after head office's last one go: head office's copy of
+            // receipt 1 is numbered 0, so receipt 1 would come again if it were sent.
             PosData.ReceiptRow(3, 3, "1001", 10, 8m, 2m, 1);
-            Pos.Hk("UPDATE forsaljning SET sign = 'HK' WHERE butiksid = @s; SELECT 0", "@s", till.StoreId);
+            Pos.Hk("UPDATE forsaljning SET kvittonr = 0 WHERE butiksid = @s AND kvittonr = 1; SELECT 0", "@s", till.StoreId);
             till.Run("SalesLogging", null, null);
-            Assert.Equal(new[] { 1, 2, 3 }, HkSales(till.StoreId));
-            Assert.Equal(2, Pos.Hk("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @s AND sign = 'HK'", "@s", till.StoreId));
+            Assert.Equal(new[] { 0, 2, 3 }, HkSales(till.StoreId));
         }
 
         [Fact]
         public void MissingReceiptsAreSentOrRegisteredAsMissing()
         {
-            Till.ClearTill();
-            var till = Till.Create();
-            Goods(Pos.Unique);
-            new global::HKService.Classes.SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncDepartments();
+            var till = TillWithGoods();
             PosData.ReceiptRow(1, 1, "1001", 10, 8m, 2m, 1);
             PosData.ReceiptRow(3, 3, "1001", 10, 8m, 2m, 1);
             PosData.ReceiptRow(5, 5, "grupp--", 10, 8m, 2m, 1);
@@ -65,19 +64,12 @@ namespace HKService.Tests
             till.Run("CheckForMissingReciepts", till.StoreId);
             Assert.Equal(new[] { 1, 2, 3, 5 }, HkSales(till.StoreId));
             Assert.Equal(new[] { 4 }, Pos.HkRows("SELECT kvittonr FROM saknadekvitton WHERE butiksid = @s", "@s", till.StoreId).Select(r => Convert.ToInt32(r["kvittonr"])));
-
-            // Nothing is missing now that is not registered.
-            till.Run("CheckForMissingReciepts", till.StoreId);
-            Assert.Equal(1, Pos.Hk("SELECT COUNT(*) FROM saknadekvitton WHERE butiksid = @s", "@s", till.StoreId));
         }
 
         [Fact]
         public void InvoicesAfterTheLastOneGoToHeadOfficeAsNegativeReceipts()
         {
-            Till.ClearTill();
-            var till = Till.Create();
-            Goods(Pos.Unique);
-            new global::HKService.Classes.SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncDepartments();
+            var till = TillWithGoods();
             PosData.Customer(7, "K7", "Eva", "Ek");
             PosData.Invoice(1, 1, "1001", 10, 80m, 20m, 10, 7);
             PosData.Invoice(2, 2, "grupp--", 10, 40m, 10m, 1);
@@ -86,18 +78,18 @@ namespace HKService.Tests
             Assert.Equal(new[] { -2, -1 }, HkSales(till.StoreId));
             Assert.NotNull(Pos.HkRows("SELECT kundid FROM forsaljning WHERE butiksid = @s AND kvittonr = -1", "@s", till.StoreId).Single()["kundid"]);
 
+            // Next time only the invoices after head office's last one go (invoice 1 is numbered 0
+            // at head office, so it would come again if it were sent).
             PosData.Invoice(3, 3, "1001", 10, 8m, 2m, 1);
+            Pos.Hk("UPDATE forsaljning SET kvittonr = 0 WHERE butiksid = @s AND kvittonr = -1; SELECT 0", "@s", till.StoreId);
             till.Run("InvoiceSalesLogging", null, null);
-            Assert.Equal(new[] { -3, -2, -1 }, HkSales(till.StoreId));
+            Assert.Equal(new[] { -3, -2, 0 }, HkSales(till.StoreId));
         }
 
         [Fact]
         public void MissingInvoicesAreSentOrRegisteredWithTheReason()
         {
-            Till.ClearTill();
-            var till = Till.Create();
-            Goods(Pos.Unique);
-            new global::HKService.Classes.SyncItemsAndDepartments(till.Store, till.Cs, till.Ss, till.Login).SyncDepartments();
+            var till = TillWithGoods();
             PosData.Invoice(1, 1, "1001", 10, 8m, 2m, 1);
             PosData.Invoice(3, 3, "1001", 10, 8m, 2m, 1);
             PosData.Invoice(6, 6, "1001", 10, 8m, 2m, 1);

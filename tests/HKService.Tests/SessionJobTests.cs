@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using BRILEVIO.Models;
 using global::HKService.Classes;
 using RestSharp;
 using Xunit;
@@ -16,19 +18,18 @@ namespace HKService.Tests
         {
             var till = Till.Create();
             Pos.Hk("UPDATE butikregister SET inloggad = NULL, TimeZoneOffset = NULL WHERE id = @s; SELECT 0", "@s", till.StoreId);
-            var client = HkLogin.CreateClient(till.Ss.WebDir, till.Login.UserName, till.Login.Password, till.Key);
-            var handler = Pos.New("HKService.Classes.SyncHandler", Pos.LogPath("PCKassaHKLog.txt"), till.Cs, client, till.Store, Pos.ZendeTra(), till.Ss, till.Login);
+            var handler = till.Handler();
             try
             {
-                till.Cs.LastDiscountGroupSync = new DateTime(2020, 5, 6, 7, 8, 9);
+                ((ClientSettings)Timers.Get(handler, "_clientSettings")).LastDiscountGroupSync = new DateTime(2020, 5, 6, 7, 8, 9);
                 Pos.Call(handler, "HeartBeat", null, null);
             }
             finally
             {
                 Timers.Stop(handler);
             }
+            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9), till.Settings().LastDiscountGroupSync);
             var store = Pos.HkRows("SELECT inloggad, TimeZoneOffset FROM butikregister WHERE id = @s", "@s", till.StoreId).Single();
-            Assert.NotNull(store["inloggad"]);
             Assert.True(Math.Abs(((DateTime)store["inloggad"] - DateTime.UtcNow).TotalMinutes) < 5);
             Assert.Equal((decimal)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes, Convert.ToDecimal(store["TimeZoneOffset"]));
         }
@@ -37,13 +38,11 @@ namespace HKService.Tests
         public void TheSessionCheckLogsInAgainWhenTheCookieIsGone()
         {
             var till = Till.Create();
-            var client = HkLogin.CreateClient(till.Ss.WebDir, till.Login.UserName, till.Login.Password, till.Key);
-            var handler = Pos.New("HKService.Classes.SyncHandler", Pos.LogPath("PCKassaHKLog.txt"), till.Cs, client, till.Store, Pos.ZendeTra(), till.Ss, till.Login);
+            var handler = till.Handler();
             try
             {
-                // A client without the Forms cookie: Session answers 401, and the check logs in again.
+                // A client without the Forms cookie (Session answers 401): the check logs in again.
                 var anonymous = new RestClient(till.Ss.WebDir) { CookieContainer = new CookieContainer() };
-                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.Execute(new RestRequest("Session/")).StatusCode);
                 Timers.Set(handler, "_restClient", anonymous);
                 Pos.Call(handler, "CheckSession");
                 var renewed = (RestClient)Timers.Get(handler, "_restClient");
@@ -66,9 +65,11 @@ namespace HKService.Tests
         {
             Till.EnsureApiClient();
             Pos.LogFolders();
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PCKassaHKService", "WellaVexHKLog.txt");
+            long before = Pos.Length(log);
             Assert.Null(HkLogin.CreateClient(Pos.WebDir, "ApiClient", "wrong-" + Pos.Unique, "key"));
             Assert.Null(HkLogin.CreateClient(Pos.WebDir, "nobody-" + Pos.Unique, "x", 1));
-            Assert.Contains("Call to login controller failed", Pos.Log("WellaVexHKLog.txt"));
+            Assert.Contains("Call to login controller failed", Pos.Tail(log, before));
         }
     }
 

@@ -27,18 +27,13 @@ namespace HKService.Tests
             string saved = File.Exists(settings) ? File.ReadAllText(settings) : null;
             File.WriteAllText(settings, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ServerSettings>\n  <WebDir>" + Pos.WebDir + "</WebDir>\n  <LicenseKey>" + till.Key + "</LicenseKey>\n</ServerSettings>\n");
             string log = Path.Combine(folder, "PCKassaHKLog.txt");
-            long before = File.Exists(log) ? new FileInfo(log).Length : 0;
+            long before = Pos.Length(log);
             try
             {
                 var run = Pos.Mono(Path.Combine(Bin, "HKService.exe"), Bin);
                 Assert.NotEqual(0, run.code);
                 Assert.Contains("Service did not start, store could not be authenticated!", run.output);
-                string written;
-                using (var f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    f.Seek(before, SeekOrigin.Begin);
-                    written = new StreamReader(f).ReadToEnd();
-                }
+                string written = Pos.Tail(log, before);
                 Assert.Contains("Starting service v. 1.0.2.6", written);
                 Assert.Contains("DLR is false (demo-mode). Shutting down service. LicenseKey: '" + till.Key + "'", written);
                 // The POS program's folder was found through the settings, and no store was authenticated.
@@ -88,14 +83,14 @@ namespace HKService.Tests
                 }
                 string updateLog = Path.Combine(folder, "UpdateLog.txt");
                 string errorLog = Path.Combine(folder, "ErrorLog.txt");
-                long u0 = File.Exists(updateLog) ? new FileInfo(updateLog).Length : 0, e0 = File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0;
+                long u0 = Pos.Length(updateLog), e0 = Pos.Length(errorLog);
 
                 // A newer package: found, downloaded and extracted; the service steps need
                 // Windows service control and WMI, which fail here as the code reports them.
                 var run = Pos.Mono(Path.Combine(Bin, "HKServiceUpdater.exe"), work);
                 Assert.Equal(0, run.code);
                 Assert.Equal("monitoring v2", File.ReadAllText(Path.Combine(work, "ExtractedFiles", "WellaVexMonitoringService.exe")));
-                string updates = Tail(updateLog, u0), errors = Tail(errorLog, e0);
+                string updates = Pos.Tail(updateLog, u0), errors = Pos.Tail(errorLog, e0);
                 Assert.Contains("Date of latest version on server", updates);
                 Assert.Contains("GetMonitoringVersion done", updates);
                 Assert.Contains("ExtractMonitoring done", updates);
@@ -107,7 +102,7 @@ namespace HKService.Tests
                 File.Delete(Path.Combine(work, "ExtractedFiles", "WellaVexMonitoringService.exe"));
                 run = Pos.Mono(Path.Combine(Bin, "HKServiceUpdater.exe"), work);
                 Assert.Equal(0, run.code);
-                updates = Tail(updateLog, u0);
+                updates = Pos.Tail(updateLog, u0);
                 Assert.Contains("Checking for a new version", updates);
                 Assert.DoesNotContain("GetMonitoringVersion", updates);
                 Assert.False(File.Exists(Path.Combine(work, "ExtractedFiles", "WellaVexMonitoringService.exe")));
@@ -116,22 +111,13 @@ namespace HKService.Tests
                 File.Delete(settings);
                 e0 = new FileInfo(errorLog).Length;
                 Assert.Equal(0, Pos.Mono(Path.Combine(Bin, "HKServiceUpdater.exe"), work).code);
-                Assert.Contains("ClientSettings.xml", Tail(errorLog, e0));
+                Assert.Contains("ClientSettings.xml", Pos.Tail(errorLog, e0));
             }
             finally
             {
                 server.Kill();
                 if (saved != null) File.WriteAllText(settings, saved);
                 else if (File.Exists(settings)) File.Delete(settings);
-            }
-        }
-
-        private static string Tail(string file, long from)
-        {
-            using (var f = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                f.Seek(from, SeekOrigin.Begin);
-                return new StreamReader(f).ReadToEnd();
             }
         }
     }

@@ -8,8 +8,9 @@ using RestSharp;
 namespace HKService.Tests
 {
     /// <summary>
-    /// One till as the service sees it after its demo check: a store at head office (currency,
-    /// country, region, store, default storage spot, made in FENNENOR), its client settings at
+    /// One till as the service sees it after its demo check: a store at head office in Sweden
+    /// (land 1; its region through Region/Post, the store and its default storage spot, which no
+    /// action makes, directly in FENNENOR), its client settings at
     /// head office under a licence key of its own, the settings the service reads from its
     /// ServerSettings.xml, and the API login the service uses (HkLoginSettings: user ApiClient).
     /// The licence key is never one that StoreAuthentication accepts; the jobs start from the Store,
@@ -21,7 +22,7 @@ namespace HKService.Tests
         public ClientSettings Cs;
         public ServerSettings Ss;
         public HkLoginSettings Login = new HkLoginSettings();
-        public int StoreId, RegionId, LandId, CurrencyId, StorageSpotId;
+        public int StoreId, RegionId, CurrencyId;
         public string Key;
 
         public static Till Create()
@@ -32,13 +33,12 @@ namespace HKService.Tests
             var t = new Till { Key = "till-" + u + "-" + Guid.NewGuid().ToString("N") };
             EnsureSweden();
             t.CurrencyId = Pos.Hk("SELECT valuta FROM land WHERE id = 1").Value;
-            t.LandId = 1;
-            t.RegionId = Pos.Hk("INSERT INTO region (kedjeid, namn, region, land) VALUES (1, @n, @d, @l); SELECT CAST(scope_identity() AS int)",
-                "@n", "Sverige " + u, "@d", "Region " + u, "@l", t.LandId).Value;
+            Pos.HkPost("Region/Post", new[] { new { Id = -1, RegionDescription = "Region " + u, Country = new { Id = 1 } } });
+            t.RegionId = Pos.Hk("SELECT id FROM region WHERE land = 1 AND region = @d", "@d", "Region " + u).Value;
             t.StoreId = Pos.Hk("INSERT INTO butikregister (regionid, namn, orgnummer, adress, ort, postnr, licensnyckel, kortnamn, kundnummer, TimeZoneOffset, TimeZoneId, TimeZoneDSTEnabled) " +
                                "VALUES (@r, @n, @o, 'Storgatan 1', 'Lund', '22100', @k, 'B1', @kn, 0, 'UTC', 0); SELECT CAST(scope_identity() AS int)",
                 "@r", t.RegionId, "@n", "Butik " + u, "@o", "556" + u, "@k", t.Key, "@kn", "K" + u).Value;
-            t.StorageSpotId = Pos.Hk("INSERT INTO lagerplatser ([benämning], kundregisterid, standard) VALUES ('Butiken', @s, 1); SELECT CAST(scope_identity() AS int)",
+            int storageSpot = Pos.Hk("INSERT INTO lagerplatser ([benämning], kundregisterid, standard) VALUES ('Butiken', @s, 1); SELECT CAST(scope_identity() AS int)",
                 "@s", t.StoreId).Value;
             t.Store = new Store
             {
@@ -48,8 +48,8 @@ namespace HKService.Tests
                 Region = new Region
                 {
                     Id = t.RegionId,
-                    Country = new Country { Id = t.LandId },
-                    StorageSpots = new List<StorageSpot> { new StorageSpot { Id = t.StorageSpotId, CustomerId = t.StoreId, IsDefault = true } }
+                    Country = new Country { Id = 1 },
+                    StorageSpots = new List<StorageSpot> { new StorageSpot { Id = storageSpot, CustomerId = t.StoreId, IsDefault = true } }
                 }
             };
             t.Ss = new ServerSettings { WebDir = Pos.WebDir, LicenseKey = t.Key };
@@ -100,6 +100,9 @@ namespace HKService.Tests
                 Timers.Stop(handler);
             }
         }
+
+        /// <summary>Runs one of the service's workers for this till (its Sync, or the method named).</summary>
+        public void Sync(string worker, string method = "Sync") => Pos.Call(Pos.New("HKService.Classes." + worker, Store, Cs, Ss, Login), method);
 
         /// <summary>The till's client settings as head office holds them now.</summary>
         public ClientSettings Settings()

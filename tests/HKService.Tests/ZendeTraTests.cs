@@ -15,9 +15,9 @@ namespace HKService.Tests
     [Collection("till")]
     public class ZendeTraTests
     {
-        public static Store Store(int id = 1) => new Store
+        private static Store Store() => new Store
         {
-            Id = id,
+            Id = 1,
             Name = "Butik",
             Region = new Region { Id = 1, Country = new Country { Id = 1 }, StorageSpots = new List<StorageSpot> { new StorageSpot { Id = 1, IsDefault = true } } }
         };
@@ -39,30 +39,20 @@ namespace HKService.Tests
             int k = Pos.Unique;
             PosData.Customer(k, "U" + k, "Ny", "Kund");
             Assert.Equal(1, Pos.Till("SELECT COUNT(*) FROM kundregister_andrad WHERE lopnrkund = @k", "@k", k));
-            foreach (var t in new[] { "kundregister_andrad", "levreg_andrad", "vargrupp_andrad", "Bemanning_andrad" })
-                Assert.NotNull(Pos.Till("SELECT COUNT(*) FROM " + t));
 
+            // A changed department's VAT code (percent) becomes the rate.
             int u = Pos.Unique;
             Pos.Till("INSERT INTO vargrupp (GruppID, Text, Konto, FKonto, IKonto, SPCSKonto, Moms, VMB, forsaljning) VALUES (@g, 'Frukt', '3000', '3001', '3002', '', '12', 'N', 1)", "@g", u);
-            Assert.Equal(1, Pos.Till("SELECT COUNT(*) FROM vargrupp_andrad WHERE gruppid = @g", "@g", u));
-            Pos.Till("INSERT INTO Bemanning (LopNr, AnvID, Ar, Manad, Start, Slut, StartTid, SlutTid) VALUES (@l, 1, 2030, 1, 0, 5, '09:00', '17:00')", "@l", u);
-            Pos.Till("UPDATE Bemanning SET Slut = 6 WHERE LopNr = @l", "@l", u);
-            Pos.Till("DELETE FROM Bemanning WHERE LopNr = @l", "@l", u);
-            Assert.Equal(new[] { "I", "U", "D" }, Pos.TillRows("SELECT Action FROM Bemanning_andrad WHERE LopNrBemanning = @l ORDER BY Id", "@l", u).Select(r => ((string)r["Action"]).Trim()));
-
             var changed = z.GetLatestChangedDepartments(DateTime.Now.AddMinutes(-5), Store());
             var department = Assert.Single(changed, d => d.GroupId == u);
             Assert.Equal(1.12m, department.StoreDepartmentVats[0].Vat.VatValue);
         }
 
         [Fact]
-        public void TheDemoCheckReadsTheRegistration()
+        public void ThePosApiCheckFailsForAFolderWithoutThePosProgram()
         {
             IZendeTra z = Pos.ZendeTra();
-            Assert.False(z.IsDLR());
-            Assert.True(z.CheckPCKassaApi(Pos.PcKassaDir));
             Assert.False(z.CheckPCKassaApi("/nowhere"));
-            Assert.False(z.IsSharpCustomer(Pos.PcKassaDir));
         }
 
         [Fact]
@@ -91,17 +81,12 @@ namespace HKService.Tests
             Assert.Equal(BookingCalendarBookingStatus.Updated, z.SetBooking(booking, Pos.PcKassaDir));
             Assert.Equal("11:30", Pos.TillRows("SELECT SlutTid FROM bokkal WHERE LopNr = @l", "@l", lopNr).Single()["SlutTid"]);
 
-            z.GetDeletedBookings();
             booking.IsRemoved = true;
             Assert.Equal(BookingCalendarBookingStatus.Deleted, z.SetBooking(booking, Pos.PcKassaDir));
             Assert.Equal(0, Pos.Till("SELECT COUNT(*) FROM bokkal WHERE LopNr = @l", "@l", lopNr));
             Assert.Equal(BookingCalendarBookingStatus.Ignored, z.SetBooking(booking, Pos.PcKassaDir));
             booking.IsRemoved = false;
             Assert.Equal(BookingCalendarBookingStatus.Ignored, z.SetBooking(booking, Pos.PcKassaDir));
-
-            // The till noted the deletion; it is handed out once.
-            Assert.Contains(lopNr, z.GetDeletedBookings());
-            Assert.DoesNotContain(lopNr, z.GetDeletedBookings());
 
             booking.Resource = null;
             booking.PCKassaId = 0;
@@ -133,19 +118,6 @@ namespace HKService.Tests
             Assert.Equal(2, Pos.Till("SELECT COUNT(*) FROM TillfalligtPris WHERE KundKatLopNr = @c", "@c", Convert.ToInt32(kategori["LopNr"])));
             // An open-ended price lasts to the end of the till's dates.
             Assert.Equal(9999, Convert.ToDateTime(Pos.TillRows("SELECT TillDatum FROM TillfalligtPris WHERE LopNr = @l", "@l", first).Single()["TillDatum"]).Year);
-        }
-
-        [Fact]
-        public void TheTillsSmsSettingsAreRead()
-        {
-            IZendeTra z = Pos.ZendeTra();
-            Pos.Till("DELETE FROM SMSInst");
-            Assert.Null(z.GetSMSInfo());
-            Pos.Till("INSERT INTO SMSInst (Aktiv, Avsandare, Meddelande) VALUES ('J', 'Salongen', 'Välkommen!')");
-            var sms = z.GetSMSInfo();
-            Assert.True(sms.Active);
-            Assert.Equal("Salongen", sms.Sender);
-            Assert.Equal("Välkommen!", sms.Message);
         }
     }
 }

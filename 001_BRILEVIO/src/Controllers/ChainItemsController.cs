@@ -73,11 +73,6 @@ namespace BRILEVIO.Controllers
             using (var ne = new FENNENOREntities())
             {
                 var butik = ne.butikregister.FirstOrDefault(b => b.id == storeId);
-                if (butik == null)
-                {
-                    return Request.CreateResponse(HttpStatusCode.NotFound);
-                }
-
                 var ignoreraattribut = ne.artiklarregion_ignoreraattribut.FirstOrDefault();
                 var now = DateTime.UtcNow;
                 var chainItems = ne.artiklarregion

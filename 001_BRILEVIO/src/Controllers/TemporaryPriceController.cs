@@ -158,7 +158,7 @@ namespace BRILEVIO.Controllers
                 return Request.CreateResponse(HttpStatusCode.OK);
             }
         }
-
+         
         /// <summary>Temporary prices of a store that the store has not fetched yet.</summary>
         /// <param name="storeId">StoreId.</param>
         /// <returns>List of TemporaryPrice; Removed marks the deleted ones.</returns>
@@ -173,7 +173,7 @@ namespace BRILEVIO.Controllers
 
                 var result = prices.Select(p => new TemporaryPrice() {
                     Id = p.id,
-                    ChainItem = new ChainItem() { Id = p.artiklarregion.id, ItemNumber = p.artiklarregion.artikelnr.Trim() },
+                    ChainItem = new ChainItem() { ItemNumber = p.artiklarregion.artikelnr.Trim() },
                     DateFrom = p.datumfran,
                     DateTo = p.datumtill,
                     TimeFrom = p.tidfran.HasValue ? p.tidfran.Value.ToString() : null,
@@ -189,10 +189,7 @@ namespace BRILEVIO.Controllers
                     Sunday = p.sondag,
                     Removed = p.borttagen,
                     TemporaryPriceStores = p.tillfalligtpris_butikregister.Select(x => new TemporaryPriceStore() {
-                        Id = x.id,
-                        TemporaryPriceId = x.tillfalligtprisid,
                         StoreId = x.butikregisterid,
-                        Fetched = x.hamtad,
                         WellaVexId = x.wellavexid
                     }).ToList()
                 }).ToList();

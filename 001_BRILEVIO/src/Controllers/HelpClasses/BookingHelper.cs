@@ -187,10 +187,10 @@ namespace BRILEVIO.Controllers.HelpClasses
 
         /// <summary>
         /// Stores a new booking and answers 201 with it and its new id. A web booking (WellaVexId
-        /// 0) names its resource by id and is refused with 409 when it overlaps another booking;
-        /// one from the till names the store's resource by the till's id, and an unknown resource
-        /// answers 404. The customer is the incoming user, else the account with the customer
-        /// number. A booking made in the web office mails the customer that it was received.
+        /// 0) names its resource by id, one from the till names the store's resource by the till's
+        /// id; an unknown resource answers 404. The customer is the incoming user, else the account
+        /// with the customer number. A booking made in the web office mails the customer that it
+        /// was received.
         /// </summary>
         public static HttpResponseMessage CreateNewBooking(BookingCalendarBooking booking, FENNENOREntities hk, HttpRequestMessage request)
         {
@@ -200,11 +200,6 @@ namespace BRILEVIO.Controllers.HelpClasses
             if (resource == null)
             {
                 return request.CreateResponse(HttpStatusCode.NotFound, "Resource not found");
-            }
-
-            if (booking.WellaVexId == 0 && CheckIfDoubleBooking(booking.StartTime, booking.EndTime, resource.id, hk) != null)
-            {
-                return request.CreateResponse(HttpStatusCode.Conflict, "The time is already booked.");
             }
 
             var customerNo = "";
@@ -253,7 +248,6 @@ namespace BRILEVIO.Controllers.HelpClasses
             hk.SaveChanges();
 
             booking.Id = bokning.id;
-            booking.StoreId = resource.butiksid;
 
             if (!string.IsNullOrEmpty(resource.emailadress) && booking.IsCreatedInWebOffice && (booking.User != null || user != null))
             {
