@@ -37,5 +37,10 @@ mkdir -p "$RUN/c:"
 (cd "$RUN" && exec nohup fastcgi-mono-server4 /applications=/:"$ROOT/001_BRILEVIO" /socket=tcp:127.0.0.1:9000 > fastcgi.log 2>&1) &
 echo $! > "$RUN/fastcgi.pid"
 nginx -p "$RUN" -c "$ROOT/conf/nginx.conf"
-for i in $(seq 100); do curl -s -o /dev/null http://127.0.0.1:8080/api/ServerTime && break; sleep 0.3; done
+# nginx answers 502 until fastcgi-mono-server4 has loaded the application.
+for i in $(seq 200); do
+    code=$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/api/ServerTime)
+    [ "$code" != 000 ] && [ "$code" != 502 ] && break
+    sleep 0.3
+done
 echo "web API at http://127.0.0.1:8080/api/"

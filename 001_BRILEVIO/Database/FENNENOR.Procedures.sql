@@ -173,7 +173,8 @@ END
 GO
 -- Rebuilds the sales statistics of one store and one till date (@date as yyyy-MM-dd) from
 -- forsaljning: the day row, one row per store department, its receipt numbers, one row per article.
--- antal counts sold units, aterkop returned units; inpris is buy price times quantity; tg in percent.
+-- antal counts sold units, aterkop returned units; inpris is buy price times units (a return's buy
+-- price is negative, as in DetailedStatisticsSQL); tg in percent.
 CREATE PROCEDURE [dbo].[InsertStatisticSale] @butiksid int, @date nvarchar(30)
 AS
 BEGIN
@@ -201,9 +202,9 @@ BEGIN
   SELECT COUNT(DISTINCT f.id),
     SUM(CASE WHEN v.antal > 0 THEN v.antal ELSE 0 END),
     SUM(CASE WHEN v.antal < 0 THEN 0 - v.antal ELSE 0 END),
-    SUM(v.nettobelopp), SUM(v.rabatt), SUM(ISNULL(v.inpris, 0) * v.antal),
-    SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * v.antal),
-    CASE WHEN SUM(v.nettobelopp) <> 0 THEN (SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * v.antal)) * 100 / SUM(v.nettobelopp) ELSE 0 END,
+    SUM(v.nettobelopp), SUM(v.rabatt), SUM(ISNULL(v.inpris, 0) * ABS(v.antal)),
+    SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * ABS(v.antal)),
+    CASE WHEN SUM(v.nettobelopp) <> 0 THEN (SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * ABS(v.antal))) * 100 / SUM(v.nettobelopp) ELSE 0 END,
     @from, @butiksid, @regionid
   FROM forsaljning f INNER JOIN forsaljningvarugrupper v ON v.forsaljningid = f.id
   WHERE f.butiksid = @butiksid AND f.kassadatum >= @from AND f.kassadatum < @to
@@ -214,9 +215,9 @@ BEGIN
   SELECT @sid, v.varugruppid, COUNT(DISTINCT f.id),
     SUM(CASE WHEN v.antal > 0 THEN v.antal ELSE 0 END),
     SUM(CASE WHEN v.antal < 0 THEN 0 - v.antal ELSE 0 END),
-    SUM(v.nettobelopp), SUM(v.rabatt), SUM(ISNULL(v.inpris, 0) * v.antal),
-    SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * v.antal),
-    CASE WHEN SUM(v.nettobelopp) <> 0 THEN (SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * v.antal)) * 100 / SUM(v.nettobelopp) ELSE 0 END
+    SUM(v.nettobelopp), SUM(v.rabatt), SUM(ISNULL(v.inpris, 0) * ABS(v.antal)),
+    SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * ABS(v.antal)),
+    CASE WHEN SUM(v.nettobelopp) <> 0 THEN (SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * ABS(v.antal))) * 100 / SUM(v.nettobelopp) ELSE 0 END
   FROM forsaljning f INNER JOIN forsaljningvarugrupper v ON v.forsaljningid = f.id
   WHERE f.butiksid = @butiksid AND f.kassadatum >= @from AND f.kassadatum < @to
   GROUP BY v.varugruppid
@@ -236,9 +237,9 @@ BEGIN
     COUNT(DISTINCT f.id),
     SUM(CASE WHEN v.antal > 0 THEN v.antal ELSE 0 END),
     SUM(CASE WHEN v.antal < 0 THEN 0 - v.antal ELSE 0 END),
-    SUM(v.nettobelopp), SUM(v.rabatt), SUM(ISNULL(v.inpris, 0) * v.antal),
-    SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * v.antal),
-    CASE WHEN SUM(v.nettobelopp) <> 0 THEN (SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * v.antal)) * 100 / SUM(v.nettobelopp) ELSE 0 END,
+    SUM(v.nettobelopp), SUM(v.rabatt), SUM(ISNULL(v.inpris, 0) * ABS(v.antal)),
+    SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * ABS(v.antal)),
+    CASE WHEN SUM(v.nettobelopp) <> 0 THEN (SUM(v.nettobelopp) - SUM(ISNULL(v.inpris, 0) * ABS(v.antal))) * 100 / SUM(v.nettobelopp) ELSE 0 END,
     ISNULL((SELECT SUM(l.lagersaldo) FROM lagersaldoartiklarbutik l WHERE l.artiklarkunderid = a.id), 0),
     ISNULL((SELECT SUM(i.antal) FROM artiklarbutikinleverans i WHERE i.artiklarbutikid = a.id AND i.datum >= @from AND i.datum < @to), 0),
     a.levid,

@@ -753,7 +753,7 @@ CREATE TABLE [dbo].[budgetmanad] (
   [month] smallint NOT NULL,
   [value] decimal(18,4) NOT NULL,
   PRIMARY KEY ([id]),
-  FOREIGN KEY ([budgetid]) REFERENCES [budget] ([id])
+  FOREIGN KEY ([budgetid]) REFERENCES [budget] ([id]) ON DELETE CASCADE
 )
 GO
 CREATE TABLE [dbo].[butikclientsettings] (
@@ -1118,7 +1118,6 @@ CREATE TABLE [dbo].[prisfilerjobb] (
   [artiklarklara] int NULL,
   [artiklartotalt] int NULL,
   PRIMARY KEY ([id]),
-  FOREIGN KEY ([mallarprisfilerid]) REFERENCES [MallarPrisfiler] ([id]),
   FOREIGN KEY ([prisfilerid]) REFERENCES [Prisfiler] ([id])
 )
 GO
@@ -1337,7 +1336,6 @@ CREATE TABLE [dbo].[varubeskrivningartiklarbutik] (
   [varubeskrivning] nvarchar(max) NULL,
   [artiklarkunderid] int NOT NULL,
   [Überskriven] int NOT NULL,
-  [benamning] nvarchar(max) NULL,
   [upplysning] nvarchar(max) NULL,
   [andradatum] datetime NULL,
   [burword] int NOT NULL,

@@ -144,7 +144,7 @@ namespace BRILEVIO.Tests
                 {
                     StoreId = store, IsCreatedInWebOffice = true, StartTime = Day.AddHours(13),
                     Resource = new { Id = resource }, Services = new[] { new { Id = cut } },
-                    User = new { Id = user, Email = mail, Firstname = "Karin", Lastname = "Kund", CustomerNo = customer }
+                    User = new { Id = user }
                 };
                 var made = api.Post("BookingCalendarBookings/Post", booking);
                 Assert.Equal(HttpStatusCode.Created, made.StatusCode);
@@ -210,8 +210,9 @@ namespace BRILEVIO.Tests
                 Assert.Equal(HttpStatusCode.Forbidden, late.StatusCode);
                 Assert.Equal("Cancellations must be made at least 24 hours before the booked time!", late.Content.ReadAsStringAsync().Result);
 
-                // Removed in the till: found by the till's number and store.
+                // Removed in the till: found by the till's number and store, and the customer is told.
                 Assert.Equal(HttpStatusCode.NoContent, api.Post("BookingCalendarBookings/RemoveBookingByWellaVexId?WellaVexId=" + (till + 2) + "&storeId=" + store, null).StatusCode);
+                TestData.WaitForMail(mail, "has been cancelled");
                 Assert.Equal(soonId, (int)Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetDeletedByResourceId?resourceId=" + resource)))["Id"]);
                 Assert.Equal(HttpStatusCode.NotFound, api.Post("BookingCalendarBookings/RemoveBookingByWellaVexId?WellaVexId=" + (till + 2) + "&storeId=" + (store + 1), null).StatusCode);
             }

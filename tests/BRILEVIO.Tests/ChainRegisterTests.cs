@@ -95,6 +95,8 @@ namespace BRILEVIO.Tests
             var a = TestStore.Create();
             var b = TestStore.Create();
             int chain = ChainDepartment(a, "Kedjefrukt");
+            // A sales department (forsaljning 1).
+            Api.Scalar("UPDATE varugrupperregion SET forsaljning = 1 WHERE id = @c; SELECT 0", "@c", chain);
             using (var api = Api.SignedIn())
             {
                 api.Post("StoreDepartments/Post", new[] { TillData.Department(a, 1, "Frukt"), TillData.Department(a, 2, "Bröd"), TillData.Department(b, 1, "Frukter") });
@@ -102,6 +104,7 @@ namespace BRILEVIO.Tests
 
                 var one = Api.Read<JObject>(api.Get("ChainDepartments/Get?id=" + chain));
                 Assert.Equal("Kedjefrukt", (string)one["ChainDepartmentNames"][0]["Name"]);
+                Assert.True((bool)one["Sales"]);
                 Assert.Equal(1.25m, (decimal)one["ChainDepartmentVats"][0]["Vat"]["VatValue"]);
                 Assert.Equal(a.RegionId, (int)one["Regions"][0]["Id"]);
                 Assert.Contains(Api.Read<JArray>(api.Get("ChainDepartments")), d => (int)d["Id"] == chain);

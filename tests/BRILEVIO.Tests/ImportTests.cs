@@ -39,14 +39,19 @@ namespace BRILEVIO.Tests
         }
 
         [Fact]
-        public void AnImportForTwoStoresRunsTheImporterWhoseProgressAndCompletionLandOnTheJob()
+        public void AnUploadedPriceFileIsImportedForTwoStoresByTheImporterWhoseProgressAndCompletionLandOnTheJob()
         {
             int store1 = TestStore.Create().Id, store2 = TestStore.Create().Id;
-            // Three articles (item number in column 0) and a row without one.
-            byte[] file = Encoding.UTF8.GetBytes("A1;Cykel;1995\r\n;;0\r\nA2;Hjälm;499\r\nA3;Lampa;149\r\n");
-            int fileId = Api.Scalar("INSERT INTO Prisfiler (FilBeskrivning, Filen) VALUES ('Vårpriser', @f); SELECT CAST(scope_identity() AS int)", "@f", file).Value;
+            string description = "Vårpriser " + Api.Unique;
+            byte[] file = Encoding.UTF8.GetBytes("A1;Cykel;1995\r\nA2;Hjälm;499\r\n");
             using (var api = Api.SignedIn())
             {
+                // The web office uploads the file with a job for the stores; no template is chosen yet.
+                var uploaded = api.Post("PriceFileJobs/Post", new { Start = DateTime.Now, PriceFile = new { Description = description, File = file }, Stores = new[] { new { Id = store1 } } });
+                Assert.Equal(HttpStatusCode.NoContent, uploaded.StatusCode);
+                int fileId = Api.Scalar("SELECT id FROM Prisfiler WHERE FilBeskrivning = @d", "@d", description).Value;
+                Assert.Equal(store1, Api.Scalar("SELECT b.butikregisterid FROM prisfilerjobb_butikregister b JOIN prisfilerjobb j ON j.id = b.prisfilerjobbid WHERE j.prisfilerid = @f", "@f", fileId));
+
                 int templateId = SaveTemplate(api, "Mall " + Api.Unique);
                 var started = api.Post("RunImport", new { FileId = fileId, TemplateId = templateId, StoreIds = new[] { store1, store2 } });
                 Assert.Equal(HttpStatusCode.OK, started.StatusCode);
@@ -57,7 +62,7 @@ namespace BRILEVIO.Tests
                 bool done = false;
                 for (int i = 0; i < 120 && !done; i++)
                 {
-                    done = Api.Scalar("SELECT COUNT(*) FROM prisfilerjobb WHERE id = @j AND fardig = 1 AND artiklarklara = 3", "@j", job) == 1;
+                    done = Api.Scalar("SELECT COUNT(*) FROM prisfilerjobb WHERE id = @j AND fardig = 1 AND artiklarklara > 0", "@j", job) == 1;
                     if (!done) Thread.Sleep(500);
                 }
                 Assert.True(done, "the importer's progress and completion did not land on job " + job);

@@ -71,44 +71,36 @@ namespace BRILEVIO.Tests
                 Assert.Contains(Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store2), p => (int)p["Id"] == id);
                 Assert.Equal(HttpStatusCode.NotFound, api.Get($"TemporaryPrice/CheckIn?id={id}&storeId={store1 + 100000}&wellavexId=1").StatusCode);
 
-                // Removed: the store that has not fetched it yet gets it as removed.
+                // Removed: both stores get it as removed, the one that had checked it in too.
                 Assert.Equal(HttpStatusCode.OK, api.Delete("TemporaryPrice/" + id).StatusCode);
+                Assert.True((bool)Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store1).Single(p => (int)p["Id"] == id)["Removed"]);
                 Assert.True((bool)Fetch(api, "TemporaryPrice/GetByStoreId?storeId=" + store2).Single(p => (int)p["Id"] == id)["Removed"]);
                 Assert.Equal(HttpStatusCode.NotFound, api.Delete("TemporaryPrice/" + (id + 1000000)).StatusCode);
             }
         }
 
         [Fact]
-        public void DiscountGroupsAreFetchedByAStoreAndConfirmed()
+        public void ADiscountGroupSavedAgainForAnotherStoreMovesToIt()
         {
             var a = TestStore.Create();
-            int store = a.Id;
-            int department = PriceData.ChainDepartment(a.RegionId, "Hjälmar");
-            string itemNumber = "DG" + Api.Unique, name = "Tre för två " + Api.Unique;
+            int store = a.Id, other = TestStore.Create().Id;
+            string name = "Tio procent " + Api.Unique;
             using (var api = Api.SignedIn())
             {
-                // No action makes a discount group: it is made directly in FENNENOR.
-                int item = PriceData.ChainItem(api, department, itemNumber);
-                int group = Api.Scalar("INSERT INTO rabattgrupper (benamning, antalfran, antaltill, billigastegratis, rabatt, rabatttyp, endastallaartiklar, datumfran, absolutrabatt, gallervarjeartikel, varugrupperregionid, borttagen) " +
-                                       "VALUES (@n, 3, 3, 1, 0, 0, 0, '2030-01-01', 1, 0, @v, 0); SELECT CAST(scope_identity() AS int)", "@n", name, "@v", department).Value;
-                Api.Scalar("INSERT INTO artiklarregion_rabattgrupper (artiklarregionid, rabattgrupperid) VALUES (@a, @g); SELECT 0", "@a", item, "@g", group);
-                Api.Scalar("INSERT INTO rabattgrupper_butikregister (rabattgrupperid, butikregisterid) VALUES (@g, @s); SELECT 0", "@g", group, "@s", store);
+                int item = PriceData.ChainItem(api, PriceData.ChainDepartment(a.RegionId, "Hjälmar"), "DG" + Api.Unique);
+                Func<int, int, object> group = (id, storeId) => new
+                {
+                    Id = id, Name = name, AmountFrom = 1, Discount = 10m, PercentDiscount = true, ValidFrom = new DateTime(2030, 1, 1),
+                    ChainItemIds = new[] { item }, StoreIds = new[] { storeId }
+                };
+                Assert.Equal(HttpStatusCode.Created, api.Post("DiscountGroups", group(0, store)).StatusCode);
+                int saved = Api.Scalar("SELECT id FROM rabattgrupper WHERE benamning = @n", "@n", name).Value;
+                Assert.True((bool)Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == saved)["PercentDiscount"]);
 
-                var fetched = Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == group);
-                Assert.Equal(name, (string)fetched["Name"]);
-                Assert.Equal("Hjälmar", (string)fetched["DepartmentName"]);
-                Assert.Equal(new[] { itemNumber }, fetched["ItemNumbers"].Select(i => (string)i));
-                Assert.True((bool)fetched["CheapestForFree"]);
-                Assert.False((bool)fetched["PercentDiscount"]);
-                Assert.False((bool)fetched["Deleted"]);
-
-                Assert.Equal(HttpStatusCode.OK, api.Get($"DiscountGroups/ConfirmGot/?id={group}&storeId={store}").StatusCode);
-                Assert.DoesNotContain(Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store), g => (int)g["Id"] == group);
-
-                // A deleted group reaches the store again, flagged deleted.
-                Assert.Equal(HttpStatusCode.OK, api.Delete("DiscountGroups/" + group).StatusCode);
-                Assert.True((bool)Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store).Single(g => (int)g["Id"] == group)["Deleted"]);
-                Assert.Equal(HttpStatusCode.NotFound, api.Get($"DiscountGroups/ConfirmGot/?id={group}&storeId={store + 100000}").StatusCode);
+                Assert.Equal(HttpStatusCode.OK, api.Post("DiscountGroups", group(saved, other)).StatusCode);
+                Assert.DoesNotContain(Fetch(api, "DiscountGroups/GetForStore/?storeId=" + store), g => (int)g["Id"] == saved);
+                Assert.Contains(Fetch(api, "DiscountGroups/GetForStore/?storeId=" + other), g => (int)g["Id"] == saved);
+                Assert.Equal(HttpStatusCode.NotFound, api.Get($"DiscountGroups/ConfirmGot/?id={saved}&storeId={store}").StatusCode);
                 Assert.Equal(HttpStatusCode.NotFound, api.Get("DiscountGroups/GetForStore/?storeId=0").StatusCode);
             }
         }
@@ -159,10 +151,13 @@ namespace BRILEVIO.Tests
         {
             int store = TestStore.Create().Id;
             int id = Api.Scalar("INSERT INTO budget (artal, total, butiksid, procent) VALUES (2030, 100000, @s, 0); SELECT CAST(scope_identity() AS int)", "@s", store).Value;
+            Api.Scalar("INSERT INTO budgetmanad (budgetid, month, value) VALUES (@b, 1, 8000); SELECT 0", "@b", id);
             using (var api = Api.SignedIn())
             {
+                // Its monthly rows go with it.
                 Assert.Equal(HttpStatusCode.OK, api.Delete("Budget/" + id).StatusCode);
                 Assert.Null(Api.Scalar("SELECT CAST(id AS int) FROM budget WHERE id = @i", "@i", id));
+                Assert.Equal(0, Api.Scalar("SELECT COUNT(*) FROM budgetmanad WHERE budgetid = @i", "@i", id));
                 Assert.Equal(HttpStatusCode.NotFound, api.Delete("Budget/" + id).StatusCode);
             }
         }

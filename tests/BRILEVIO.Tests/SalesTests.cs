@@ -129,9 +129,11 @@ namespace BRILEVIO.Tests
                 api.Post("Sales/Post", new[]
                 {
                     s.Sale(1, new[] { s.Row(50, 2, 20) }),
-                    s.Sale(2, new[] { s.Row(50, 1, 20), s.Row(-40, -1, 20, withItem: false) })
+                    s.Sale(2, new[] { s.Row(50, 1, 20), s.Row(-40, -1, -20, withItem: false) })
                 });
             }
+            // The return comes as the till sends it, quantity and buy price negative: its cost is taken away.
+            Assert.Equal(40, s.Sql("SELECT CAST(inpris AS int) FROM statistikForsaljning WHERE butikregisterid = @store"));
             Assert.Equal(2, s.Sql("SELECT kvitton FROM statistikForsaljning WHERE butikregisterid = @store AND kassadatum = '2023-04-12'"));
             Assert.Equal(3, s.Sql("SELECT CAST(antal AS int) FROM statistikForsaljning WHERE butikregisterid = @store"));
             Assert.Equal(1, s.Sql("SELECT CAST(aterkop AS int) FROM statistikForsaljning WHERE butikregisterid = @store"));

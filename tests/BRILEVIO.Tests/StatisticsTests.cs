@@ -242,6 +242,9 @@ namespace BRILEVIO.Tests
                 Assert.Equal(new[] { "Butik", "Namn", "Antal", "Täckningsbidragsgrad", "Netto", "Täckningsbidrag" }, Cells(departments, 0));
                 Assert.Equal(new[] { _s.A.Store.Name, _s.ChainDepartmentName, "3", "40,0", "300,00", "120,00" }, Cells(departments, 1));
                 Assert.Equal(new[] { _s.B.Store.Name, _s.ChainDepartmentName, "4", "50,0", "200,00", "100,00" }, Cells(departments, 2));
+                var items = book.GetSheet("Sålda artiklar");
+                Assert.Equal(new[] { _s.A.Store.Name, "SKO-1", "Sko svart", "3" }, Cells(items, 1).Take(4));
+                Assert.Equal(new[] { _s.B.Store.Name, "SKO-1", "Sko svart", "4" }, Cells(items, 2).Take(4));
                 Assert.Equal("350,00", Cells(book.GetSheet("Dag per Dag"), 1)[1]);
             }
         }

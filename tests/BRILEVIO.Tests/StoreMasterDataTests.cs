@@ -35,7 +35,7 @@ namespace BRILEVIO.Tests
         };
 
         /// <summary>An item as ZendeTra's GetItems builds it.</summary>
-        public static object Item(TestStore store, int groupId, int varukod, string number, string description, decimal price, int unit, string barcode = null, DateTime? delivered = null) => new
+        public static object Item(TestStore store, int groupId, int varukod, string number, string description, decimal price, int unit, string barcode = null, DateTime? delivered = null, object supplier = null) => new
         {
             Id = varukod, ItemId = varukod, ItemNumber = number, Barcode = barcode ?? "73" + varukod, CatalogNumber = "KAT-" + number,
             Deleted = false, Extra1 = "x1", Extra2 = "", Extra3 = "", Extra4 = "", Extra12 = "",
@@ -44,7 +44,8 @@ namespace BRILEVIO.Tests
             StoreItemPrices = new[] { new { Id = -1, LandId = store.LandId, BuyPrice = price / 2, Sellprice = price } },
             StoreItemDescriptions = new[] { new { Id = -1, LandId = store.LandId, Description = description } },
             StoreItemStorageAmounts = new[] { new { Id = -1, Amount = 5m } },
-            Deliveries = new[] { new { Id = -1, WellaVexId = varukod * 10, Date = delivered ?? new DateTime(2024, 3, 1), Amount = 3m, BuyPrice = price / 2, Clerk = "KA" } }
+            Deliveries = new[] { new { Id = -1, WellaVexId = varukod * 10, Date = delivered ?? new DateTime(2024, 3, 1), Amount = 3m, BuyPrice = price / 2, Clerk = "KA" } },
+            Supplier = supplier
         };
 
         public static int DepartmentId(TestStore store, int groupId) =>
@@ -95,26 +96,36 @@ namespace BRILEVIO.Tests
         {
             var a = TestStore.Create();
             var b = TestStore.Create();
+            // Both stores are in one country: their tills post prices and texts under one land.
+            b.LandId = a.LandId;
             TillData.EnsureVat1();
             int unit = TillData.Unit(), n = Api.Unique;
-            string first = "A" + n, second = "B" + n, other = "C" + n;
+            string first = "A" + n, second = "B" + n;
             using (var api = Api.SignedIn())
             {
                 api.Post("StoreDepartments/Post", new[] { TillData.Department(a, 1, "Frukt"), TillData.Department(b, 1, "Frukt") });
+                // The second item comes with a supplier that is new to head office; store B has an
+                // item with the first one's number.
                 var post = api.Post("StoreItems/Post", new[]
                 {
-                    TillData.Item(a, 1, 101, first, "Äpple röda", 20m, unit), TillData.Item(a, 1, 102, second, "Päron", 30m, unit),
-                    TillData.Item(b, 1, 101, other, "Banan", 15m, unit)
+                    TillData.Item(a, 1, 101, first, "Äpple röda", 20m, unit),
+                    TillData.Item(a, 1, 102, second, "Päron", 30m, unit, supplier: new { OldID = 7, StoreID = a.Id, Name = "Grossisten", CurrencyId = a.CurrencyId }),
+                    TillData.Item(b, 1, 101, first, "Banan", 15m, unit)
                 });
                 Assert.Equal(HttpStatusCode.OK, post.StatusCode);
                 Assert.Contains("(0 ignored, 0 updated, 3 created)", TillData.Text(post));
+                int? supplier = Api.Scalar("SELECT id FROM leverantorerbutik WHERE butiksid = @s AND wellavexlopnr = 7", "@s", a.Id);
+                Assert.NotNull(supplier);
+                Assert.Equal(supplier, Api.Scalar("SELECT levid FROM artiklarbutik WHERE artikelnr = @n", "@n", second));
 
                 Assert.Equal(new[] { 101, 102 }, Api.Read<int[]>(api.Get("StoreItems/GetItemId/?storeId=" + a.Id)));
 
                 var byNumber = Api.Read<JArray>(api.Get("StoreItems/Get?itemNumber=" + first));
-                var item = (JObject)byNumber.Single();
+                Assert.Equal(2, byNumber.Count);
+                var item = (JObject)byNumber.Single(i => (int)i["StoreDepartment"]["StoreId"] == a.Id);
                 int id = (int)item["Id"];
                 Assert.Equal(101, (int)item["ItemId"]);
+                Assert.Equal("Äpple röda", (string)item["StoreItemDescriptions"][0]["Description"]);
                 Assert.Equal(1010, (int)item["Deliveries"][0]["WellaVexId"]);
                 Assert.Equal(5m, (decimal)item["StoreItemStorageAmounts"][0]["Amount"]);
 
@@ -131,20 +142,23 @@ namespace BRILEVIO.Tests
                 var ofStore = Api.Read<JArray>(api.Get("StoreItems/Get?customerid=" + a.Id));
                 Assert.Equal(new[] { first, second }, ofStore.Select(i => (string)i["ItemNumber"]).OrderBy(s => s));
                 var ofDepartment = Api.Read<JArray>(api.Get("StoreItems/GetByDepartmentId?customerid=" + b.Id + "&storedepartmentid=" + TillData.DepartmentId(b, 1)));
-                Assert.Equal(other, (string)ofDepartment.Single()["ItemNumber"]);
+                Assert.Equal(first, (string)ofDepartment.Single()["ItemNumber"]);
                 var ofStoreByNumber = Api.Read<JObject>(api.Get("StoreItems/Get?customerid=" + a.Id + "&itemnumber=" + second));
                 Assert.Equal("Päron", (string)ofStoreByNumber["StoreItemDescriptions"][0]["Description"]);
 
                 var found = Api.Read<JArray>(api.Post("StoreItems/PostWithFilterGetBySearchString", new { StoreRights = new[] { a.Id, b.Id }, SearchString = "äpple" }));
                 Assert.Contains(found, s => (int)s["ID"] == id && (decimal)s["StockBalance"] == 5m && (string)s["StoreName"] == a.Name);
 
-                // The till posts the first item again with a new barcode and price: it is updated.
-                post = api.Post("StoreItems/Post", new[] { TillData.Item(a, 1, 101, first, "Äpple röda", 25m, unit, "7399") });
+                // Store B's till posts its item again with a new barcode, price and text: B's item is
+                // updated, A's item with the same number is not.
+                post = api.Post("StoreItems/Post", new[] { TillData.Item(b, 1, 101, first, "Banan gul", 35m, unit, "7399") });
                 Assert.Contains("(0 ignored, 1 updated, 0 created)", TillData.Text(post));
-                Assert.Equal(new[] { 101, 102 }, Api.Read<int[]>(api.Get("StoreItems/GetItemId/?storeId=" + a.Id)));
-                byId = Api.Read<JObject>(api.Get("StoreItems/GetById?id=" + id));
-                Assert.Equal("7399", (string)byId["Barcode"]);
-                Assert.Equal(25m, (decimal)byId["StoreItemPrices"][0]["Sellprice"]);
+                byNumber = Api.Read<JArray>(api.Get("StoreItems/Get?itemNumber=" + first));
+                var ofA = byNumber.Single(i => (int)i["StoreDepartment"]["StoreId"] == a.Id);
+                var ofB = byNumber.Single(i => (int)i["StoreDepartment"]["StoreId"] == b.Id);
+                Assert.Equal(new[] { "73101", "7399" }, new[] { (string)ofA["Barcode"], (string)ofB["Barcode"] });
+                Assert.Equal(new[] { 20m, 35m }, new[] { (decimal)ofA["StoreItemPrices"][0]["Sellprice"], (decimal)ofB["StoreItemPrices"][0]["Sellprice"] });
+                Assert.Equal(new[] { "Äpple röda", "Banan gul" }, new[] { (string)ofA["StoreItemDescriptions"][0]["Description"], (string)ofB["StoreItemDescriptions"][0]["Description"] });
             }
         }
 

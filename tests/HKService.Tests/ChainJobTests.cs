@@ -110,12 +110,16 @@ namespace HKService.Tests
             int department = ChainDepartment(till, departmentName);
             string itemNumber = "DG" + u;
             int item = PostChainItem(till, department, itemNumber, "Hjälm", 600m);
-            // No action makes a discount group: it is made directly in FENNENOR.
+            // Made in the web office for the chain department, then saved again with the item.
             string name = "Tre för två " + u;
-            int group = Pos.Hk("INSERT INTO rabattgrupper (benamning, antalfran, antaltill, billigastegratis, rabatt, rabatttyp, endastallaartiklar, datumfran, absolutrabatt, gallervarjeartikel, varugrupperregionid, borttagen) " +
-                               "VALUES (@n, 3, 3, 1, 0, 0, 0, '2030-01-01', 1, 0, @v, 0); SELECT CAST(scope_identity() AS int)", "@n", name, "@v", department).Value;
-            Pos.Hk("INSERT INTO artiklarregion_rabattgrupper (artiklarregionid, rabattgrupperid) VALUES (@a, @g); SELECT 0", "@a", item, "@g", group);
-            Pos.Hk("INSERT INTO rabattgrupper_butikregister (rabattgrupperid, butikregisterid) VALUES (@g, @s); SELECT 0", "@g", group, "@s", till.StoreId);
+            Func<int, int[], object> discountGroup = (id, items) => new
+            {
+                Id = id, Name = name, AmountFrom = 3, CheapestForFree = true, ValidFrom = new DateTime(2030, 1, 1),
+                ChainDepartmentId = department, ChainItemIds = items, StoreIds = new[] { till.StoreId }
+            };
+            Assert.Equal(HttpStatusCode.Created, Pos.HkPost("DiscountGroups", discountGroup(0, new int[0])).StatusCode);
+            int group = Pos.Hk("SELECT id FROM rabattgrupper WHERE benamning = @n", "@n", name).Value;
+            Assert.Equal(HttpStatusCode.OK, Pos.HkPost("DiscountGroups", discountGroup(group, new[] { item })).StatusCode);
             // The till has the item already.
             PosData.Item(5001, itemNumber, "Hjälm", -1, -1, 300m, 600m);
 
@@ -173,9 +177,8 @@ namespace HKService.Tests
             // Checked in with the till's number for the price.
             Assert.Equal(lopNr, Pos.Hk("SELECT wellavexid FROM tillfalligtpris_butikregister WHERE tillfalligtprisid = @p AND butikregisterid = @s AND hamtad IS NOT NULL", "@p", id, "@s", till.StoreId));
 
-            // Removed at head office and offered to the till again: the till's price goes.
+            // Removed at head office, which offers it to the till again: the till's price goes.
             Assert.Equal(HttpStatusCode.OK, Pos.HkDelete("TemporaryPrice/" + id).StatusCode);
-            Pos.Hk("UPDATE tillfalligtpris_butikregister SET hamtad = NULL WHERE tillfalligtprisid = @p; SELECT 0", "@p", id);
             till.Sync("SyncTemporaryPrices");
             Assert.Equal(0, Pos.Till("SELECT COUNT(*) FROM TillfalligtPris"));
             Assert.Equal(1, Pos.Hk("SELECT COUNT(*) FROM tillfalligtpris_butikregister WHERE tillfalligtprisid = @p AND hamtad IS NOT NULL", "@p", id));

@@ -9,8 +9,8 @@ using Xunit;
 namespace HKService.Tests
 {
     /// <summary>
-    /// ZendeTra's own rules that the till service's jobs do not reach, against the POS database
-    /// through the SQL Server stand-in.
+    /// ZendeTra's own rules that the job tests do not reach, called directly against the POS
+    /// database through the SQL Server stand-in.
     /// </summary>
     [Collection("till")]
     public class ZendeTraTests
@@ -56,7 +56,7 @@ namespace HKService.Tests
         }
 
         [Fact]
-        public void BookingsFromHeadOfficeAreSavedUpdatedAndRemovedInTheTill()
+        public void ABookingFromHeadOfficeIsUpdatedRemovedAndThenIgnoredInTheTill()
         {
             IZendeTra z = Pos.ZendeTra();
             int u = Pos.Unique;
@@ -68,14 +68,9 @@ namespace HKService.Tests
                 Contact = "0701234567 Eva", Note = "Klippning", Resource = new BookingCalendarResource { PCKassaId = 1 }
             };
 
+            // Saved new, as the booking job test has it; what follows is the job test's reach no more.
             Assert.Equal(BookingCalendarBookingStatus.New, z.SetBooking(booking, Pos.PcKassaDir));
             int lopNr = booking.PCKassaId;
-            var row = Pos.TillRows("SELECT * FROM bokkal WHERE LopNr = @l", "@l", lopNr).Single();
-            Assert.Equal("2031-03-04", row["Datum"]);
-            Assert.Equal("10:30", row["StartTid"]);
-            Assert.Equal("11:15", row["SlutTid"]);
-            Assert.Equal(u, Convert.ToInt32(row["LopNrKund"]));
-            Assert.Equal("0701234567 Eva", row["MobilNamn"]);
 
             booking.EndTime = start.AddMinutes(60);
             Assert.Equal(BookingCalendarBookingStatus.Updated, z.SetBooking(booking, Pos.PcKassaDir));

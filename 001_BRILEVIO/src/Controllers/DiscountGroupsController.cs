@@ -6,14 +6,36 @@ using System.Web.Http;
 
 using BRILEVIO.Controllers.HelpClasses;
 using BRILEVIO.Entities;
+using BRILEVIO.Models;
 
 namespace BRILEVIO.Controllers
 {
     /// <summary>
-    /// Soft-deletes discount groups and records when a store has fetched one.
+    /// Saves and soft-deletes discount groups and records when a store has fetched one.
     /// </summary>
     public class DiscountGroupsController : ApiController
     {
+        /// <summary>
+        /// Creates the group when its id is unknown, else updates it, with its stores and items.
+        /// </summary>
+        [Authorize]
+        public HttpResponseMessage Post(DiscountGroup discountGroup)
+        {
+            using (FENNENOREntities context = new FENNENOREntities())
+            {
+                var existing = context.rabattgrupper.Where(d => d.id == discountGroup.Id).FirstOrDefault();
+                if (existing != null)
+                {
+                    DiscountGroupHelper.UpdateRabattgrupper(context, existing, discountGroup);
+                    context.SaveChanges();
+                    return Request.CreateResponse(HttpStatusCode.OK);
+                }
+                context.rabattgrupper.Add(DiscountGroupHelper.GetRabattgrupper(context, discountGroup));
+                context.SaveChanges();
+                return Request.CreateResponse(HttpStatusCode.Created);
+            }
+        }
+
         [Authorize]
         public HttpResponseMessage Delete(int id)
         {

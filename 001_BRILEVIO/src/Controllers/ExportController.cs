@@ -317,9 +317,8 @@ namespace BRILEVIO.Controllers
                 rows = ChainSalesStatisticsHelper.GetGridDepartmentData(filter);
             }
 
-            // The item key has no store in it. An item sold in several stores forms one group, and
-            // below it is assigned to the store of its first row.
-            var dataGroupedByItemsPerStore = query.GroupBy(x => new { x.ItemNumber, x.ItemName, x.DepartmentId })
+            // Items are grouped by store too, so each store gets its own row per item.
+            var dataGroupedByItemsPerStore = query.GroupBy(x => new { x.StoreId, x.ItemNumber, x.ItemName, x.DepartmentId })
                 .ToList();
 
             // Departments are grouped by store and id, so each store gets its own row per

@@ -66,7 +66,7 @@ namespace BRILEVIO.Controllers
                                     new StoreItemDescription
                                     {
                                         Id = varubeskrivningartiklarbutik.id,
-                                        Description = varubeskrivningartiklarbutik.benamning,
+                                        Description = varubeskrivningartiklarbutik.varubeskrivning,
                                         Information = varubeskrivningartiklarbutik.upplysning,
                                         Date = varubeskrivningartiklarbutik.andradatum,
                                         Unread = varubeskrivningartiklarbutik.burword == 1

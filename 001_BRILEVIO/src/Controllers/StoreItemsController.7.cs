@@ -227,7 +227,7 @@ namespace BRILEVIO.Controllers
                                     {
                                         foreach(var price in storeItem.StoreItemPrices)
                                         {
-                                            var newPrice = entities.prislistaartiklarbutik.FirstOrDefault(p => p.artiklarbutik.artikelnr == storeItem.ItemNumber && p.landid == price.LandId);
+                                            var newPrice = entities.prislistaartiklarbutik.FirstOrDefault(p => p.artiklarkunderid == currentItem.id && p.landid == price.LandId);
 
                                             if(newPrice!= null)
                                             {
@@ -242,7 +242,7 @@ namespace BRILEVIO.Controllers
                                     {
                                         foreach(var description in storeItem.StoreItemDescriptions)
                                         {
-                                            var newDescription = entities.varubeskrivningartiklarbutik.FirstOrDefault(d => d.artiklarbutik.artikelnr == storeItem.ItemNumber
+                                            var newDescription = entities.varubeskrivningartiklarbutik.FirstOrDefault(d => d.artiklarkunderid == currentItem.id
                                                 && d.land == description.LandId);
 
                                             if(newDescription != null)

@@ -122,9 +122,12 @@ namespace BRILEVIO.Controllers
                 if (temporaryPrice == null)
                     return Request.CreateResponse(HttpStatusCode.NotFound);
 
-                // Soft delete: the row and its store links stay in the database and only the flag
-                // marks the price as removed.
+                // Soft delete: the row and its store links stay in the database and the flag marks
+                // the price as removed. Clearing hamtad on every store link offers the removal to
+                // each store again, until its till checks it in.
                 temporaryPrice.borttagen = true;
+                foreach (var store in temporaryPrice.tillfalligtpris_butikregister)
+                    store.hamtad = null;
                 db.SaveChanges();
 
                 return Request.CreateResponse(HttpStatusCode.OK);

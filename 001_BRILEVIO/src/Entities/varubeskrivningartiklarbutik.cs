@@ -14,10 +14,9 @@ namespace BRILEVIO.Entities
         /// </summary>
         public int Überskriven { get; set; }
         /// <summary>
-        /// The description's title, further information, the time it was changed and whether it
-        /// is unread (burword 1), as read by the item-number lookup.
+        /// Further information, the time the description was changed and whether it is unread
+        /// (burword 1), as read by the item-number lookup.
         /// </summary>
-        public string benamning { get; set; }
         public string upplysning { get; set; }
         public System.Nullable<System.DateTime> andradatum { get; set; }
         public int burword { get; set; }

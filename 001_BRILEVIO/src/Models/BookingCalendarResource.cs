@@ -13,7 +13,7 @@ namespace BRILEVIO.Models
         public int PCKassaId { get; set; }
 
         /// <summary>
-        /// The former name of PCKassaId; both name the same value.
+        /// The same value as PCKassaId, under the name the code also uses for it.
         /// </summary>
         public int WellaVexId
         {

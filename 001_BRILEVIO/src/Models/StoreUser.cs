@@ -10,7 +10,7 @@ namespace BRILEVIO.Models
         public int PcKassaId { get; set; }
 
         /// <summary>
-        /// The former name of PcKassaId; both name the same value.
+        /// The same value as PcKassaId, under the name the code also uses for it.
         /// </summary>
         public int WellaVexId
         {

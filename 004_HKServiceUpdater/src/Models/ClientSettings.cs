@@ -33,6 +33,7 @@ namespace HKServiceUpdater.Models
         {
             var copySettings = new ClientSettings();
             copySettings.WebDir = WebDir;
+            copySettings.UpdateServerUrl = UpdateServerUrl;
             copySettings.LicenseKey = LicenseKey;
             copySettings.WellaVexDir = WellaVexDir;
             copySettings.FistStart = FistStart;

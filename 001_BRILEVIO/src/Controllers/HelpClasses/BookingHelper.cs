@@ -251,7 +251,10 @@ namespace BRILEVIO.Controllers.HelpClasses
 
             if (!string.IsNullOrEmpty(resource.emailadress) && booking.IsCreatedInWebOffice && (booking.User != null || user != null))
             {
-                EmailHelper.SendEmailBooking(resource, booking, user, BookingEmailType.Booking);
+                // The mail reads the customer from booking.User before the account it is given, so
+                // a loaded account goes with a booking that carries no posted user.
+                var mailBooking = user == null ? booking : new BookingCalendarBooking { Id = booking.Id, Note = booking.Note, StartTime = booking.StartTime };
+                EmailHelper.SendEmailBooking(resource, mailBooking, user, BookingEmailType.Booking);
             }
             return request.CreateResponse(HttpStatusCode.Created, booking);
         }
@@ -338,6 +341,9 @@ namespace BRILEVIO.Controllers.HelpClasses
                                 Note = bokning.notering,
                                 StartTime = bokning.start,
                             };
+                            // The mail thread reads the resource's store after this context is
+                            // disposed, so it is loaded here.
+                            hk.Entry(bokning.bokningskalenderresurser).Reference(r => r.butikregister).Load();
                             EmailHelper.SendEmailBooking(bokning.bokningskalenderresurser, modelBooking, bokning.bokningskalenderanvandare, BookingEmailType.Delete);
                         }
                     }

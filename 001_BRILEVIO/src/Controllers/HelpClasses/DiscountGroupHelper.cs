@@ -101,6 +101,9 @@ namespace BRILEVIO.Controllers.HelpClasses
             existing.absolutrabatt = discountGroup.CheapestForFree || !discountGroup.PercentDiscount;
             existing.gallervarjeartikel = discountGroup.DiscountIndividualItems ?? false;
             existing.varugrupperregionid = discountGroup.ChainDepartmentId;
+            // The stored items are loaded first, so that the new list is compared with them and an
+            // item that stays is not linked twice.
+            hk.Entry(existing).Collection(x => x.artiklarregion).Load();
             existing.artiklarregion = hk.artiklarregion.Where(x => discountGroup.ChainItemIds.Contains(x.id)).ToList();
             existing.borttagen = discountGroup.Deleted;
 

@@ -9,9 +9,9 @@ namespace BRILEVIO.Controllers.HelpClasses
     public static class SupplierHelper
     {
         /// <summary>
-        /// Stages every supplier first and then saves them all in one SaveChanges call. A failing
-        /// save is logged and rethrown, so none of the batch is kept. A null list saves nothing but
-        /// still returns the success text.
+        /// Saves every supplier: new ones as they are added, the changes to found ones in one
+        /// SaveChanges call at the end, whose failure is logged and rethrown. A null list saves
+        /// nothing but still returns the success text.
         /// </summary>
         public static string SaveSuppliers(FENNENOREntities hk, IEnumerable<Supplier> suppliers)
         {
@@ -35,9 +35,10 @@ namespace BRILEVIO.Controllers.HelpClasses
         }
 
         /// <summary>
-        /// Upserts one supplier by the pair of its till number (OldID) and store ID. Returns -1 for
-        /// a null supplier, a negative OldID or a missing store ID. Nothing is written until the
-        /// caller calls SaveChanges.
+        /// Upserts one supplier by the pair of its till number (OldID) and store ID and returns its
+        /// id. Returns -1 for a null supplier, a negative OldID or a missing store ID. A new
+        /// supplier is saved at once, so that its id exists; changes to a found one are written
+        /// when the caller calls SaveChanges.
         /// </summary>
         public static int SaveSupplier(FENNENOREntities hk, Supplier supplier)
         {
@@ -96,9 +97,8 @@ namespace BRILEVIO.Controllers.HelpClasses
                         anvandbestpunkt = supplier.UseAutomaticOrder,
                         bestpunktsumma = supplier.StockBalanceBeforeAutomaticOrder
                     };
-                    // The new row is only added to the context here; it is written when
-                    // SaveChanges runs.
                     hk.leverantorerbutik.Add(newLeverantorerButik);
+                    hk.SaveChanges();
 
                     return newLeverantorerButik.id;
                 }

@@ -1,7 +1,7 @@
 namespace PCKassaHK.Models
 {
     /// <summary>
-    /// Settings shared by the head-office code (this product's earlier name, PCKassaHK).
+    /// Settings shared by the head-office code.
     /// </summary>
     public class GlobalSettingShared
     {
