@@ -21,7 +21,7 @@ for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sl
 [ scripts/runsql.cs -nt "$RUN/runsql.exe" ] && mcs -r:System.Data.dll -out:"$RUN/runsql.exe" scripts/runsql.cs >/dev/null
 if ! su postgres -c "psql -h 127.0.0.1 -Atc \"select 1 from pg_database where datname='fennenor'\"" | grep -q 1; then
     mono "$RUN/runsql.exe" master <(echo "CREATE DATABASE FENNENOR")
-    for f in FENNENOR FENNENOR.Procedures; do mono "$RUN/runsql.exe" FENNENOR 001_BRILEVIO/Database/$f.sql; done
+    for f in FENNENOR FENNENOR.Procedures FENNENOR.Data; do mono "$RUN/runsql.exe" FENNENOR 001_BRILEVIO/Database/$f.sql; done
 fi
 if ! su postgres -c "psql -h 127.0.0.1 -Atc \"select 1 from pg_database where datname='pckassa'\"" | grep -q 1; then
     mono "$RUN/runsql.exe" master <(echo "CREATE DATABASE PCKassa")

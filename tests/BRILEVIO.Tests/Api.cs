@@ -36,16 +36,11 @@ namespace BRILEVIO.Tests
 
         public static int CreateUser(string name, string password, int? module)
         {
-            int currency = Scalar("SELECT TOP 1 id FROM valutor") ?? Scalar("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
             int chain = Scalar("SELECT TOP 1 id FROM kedjeregister") ?? Scalar("INSERT INTO kedjeregister (kundnr, namn) VALUES (1, 'Kedjan'); SELECT CAST(scope_identity() AS int)").Value;
-            int user = Scalar("INSERT INTO anvandarehk (valutorid, kedjeid, anvandarnamn, losenord, borttagen) VALUES (@c, @k, @n, @p, 0); SELECT CAST(scope_identity() AS int)",
-                "@c", currency, "@k", chain, "@n", name, "@p", password).Value;
+            int user = Scalar("INSERT INTO anvandarehk (valutorid, kedjeid, anvandarnamn, losenord, borttagen) VALUES (1, @k, @n, @p, 0); SELECT CAST(scope_identity() AS int)",
+                "@k", chain, "@n", name, "@p", password).Value;
             if (module.HasValue)
-            {
-                if (Scalar("SELECT id FROM moduler WHERE id = @m", "@m", module.Value) == null)
-                    Scalar("INSERT INTO moduler (id, namn) VALUES (@m, 'Api'); SELECT 0", "@m", module.Value);
                 Scalar("INSERT INTO anvadarehkrattigheter (anvandarid, modulid) VALUES (@u, @m); SELECT 0", "@u", user, "@m", module.Value);
-            }
             return user;
         }
 

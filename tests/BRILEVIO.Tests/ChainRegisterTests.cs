@@ -15,10 +15,9 @@ namespace BRILEVIO.Tests
         /// <summary>A chain department with a name and the 25 % VAT in the store's region; no action makes one.</summary>
         private static int ChainDepartment(TestStore store, string name)
         {
-            int vat = Api.Scalar("INSERT INTO moms (landid, moms) VALUES (1, 1.25); SELECT CAST(scope_identity() AS int)").Value;
             int id = PriceData.ChainDepartment(store.RegionId, name);
             Api.Scalar("INSERT INTO varugrupperregionmoms (varugruppregionid, momsid, RegionId) VALUES (@c, @m, @r); " +
-                       "INSERT INTO region_varugrupperregion (regionid, varugrupperregionid) VALUES (@r, @c); SELECT 0", "@c", id, "@r", store.RegionId, "@m", vat);
+                       "INSERT INTO region_varugrupperregion (regionid, varugrupperregionid) VALUES (@r, @c); SELECT 0", "@c", id, "@r", store.RegionId, "@m", 1);
             return id;
         }
 
@@ -79,11 +78,9 @@ namespace BRILEVIO.Tests
         [Fact]
         public void VatRatesAreListed()
         {
-            TillData.EnsureVat1();
-            int id = Api.Scalar("INSERT INTO moms (landid, moms) VALUES (4, 1.14); SELECT CAST(scope_identity() AS int)").Value;
             using (var api = Api.SignedIn())
             {
-                var vat = Api.Read<JArray>(api.Get("Vat")).Single(v => (int)v["Id"] == id);
+                var vat = Api.Read<JArray>(api.Get("Vat")).Single(v => (int)v["Id"] == 10);
                 Assert.Equal(4, (int)vat["LandId"]);
                 Assert.Equal(1.14m, (decimal)vat["VatValue"]);
             }
@@ -205,7 +202,7 @@ namespace BRILEVIO.Tests
             var a = TestStore.Create();
             var b = TestStore.Create();
             int chain = ChainDepartment(a, "Kedjefrukt");
-            int unit = TillData.Unit();
+            int unit = 1;
             string number = "K" + Api.Unique;
             Func<int, string, decimal, object> chainItem = (id, description, price) => new
             {

@@ -22,7 +22,7 @@ namespace BRILEVIO.Tests
 
         public static int ChainItem(Api api, int department, string itemNumber)
         {
-            api.Post("ChainItems/Post", new[] { new { Id = -1, ItemNumber = itemNumber, ChainDepartment = new { Id = department }, Unit = new { Id = TillData.Unit() }, ChainItemDescriptions = new object[0], ChainItemPrices = new object[0] } });
+            api.Post("ChainItems/Post", new[] { new { Id = -1, ItemNumber = itemNumber, ChainDepartment = new { Id = department }, Unit = new { Id = 1 }, ChainItemDescriptions = new object[0], ChainItemPrices = new object[0] } });
             return Api.Scalar("SELECT id FROM artiklarregion WHERE artikelnr = @a", "@a", itemNumber).Value;
         }
     }

@@ -21,12 +21,8 @@ namespace BRILEVIO.Tests
         public static SalesStore Create(Api api, decimal buyPrice = 20, DateTime? delivered = null)
         {
             var s = new SalesStore { Store = TestStore.Create() };
-            // The payment methods 1 to 3, which no action makes.
-            while ((Api.Scalar("SELECT MAX(id) FROM betalningsmetod") ?? 0) < 3)
-                Api.Scalar("INSERT INTO betalningsmetod (namn) VALUES ('Metod'); SELECT 0");
-            TillData.EnsureVat1();
             api.Post("StoreDepartments/Post", new[] { TillData.Department(s.Store, Group, "Skor") });
-            api.Post("StoreItems/Post", new[] { TillData.Item(s.Store, Group, ItemCode, "SKO-1", "Sko svart", 2 * buyPrice, TillData.Unit(), "7310000000001", delivered) });
+            api.Post("StoreItems/Post", new[] { TillData.Item(s.Store, Group, ItemCode, "SKO-1", "Sko svart", 2 * buyPrice, 1, "7310000000001", delivered) });
             s.DepartmentId = TillData.DepartmentId(s.Store, Group);
             s.ItemId = Api.Scalar("SELECT id FROM artiklarbutik WHERE varugrupp = @d AND varukod = @v", "@d", s.DepartmentId, "@v", ItemCode).Value;
             return s;

@@ -12,19 +12,6 @@ namespace BRILEVIO.Tests
     /// </summary>
     public static class TillData
     {
-        /// <summary>
-        /// The VAT rate row 1 (Sweden 25 %) that a department posted with LandId 1 and 1.25 maps to;
-        /// call it before inserting other VAT rows, so that an empty table gives this one id 1.
-        /// </summary>
-        public static void EnsureVat1()
-        {
-            Api.Scalar("IF NOT EXISTS (SELECT id FROM moms WHERE id = 1) BEGIN INSERT INTO moms (landid, moms) VALUES (1, 1.25) END; SELECT 0");
-            Assert.Equal(1, Api.Scalar("SELECT id FROM moms WHERE id = 1"));
-        }
-
-        public static int Unit() =>
-            Api.Scalar("INSERT INTO enheter (typ) VALUES ('St'); SELECT CAST(scope_identity() AS int)").Value;
-
         /// <summary>A department as ZendeTra's GetDepartment builds it.</summary>
         public static object Department(TestStore store, int groupId, string name) => new
         {
@@ -61,7 +48,6 @@ namespace BRILEVIO.Tests
         {
             var a = TestStore.Create();
             var b = TestStore.Create();
-            TillData.EnsureVat1();
             using (var api = Api.SignedIn())
             {
                 var post = api.Post("StoreDepartments/Post", new[]
@@ -98,8 +84,7 @@ namespace BRILEVIO.Tests
             var b = TestStore.Create();
             // Both stores are in one country: their tills post prices and texts under one land.
             b.LandId = a.LandId;
-            TillData.EnsureVat1();
-            int unit = TillData.Unit(), n = Api.Unique;
+            int unit = 1, n = Api.Unique;
             string first = "A" + n, second = "B" + n;
             using (var api = Api.SignedIn())
             {
@@ -166,8 +151,7 @@ namespace BRILEVIO.Tests
         public void StockIsSetAndReduced()
         {
             var a = TestStore.Create();
-            TillData.EnsureVat1();
-            int unit = TillData.Unit();
+            int unit = 1;
             string number = "S" + Api.Unique;
             using (var api = Api.SignedIn())
             {
@@ -280,8 +264,7 @@ namespace BRILEVIO.Tests
             string t = "zq" + Api.Unique + "w";
             var a = TestStore.Create("Sökbutik " + t);
             var b = TestStore.Create();
-            TillData.EnsureVat1();
-            int unit = TillData.Unit();
+            int unit = 1;
             // No action makes chain departments or chain suppliers.
             int chain = PriceData.ChainDepartment(a.RegionId, "Kedjefrukt " + t);
             int supplier = Api.Scalar("INSERT INTO leverantorerregion (namn, valuta) VALUES (@n, @v); SELECT CAST(scope_identity() AS int)", "@n", "Kedjegrossist " + t, "@v", a.CurrencyId).Value;

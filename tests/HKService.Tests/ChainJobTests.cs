@@ -18,13 +18,12 @@ namespace HKService.Tests
         /// <summary>A chain department in the till's region, with its name and 25 % VAT; no action makes one.</summary>
         internal static int ChainDepartment(Till till, string name)
         {
-            int vat = Pos.Hk("SELECT TOP 1 id FROM moms WHERE moms = 1.25 ORDER BY id") ?? Pos.Hk("INSERT INTO moms (landid, moms) VALUES (1, 1.25); SELECT CAST(scope_identity() AS int)").Value;
             int id = Pos.Hk("INSERT INTO varugrupperregion (regionid, konto, ikonto, fkonto, vmb, spcskonto, forsaljning, moms) VALUES (@r, '3010', '3011', '3012', 0, '3013', 0, 1); " +
                             "SELECT CAST(scope_identity() AS int)", "@r", till.RegionId).Value;
             Pos.Hk("INSERT INTO BenamningVarugrupperRegion (VarugruppRegionId, RegionId, Benamning) VALUES (@c, @r, @n); " +
                    "INSERT INTO varugrupperregionmoms (varugruppregionid, momsid, RegionId) VALUES (@c, @m, @r); " +
                    "INSERT INTO region_varugrupperregion (regionid, varugrupperregionid) VALUES (@r, @c); SELECT 0",
-                "@c", id, "@r", till.RegionId, "@n", name, "@m", vat);
+                "@c", id, "@r", till.RegionId, "@n", name, "@m", 1);
             return id;
         }
 

@@ -31,8 +31,7 @@ namespace HKService.Tests
             EnsureApiClient();
             int u = Pos.Unique;
             var t = new Till { Key = "till-" + u + "-" + Guid.NewGuid().ToString("N") };
-            EnsureSweden();
-            t.CurrencyId = Pos.Hk("SELECT valuta FROM land WHERE id = 1").Value;
+            t.CurrencyId = 1;
             Pos.HkPost("Region/Post", new[] { new { Id = -1, RegionDescription = "Region " + u, Country = new { Id = 1 } } });
             t.RegionId = Pos.Hk("SELECT id FROM region WHERE land = 1 AND region = @d", "@d", "Region " + u).Value;
             t.StoreId = Pos.Hk("INSERT INTO butikregister (regionid, namn, orgnummer, adress, ort, postnr, licensnyckel, kortnamn, kundnummer, TimeZoneOffset, TimeZoneId, TimeZoneDSTEnabled) " +
@@ -114,43 +113,14 @@ namespace HKService.Tests
             return response.Data;
         }
 
-        /// <summary>
-        /// Head office's fixed reference rows that the web API and the till assume: Sweden (land 1),
-        /// its VAT rates (moms 1 to 4: 25, 12, 6 and 0 percent), the payment methods
-        /// (betalningsmetod 1 cash, 2 card, 3 voucher) and the till's units (enheter 1 St, 2 Kg, 3 Liter).
-        /// </summary>
-        public static void EnsureSweden()
-        {
-            if (Pos.Hk("SELECT id FROM land WHERE id = 1") == null)
-            {
-                int currency = Pos.Hk("SELECT TOP 1 id FROM valutor") ?? Pos.Hk("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
-                Pos.Hk("SET IDENTITY_INSERT land ON; INSERT INTO land (id, land, valuta) VALUES (1, 'Sverige', @v); SET IDENTITY_INSERT land OFF; SELECT 0", "@v", currency);
-            }
-            var rates = new[] { 1.25m, 1.12m, 1.06m, 1.00m };
-            for (int i = 0; i < rates.Length; i++)
-                if (Pos.Hk("SELECT id FROM moms WHERE id = @i", "@i", i + 1) == null)
-                    Pos.Hk("SET IDENTITY_INSERT moms ON; INSERT INTO moms (id, landid, moms) VALUES (@i, 1, @m); SET IDENTITY_INSERT moms OFF; SELECT 0", "@i", i + 1, "@m", rates[i]);
-            var methods = new[] { "Kontant", "Kort", "Presentkort" };
-            for (int i = 0; i < methods.Length; i++)
-                if (Pos.Hk("SELECT id FROM betalningsmetod WHERE id = @i", "@i", i + 1) == null)
-                    Pos.Hk("SET IDENTITY_INSERT betalningsmetod ON; INSERT INTO betalningsmetod (id, namn) VALUES (@i, @n); SET IDENTITY_INSERT betalningsmetod OFF; SELECT 0", "@i", i + 1, "@n", methods[i]);
-            var units = new[] { "St", "Kg", "Liter" };
-            for (int i = 0; i < units.Length; i++)
-                if (Pos.Hk("SELECT id FROM enheter WHERE id = @i", "@i", i + 1) == null)
-                    Pos.Hk("SET IDENTITY_INSERT enheter ON; INSERT INTO enheter (id, typ) VALUES (@i, @t); SET IDENTITY_INSERT enheter OFF; SELECT 0", "@i", i + 1, "@t", units[i]);
-        }
-
         /// <summary>The head-office API user that the service's HkLoginSettings names.</summary>
         public static void EnsureApiClient()
         {
             var login = new HkLoginSettings();
             if (Pos.Hk("SELECT id FROM anvandarehk WHERE anvandarnamn = @n AND losenord = @p AND borttagen = 0", "@n", login.UserName, "@p", login.Password) != null)
                 return;
-            int currency = Pos.Hk("SELECT TOP 1 id FROM valutor") ?? Pos.Hk("INSERT INTO valutor (typ) VALUES ('SEK'); SELECT CAST(scope_identity() AS int)").Value;
-            int user = Pos.Hk("INSERT INTO anvandarehk (valutorid, kedjeid, anvandarnamn, losenord, borttagen) VALUES (@c, 1, @n, @p, 0); SELECT CAST(scope_identity() AS int)",
-                "@c", currency, "@n", login.UserName, "@p", login.Password).Value;
-            if (Pos.Hk("SELECT id FROM moduler WHERE id = 100") == null)
-                Pos.Hk("SET IDENTITY_INSERT moduler ON; INSERT INTO moduler (id, namn) VALUES (100, 'Api'); SELECT 0");
+            int user = Pos.Hk("INSERT INTO anvandarehk (valutorid, kedjeid, anvandarnamn, losenord, borttagen) VALUES (1, 1, @n, @p, 0); SELECT CAST(scope_identity() AS int)",
+                "@n", login.UserName, "@p", login.Password).Value;
             Pos.Hk("INSERT INTO anvadarehkrattigheter (anvandarid, modulid) VALUES (@u, 100); SELECT 0", "@u", user);
         }
 
