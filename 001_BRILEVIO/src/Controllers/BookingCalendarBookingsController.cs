@@ -420,7 +420,7 @@ namespace BRILEVIO.Controllers
                         }
                         else
                         {
-                            return Request.CreateResponse(HttpStatusCode.NoContent, "Booking with id=" + booking.Id
+                            return Request.CreateResponse(HttpStatusCode.NotFound, "Booking with id=" + booking.Id
                                                                                     + " could not be found in database");
                         }
                     }
@@ -516,7 +516,7 @@ namespace BRILEVIO.Controllers
                     {
                         //Calculate the time that we need based on the Id:s provided
                         var bookingDateTime = bookingCalendarFreeTimeSlots.DateTime;
-                        var totalServiceCalculatedTime = db.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => t.tid).Sum();
+                        var totalServiceCalculatedTime = db.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => (int?)t.tid).Sum() ?? 0;
 
                         if (bookingCalendarFreeTimeSlots.ResourceId != 0)
                         {
