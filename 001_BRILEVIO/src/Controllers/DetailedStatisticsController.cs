@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Transactions;
 using System.Web.Http;
@@ -90,6 +91,8 @@ namespace BRILEVIO.Controllers
     public List<StatisticsGroup<DetailedStatisticsResponseContract>> FetchCashierDetailsPC(string from, string to, string store, string token)
     {
       var us = PCKassaHK.Models.GlobalSettingShared.I.User.CurrentUsers[token];
+      if (!us.StoreIds.Contains(int.Parse(store)))
+        throw new HttpResponseException(HttpStatusCode.Forbidden);
       var db = DetailedStatisticsSQL.Fetch(from, to, new []{int.Parse(store)});
       var st = new List<RawStatistics>();
 
@@ -214,6 +217,8 @@ namespace BRILEVIO.Controllers
     public List<StatisticsGroup<DetailedStatisticsResponseContract>> FetchCashierDetailsRentato(string from, string to, string store, string token)
     {
       var us = PCKassaHK.Models.GlobalSettingShared.I.User.CurrentUsers[token];
+      if (!us.StoreIds.Contains(int.Parse(store)))
+        throw new HttpResponseException(HttpStatusCode.Forbidden);
       var db = DetailedStatisticsSQL.FetchCashierDetailsRentato(from, to, new[] { int.Parse(store) }, token, ConfigurationManager.AppSettings["EConnectionString"]);
       var st = new List<RawStatistics>();
 
@@ -282,6 +287,8 @@ namespace BRILEVIO.Controllers
       {
         ToSlowLog.I.Save("DetailedStatistics Controller START");
         var us = PCKassaHK.Models.GlobalSettingShared.I.User.CurrentUsers[token];
+        if (!us.StoreIds.Contains(int.Parse(store)))
+          throw new HttpResponseException(HttpStatusCode.Forbidden);
         var db = DetailedStatisticsSQL.FetchCashierDetailsHK(from, to, new[] { int.Parse(store) }, token, ConfigurationManager.AppSettings["EConnectionString"]);
         List<RawStatistics> st = new List<RawStatistics>();
         ToSlowLog.I.Save("before for cycle");
@@ -346,6 +353,8 @@ namespace BRILEVIO.Controllers
     public List<StatisticsGroup<DetailedStatisticsResponseContract>> FetchDetailsRentato(string from, string to, string store, string token)
     {
       var us = PCKassaHK.Models.GlobalSettingShared.I.User.CurrentUsers[token];
+      if (!us.StoreIds.Contains(int.Parse(store)))
+        throw new HttpResponseException(HttpStatusCode.Forbidden);
       var db = DetailedStatisticsSQL.FetchCashierDetailsRentato(from, to, new[] { int.Parse(store) }, token, ConfigurationManager.AppSettings["EConnectionString"]);
       var st = new List<RawStatistics>();
 
