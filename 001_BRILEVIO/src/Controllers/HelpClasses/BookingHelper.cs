@@ -27,7 +27,6 @@ namespace BRILEVIO.Controllers.HelpClasses
                 user.Telephone = bokning.bokningskalenderanvandare.telefonnummer;
                 user.Email = bokning.bokningskalenderanvandare.epost;
                 user.Username = bokning.bokningskalenderanvandare.anvandarnamn;
-                user.Password = bokning.bokningskalenderanvandare.losenord;
             }
             var resource = new BookingCalendarResource
             {
@@ -389,7 +388,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                         }
                         // servicestime is the total duration in minutes of all requested services.
                         // An empty or unmatched list gives 0, and the slot then has zero length.
-                        var servicestime = hk.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => t.tid).Sum();
+                        var servicestime = hk.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => (int?)t.tid).Sum() ?? 0;
                         var preferredtimestart = ConstructDateTime(preferredTime, preferredDate);
                         // The whole service span must lie inside the schema window, and not only
                         // its start.
@@ -456,7 +455,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                         {
                             endtime = endtime.AddDays(1);
                         }
-                        var servicestime = hk.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => t.tid).Sum();
+                        var servicestime = hk.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => (int?)t.tid).Sum() ?? 0;
                         var findmaxdate = 1440;
                         var intervalInMinutes = 15;
                         var preferredtimestart = ConstructDateTime(preferredTime, preferredDate);
@@ -525,9 +524,9 @@ namespace BRILEVIO.Controllers.HelpClasses
                                     if(fromDateTime2 == preferredtimestart)
                                     {
                                         // After the preferred start is taken, the next step is 15
-                                        // minutes, or the service length when that is shorter.
-                                        // This offers one extra nearby option.
-                                        fromDateTime2 = fromDateTime2.AddMinutes(servicestime > intervalInMinutes ? intervalInMinutes : servicestime);
+                                        // minutes, or the service length when that is shorter and
+                                        // above zero. This offers one extra nearby option.
+                                        fromDateTime2 = fromDateTime2.AddMinutes(servicestime > intervalInMinutes || servicestime <= 0 ? intervalInMinutes : servicestime);
                                         toDateTime2 = fromDateTime2.AddMinutes(servicestime);
                                         continue;
                                     }
@@ -581,7 +580,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                             {
                                 endtime = endtime.AddDays(1);
                             }
-                            var servicestime = hk.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => t.tid).Sum();
+                            var servicestime = hk.bokningskalendertjanster.Where(t => bookingCalendarFreeTimeSlots.ServiceIds.Contains(t.id)).Select(t => (int?)t.tid).Sum() ?? 0;
                             var intervalInMinutes = 15;
                             var bookingsstart = starttime;
                             var bookingsend = starttime.AddMinutes(servicestime);
@@ -593,8 +592,8 @@ namespace BRILEVIO.Controllers.HelpClasses
                                 if (bookingsstart < utcIdealTime.AddHours(lastMinute))
                                 {
                                     // The step is the service length when that is shorter than 15
-                                    // minutes. This walks forward until past the lead time.
-                                    bookingsstart = bookingsstart.AddMinutes(servicestime > intervalInMinutes ? intervalInMinutes : servicestime);
+                                    // minutes and above zero. This walks forward until past the lead time.
+                                    bookingsstart = bookingsstart.AddMinutes(servicestime > intervalInMinutes || servicestime <= 0 ? intervalInMinutes : servicestime);
                                     bookingsend = bookingsstart.AddMinutes(servicestime);
                                     continue;
                                 }
