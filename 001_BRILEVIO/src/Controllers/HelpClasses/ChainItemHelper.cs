@@ -555,12 +555,11 @@ namespace BRILEVIO.Controllers.HelpClasses
             {
                 foreach (var chainItemDescription in chainItem.ChainItemDescriptions)
                 {
-                    // Matches on chainItem.Id as well as region, so an incoming item whose Id
-                    // differs from the stored article finds no row and adds a second description
-                    // for that region.
+                    // Matches on the stored article's id as well as region, so an existing
+                    // description for that region is updated rather than added again.
                     var desc =
                         regionartikel.varubeskrivningartiklarregion.Where(
-                            b => b.artiklarregionid == chainItem.Id && b.regionid == chainItemDescription.RegionId)
+                            b => b.artiklarregionid == regionartikel.id && b.regionid == chainItemDescription.RegionId)
                             .FirstOrDefault();
 
                     if (desc == null)
@@ -608,7 +607,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                 {
                     var price =
                         regionartikel.prislistaartiklarregion.Where(
-                            p => p.artikarregionid == chainItem.Id && p.regionid == chainItemPrice.RegionId)
+                            p => p.artikarregionid == regionartikel.id && p.regionid == chainItemPrice.RegionId)
                             .FirstOrDefault();
 
                     if (price == null)
@@ -816,12 +815,12 @@ namespace BRILEVIO.Controllers.HelpClasses
 
         /// <summary>
         /// Replaces this store's schedules for the article only. Rows for other stores are kept.
-        /// Removal matches on chainItem.Id, while the new rows use artRegion.id.
+        /// Removal and the new rows both use artRegion.id.
         /// </summary>
         private static void UpdateSchedules(artiklarregion artRegion, ChainItem chainItem, FENNENOREntities hk, int storeId)
         {
             var currentSchedules =
-                hk.artiklarregion_butikregister.Where(s => s.artiklarregionid == chainItem.Id && s.butikregisterid == storeId);
+                hk.artiklarregion_butikregister.Where(s => s.artiklarregionid == artRegion.id && s.butikregisterid == storeId);
             foreach (var s in currentSchedules)
                 hk.artiklarregion_butikregister.Remove(s);
 
