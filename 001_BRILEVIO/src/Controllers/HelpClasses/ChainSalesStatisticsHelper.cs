@@ -9,8 +9,6 @@ namespace BRILEVIO.Controllers.HelpClasses
 {
     public class ChainSalesStatisticsHelper
     {
-        private static FENNENOREntities _hk;
-
         public static List<SalesStatisticsRow> GetGridDepartmentData(List<SalesStatisticsItem> filter)
         {
             var results = new List<SalesStatisticsRow>();
@@ -132,11 +130,10 @@ namespace BRILEVIO.Controllers.HelpClasses
 
         public static string GetStoreName(int storeId)
         {
-            // Assigns the shared static context; concurrent calls overwrite each other's
-            // reference.
-            using (_hk = new FENNENOREntities())
+            // Uses its own context per call.
+            using (var hk = new FENNENOREntities())
             {
-                var store = _hk.butikregister.Where(br => br.id == storeId).Select(br => br.namn).FirstOrDefault();
+                var store = hk.butikregister.Where(br => br.id == storeId).Select(br => br.namn).FirstOrDefault();
 
                 // Unknown id or a null name both return "N/A".
                 return store ?? "N/A";
@@ -145,9 +142,9 @@ namespace BRILEVIO.Controllers.HelpClasses
 
         public static string GetStoreNameShort(int storeId)
         {
-            using (_hk = new FENNENOREntities())
+            using (var hk = new FENNENOREntities())
             {
-                var store = _hk.butikregister.Where(br => br.id == storeId).Select(br => br.kortnamn).FirstOrDefault();
+                var store = hk.butikregister.Where(br => br.id == storeId).Select(br => br.kortnamn).FirstOrDefault();
 
                 // Same fallback as GetStoreName, using the short name column.
                 return store ?? "N/A";
