@@ -318,14 +318,14 @@ namespace BRILEVIO.Controllers.HelpClasses
 
                     try
                     {
-                        smtpClient.SendAsync(message, "Send Complete");
+                        smtpClient.Send(message);
                     }
                     catch (Exception ex)
                     {
                         ErrorHelper.SaveExceptionToServer("Booking-SendEmail: smtpClient.Send(message);", ex);
 
                         //Resend Email
-                        smtpClient.SendAsync(message, "Send Complete");
+                        smtpClient.Send(message);
                     }
                 }
             }
@@ -423,14 +423,14 @@ namespace BRILEVIO.Controllers.HelpClasses
 
                     try
                     {
-                        smtpClient.SendAsync(message, "Send Complete");
+                        smtpClient.Send(message);
                     }
                     catch (Exception ex)
                     {
                         ErrorHelper.SaveExceptionToServer("ResetPassword-SendEmail: smtpClient.Send(message);", ex);
 
                         //Resend Email
-                        smtpClient.SendAsync(message, "Send Complete");
+                        smtpClient.Send(message);
                     }
                 }
             }
