@@ -315,9 +315,9 @@ namespace BRILEVIO.Controllers.HelpClasses
                         {
                             var rate = exchangeRates.First(x => x.DateFrom <= adjustmentDate && x.DateTo >= adjustmentDate && x.Currency.Id == actualCurrency).Rate;
                             updatedAdjustment[i] = a * rate;
-                            // The flag is set on every month, so its final value reflects the last
-                            // month processed.
-                            adjustment.ValidExchangeRate = true;
+                            // The flag stays true only while every month processed so far has a
+                            // rate.
+                            adjustment.ValidExchangeRate = i == 0 || adjustment.ValidExchangeRate;
                         }
                         else
                         {
