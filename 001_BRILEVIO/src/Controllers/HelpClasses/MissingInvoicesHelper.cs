@@ -94,7 +94,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                     Id = sf.id,
                                     StoreId = sf.butiksid,
                                     InvoiceNumber = sf.fakturanr,
-                                    InvoiceDateTime = sf.loggatdatum,
+                                    InvoiceDateTime = sf.fakturadatum,
                                     Comment = sf.kommentar
                                 })
                         .ToList();
