@@ -11,8 +11,9 @@ namespace BRILEVIO.Controllers.HelpClasses
     public class PerformanceIndicatorHelper
     {
         /// <summary>
-        /// Every method assigns a new context to this shared static field before querying.
+        /// Every method assigns a new context to this per-thread static field before querying.
         /// </summary>
+        [ThreadStatic]
         private static FENNENOREntities _hk;
 
         /// <summary>
