@@ -2,6 +2,7 @@ using BRILEVIO.Entities;
 using BRILEVIO.Models;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Data.Entity.Validation;
 using System.Linq;
 using System.Net;
@@ -109,12 +110,14 @@ namespace BRILEVIO.Controllers.HelpClasses
 
                                         decimal bonus = 0;
 
+                                        varugrupperbutik giftCardGroup = null;
+
                                         foreach (var departmentsale in saleTemp.SalesDepartments)
                                         {
                                             if (departmentsale.GruppId == -1)
                                             {
                                                 var pGroup = hk.varugrupperbutik.Where(vgb => vgb.gruppid == -1 && vgb.kundid == saleTemp.StoreId);
-                                                if (!pGroup.Any())
+                                                if (giftCardGroup == null && !pGroup.Any())
                                                 {
                                                     var varugruppbutik = new varugrupperbutik()
                                                     {
@@ -129,6 +132,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                                     };
 
                                                     hk.varugrupperbutik.Add(varugruppbutik);
+                                                    giftCardGroup = varugruppbutik;
 
                                                     var benamningvarugruppbutik = new benamningvarugrupperbutik()
                                                     {
@@ -152,6 +156,10 @@ namespace BRILEVIO.Controllers.HelpClasses
                                                 varugruppid = GetVarugruppButikId(hk, departmentsale.GruppId, saleTemp.StoreId),
                                                 inpris = departmentsale.BuyPrice
                                             };
+                                            if (departmentsale.GruppId == -1 && giftCardGroup != null)
+                                            {
+                                                forsaljningvarugrupper.varugrupperbutik = giftCardGroup;
+                                            }
                                             hk.forsaljningvarugrupper.Add(forsaljningvarugrupper);
                                             bonus += (Math.Round(departmentsale.SalesNetAmount, 4) * departmentsale.SalesQty);
 
@@ -198,6 +206,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                                 DateLogged = DateTime.Now
                                             });
 
+                                            DiscardChanges(hk);
                                             continue;
                                         }
 
@@ -246,6 +255,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                         }
                                     }
                                     ErrorHelper.SaveExceptionToServer(error);
+                                    DiscardChanges(hk);
                                     continue;
                                 }
                                 catch (Exception ex)
@@ -291,6 +301,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                     {
                                         ErrorHelper.SaveExceptionToServer(string.Format("RecieptNumber: {0}, LastRecieptNumber: {1}, LastLastRecieptNumber: {2}", reciept, lastReciept, lastLastReciept), ex, storeId);
                                     }
+                                    DiscardChanges(hk);
                                     continue;
                                 }
                             }
@@ -465,7 +476,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                 Payments = forsaljning.betalningstyp.Select(x => new Models.Payment()
                 {
                     Id = x.id,
-                    SalesId = x.id,
+                    SalesId = forsaljning.id,
                     PaymentMethod = (Enums.PaymentMethods)x.betalningsmetod.id,
                     Amount = x.summa
                 }).ToList()
@@ -492,9 +503,9 @@ namespace BRILEVIO.Controllers.HelpClasses
                         Discount = dept.rabatt,
                         GruppId = dept.varugrupperbutik.gruppid,
                         IncomeAccount = dept.varugrupperbutik.ikonto,
-                        Name = (dept.varugrupperbutik.benamningvarugrupperbutik.Where(n => n.land == landid).Select(n => n.benamning).FirstOrDefault()).Trim(),
+                        Name = (dept.varugrupperbutik.benamningvarugrupperbutik.Where(n => n.land == landid).Select(n => n.benamning).FirstOrDefault() ?? "").Trim(),
                         SalesAccount = dept.varugrupperbutik.fkonto,
-                        SalesId = dept.id,
+                        SalesId = dept.forsaljningid,
                         SalesNetAmount = dept.nettobelopp,
                         SalesVatAmount = dept.momsbelopp,
                         SalesQty = dept.antal,
@@ -535,7 +546,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                     BuyPrice = Convert.ToDecimal(item.prislistaartiklarbutik.Where(bp => bp.landid == landid).Select(bp => bp.inpris).FirstOrDefault()),
                     SellPrice = Convert.ToDecimal(item.prislistaartiklarbutik.Where(bp => bp.landid == landid).Select(bp => bp.utpris).FirstOrDefault()),
                     CatalogNumber = item.katalognr,
-                    Description = (item.varubeskrivningartiklarbutik.Where(desc => desc.land == landid).Select(desc => desc.varubeskrivning).FirstOrDefault()).Trim(),
+                    Description = (item.varubeskrivningartiklarbutik.Where(desc => desc.land == landid).Select(desc => desc.varubeskrivning).FirstOrDefault() ?? "").Trim(),
                     Extra1 = item.frifalt1.Trim(),
                     Extra2 = item.frifalt2.Trim(),
                     Extra3 = item.frifalt3.Trim(),
@@ -574,6 +585,26 @@ namespace BRILEVIO.Controllers.HelpClasses
                 };
 
                 hk.lagersaldoartiklarbutik.Add(storageitem);
+            }
+        }
+
+        private static void DiscardChanges(FENNENOREntities hk)
+        {
+            foreach (var entry in hk.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+            {
+                switch (entry.State)
+                {
+                    case EntityState.Added:
+                        entry.State = EntityState.Detached;
+                        break;
+                    case EntityState.Modified:
+                        entry.CurrentValues.SetValues(entry.OriginalValues);
+                        entry.State = EntityState.Unchanged;
+                        break;
+                    case EntityState.Deleted:
+                        entry.State = EntityState.Unchanged;
+                        break;
+                }
             }
         }
 
