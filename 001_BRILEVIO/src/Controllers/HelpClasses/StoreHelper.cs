@@ -8,14 +8,11 @@ using BRILEVIO.Models;
 namespace BRILEVIO.Controllers.HelpClasses
 {
     /// <summary>
-    /// Builds API store models from the head-office store register. GetStoresByRegionIDs reads
-    /// through one context shared by every caller, while the other methods open and dispose their
-    /// own.
+    /// Builds API store models from the head-office store register. Each method opens and
+    /// disposes its own context.
     /// </summary>
     public class StoreHelper
     {
-        private static FENNENOREntities _hk = new FENNENOREntities();
-
         /// <summary>
         /// The filter depends on RegionIDs. When it is null, every store is returned. When it is
         /// empty, stores are matched by StoreIDs alone. Otherwise a store must match both a region
@@ -26,26 +23,29 @@ namespace BRILEVIO.Controllers.HelpClasses
             var stores = new List<Store>();
 
             butikregister[] storeIDs = null;
-            if (salesStatisticsPost.RegionIDs != null)
+            using (var hk = new FENNENOREntities())
             {
-                if (salesStatisticsPost.RegionIDs.Length > 0)
+                if (salesStatisticsPost.RegionIDs != null)
                 {
-                    storeIDs =
-                        _hk.butikregister
-                            .Where(
-                                b =>
-                                    salesStatisticsPost.RegionIDs.Contains(b.regionid) &&
-                                    salesStatisticsPost.StoreIDs.Contains(b.id)).ToArray();
+                    if (salesStatisticsPost.RegionIDs.Length > 0)
+                    {
+                        storeIDs =
+                            hk.butikregister
+                                .Where(
+                                    b =>
+                                        salesStatisticsPost.RegionIDs.Contains(b.regionid) &&
+                                        salesStatisticsPost.StoreIDs.Contains(b.id)).ToArray();
+                    }
+                    else
+                    {
+                        storeIDs = hk.butikregister.Where(b => salesStatisticsPost.StoreIDs.Contains(b.id)).ToArray();
+                    }
                 }
                 else
                 {
-                    storeIDs = _hk.butikregister.Where(b => salesStatisticsPost.StoreIDs.Contains(b.id)).ToArray();
+                    // A null RegionIDs means no filter at all, and StoreIDs is not read.
+                    storeIDs = hk.butikregister.Select(k => k).ToArray();
                 }
-            }
-            else
-            {
-                // A null RegionIDs means no filter at all, and StoreIDs is not read.
-                storeIDs = _hk.butikregister.Select(k => k).ToArray();
             }
 
             if (storeIDs != null && storeIDs.Any())
