@@ -43,6 +43,18 @@ namespace BRILEVIO.Controllers
                                 start = DateTime.Now
                             };
                             context.prisfilerjobb.Add(newJob);
+                            if (storeIds != null)
+                            {
+                                foreach (int st in storeIds)
+                                {
+                                    prisfilerjobb_butikregister j_b = new prisfilerjobb_butikregister
+                                    {
+                                        prisfilerjobb = newJob,
+                                        butikregisterid = st
+                                    };
+                                    context.prisfilerjobb_butikregister.Add(j_b);
+                                }
+                            }
                             // The job must be saved before the importer starts, because its
                             // database-generated id is passed as the third argument.
                             context.SaveChanges();
