@@ -36,7 +36,8 @@ namespace BRILEVIO.Controllers
                                 // customer is not linked to this sale in the same call.
                                 result.First().kundid = customerResult.First().id;
                             }
-                            else
+                            else if (!context.kundregister.Local.Any(k => k.butiksid == tempSale.StoreId
+                                                                            && k.kundnr == tempSale.StoreCustomer.CustomerNumber))
                             {
                                 // Insert the new customer
                                 context.kundregister.Add(StoreCustomerHelper.CreateStoreCustomer(context, tempSale.StoreCustomer));
@@ -45,7 +46,7 @@ namespace BRILEVIO.Controllers
                         var existingPayments = context.betalningstyp.Where(k => k.forsaljningid == id);
                         // Payments are written only when the sale has none, so posting the same
                         // receipt twice does not duplicate them.
-                        if (!existingPayments.Any())
+                        if (!existingPayments.Any() && !context.betalningstyp.Local.Any(k => k.forsaljningid == id))
                         {
                             // Insert payment
                             foreach (var payment in tempSale.Payments)
