@@ -85,12 +85,13 @@ namespace BRILEVIO.Controllers
                 // The workbook is written to disk in full and the FileStream closed before the
                 // same path is reopened for reading; opening it while the write handle is still
                 // held would fail.
-                FileStream fs = new FileStream("c:\\Försäljning.xls", FileMode.Create);
+                string xlsPath = "c:\\Försäljning_" + Guid.NewGuid().ToString("N") + ".xls";
+                FileStream fs = new FileStream(xlsPath, FileMode.Create);
                 hssfworkbook.Write(fs);
                 fs.Close();
 
                 /* stream in file for result */
-                var stream = new FileStream("c:\\Försäljning.xls", FileMode.Open);
+                var stream = new FileStream(xlsPath, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose);
                 // The open read stream is handed to StreamContent, which owns it from here and
                 // disposes it along with the response content.
                 result.Content = new StreamContent(stream);
