@@ -283,14 +283,14 @@ namespace BRILEVIO.Controllers
                             exists.kundid = dept.StoreId;
                             exists.vmb = dept.Vmb ? 1 : 0;
                             exists.gruppid = dept.GroupId;
-                            StoreDepartmentName sdn = dept.StoreDepartmentNames.Select(lid => lid).FirstOrDefault();
-                            var deptName = db.benamningvarugrupperbutik.Where(dn => dn.varugrupperkundid == exists.id && dn.land == sdn.LandId).FirstOrDefault();    // Check if the name exists
+                            StoreDepartmentName sdn = (dept.StoreDepartmentNames ?? new List<StoreDepartmentName>()).Select(lid => lid).FirstOrDefault();
+                            var deptName = sdn == null ? null : db.benamningvarugrupperbutik.Where(dn => dn.varugrupperkundid == exists.id && dn.land == sdn.LandId).FirstOrDefault();    // Check if the name exists
                             if (deptName != null)
                             {
                                 deptName.benamning = sdn.Name;
                                 db.SaveChanges();
                             }
-                            else
+                            else if (sdn != null)
                             {
                                 benamningvarugrupperbutik newDeptName = new benamningvarugrupperbutik
                                 {
@@ -302,10 +302,11 @@ namespace BRILEVIO.Controllers
                             }
 
                             varugrupperbutikmoms vats = db.varugrupperbutikmoms.Where(v => v.varugruppkunderid == exists.id).FirstOrDefault();  // Check if StoreDepartmentVat exists for StoreDepartment
-                            if (vats == null)    // If the StoreDepartmentVat does not exist
+                            StoreDepartmentVat momset = (department.StoreDepartmentVats ?? new List<StoreDepartmentVat>()).Select(lid => lid).FirstOrDefault();
+                            bool newVats = vats == null;
+                            if (momset != null)    // If a StoreDepartmentVat is posted
                             {
-                                StoreDepartmentVat momset = department.StoreDepartmentVats.Select(lid => lid).FirstOrDefault();
-                                vats = new varugrupperbutikmoms { varugrupperbutik = exists };
+                                vats = vats ?? new varugrupperbutikmoms { varugrupperbutik = exists };
                                 if (momset.Vat.LandId == 1)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
@@ -370,7 +371,7 @@ namespace BRILEVIO.Controllers
                                         vats.momsid = 11;
                                     }
                                 }
-                                db.varugrupperbutikmoms.Add(vats);    // Add the StoreDepartmentVat to the DB
+                                if (newVats) db.varugrupperbutikmoms.Add(vats);    // Add the StoreDepartmentVat to the DB
                                 db.SaveChanges();
                             }
                             db.SaveChanges();
@@ -391,17 +392,20 @@ namespace BRILEVIO.Controllers
                             };
                             db.varugrupperbutik.Add(varugrupp);
                             db.SaveChanges();
-                            StoreDepartmentName sdn = dept.StoreDepartmentNames.Select(lid => lid).FirstOrDefault();
-                            var deptName = new benamningvarugrupperbutik
+                            StoreDepartmentName sdn = (dept.StoreDepartmentNames ?? new List<StoreDepartmentName>()).Select(lid => lid).FirstOrDefault();
+                            if (sdn != null)
                             {
-                                benamning = sdn.Name,
-                                land = sdn.LandId,
-                                varugrupperkundid = varugrupp.id
-                            };
-                            db.benamningvarugrupperbutik.Add(deptName);
+                                var deptName = new benamningvarugrupperbutik
+                                {
+                                    benamning = sdn.Name,
+                                    land = sdn.LandId,
+                                    varugrupperkundid = varugrupp.id
+                                };
+                                db.benamningvarugrupperbutik.Add(deptName);
+                            }
                             db.SaveChanges();
                             varugrupperbutikmoms vats = db.varugrupperbutikmoms.Where(v => v.varugruppkunderid == varugrupp.id).FirstOrDefault();  // Check if StoreDepartmentVat exists for StoreDepartment
-                            if (vats == null)    // If the StoreDepartmentVat does not exist
+                            if (vats == null && dept.StoreDepartmentVats != null && dept.StoreDepartmentVats.Any())    // If the StoreDepartmentVat does not exist and one is posted
                             {
                                 StoreDepartmentVat momset = dept.StoreDepartmentVats[0]; // Get the StoreDepartmentVat
                                 vats = new varugrupperbutikmoms { varugrupperbutik = varugrupp };
@@ -487,6 +491,7 @@ namespace BRILEVIO.Controllers
             }
         }
 
+        [Authorize]
         [HttpPost]
         public HttpResponseMessage GetByChainDepartmentId(int id, List<int> storeIds)
         {
