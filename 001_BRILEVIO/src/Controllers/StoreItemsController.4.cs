@@ -51,7 +51,7 @@ namespace BRILEVIO.Controllers
                         }
                         else
                         {
-                            var pris = itm.prislistaartiklarbutik.Where(p => p.landid == landid).ToList();
+                            var pris = itm.prislistaartiklarbutik.ToList();
                             if (pris.Any())
                             {
                                 foreach (var price in pris)
@@ -88,7 +88,7 @@ namespace BRILEVIO.Controllers
                         }
                         else
                         {
-                            var desc = itm.varubeskrivningartiklarbutik.Where(d => d.land == landid).ToList();
+                            var desc = itm.varubeskrivningartiklarbutik.ToList();
                             if (desc.Any())
                             {
                                 foreach (var d in desc)
