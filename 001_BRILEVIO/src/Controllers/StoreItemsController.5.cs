@@ -66,7 +66,7 @@ namespace BRILEVIO.Controllers
                             }
                             else
                             {
-                                var prices = citm.prislistaartiklarbutik.Where(v => v.landid == landid).ToList();
+                                var prices = citm.prislistaartiklarbutik.ToList();
                                 if (prices.Any())
                                 {
                                     foreach (var p in prices)
@@ -105,7 +105,7 @@ namespace BRILEVIO.Controllers
                             }
                             else
                             {
-                                var desc = citm.varubeskrivningartiklarbutik.Where(v => v.land == landid).ToList();
+                                var desc = citm.varubeskrivningartiklarbutik.ToList();
                                 if (desc.Any())
                                 {
                                     foreach (var descr in desc)
