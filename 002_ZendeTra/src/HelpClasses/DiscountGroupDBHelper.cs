@@ -54,7 +54,7 @@ namespace ZendeTra.HelpClasses
       // The presence of ChainDepartmentId decides NULL or not, but the value written is
       // departmentId, which may itself be null.
       if (discountGroup.ChainDepartmentId.HasValue)
-        cmd.Parameters["@Varugrupp"].Value = departmentId;
+        cmd.Parameters["@Varugrupp"].Value = (object)departmentId ?? DBNull.Value;
       else
         cmd.Parameters["@Varugrupp"].Value = DBNull.Value;
     }
