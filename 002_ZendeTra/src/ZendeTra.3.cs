@@ -616,7 +616,9 @@ namespace ZendeTra
                                                 groupDepartment.SalesQty = qty;
                                         }
 
-                                        groupDepartment.BuyPrice = 0;
+                                        groupDepartment.BuyPrice = (isNegative ? amount >= 0 : amount < 0)
+                                            ? groupBuyPrice*-1
+                                            : groupBuyPrice;
 
                                         receiptTotal = receiptTotal + groupDepartment.SalesNetAmount + groupDepartment.SalesVatAmount;
 
