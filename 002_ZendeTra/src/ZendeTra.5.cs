@@ -116,10 +116,10 @@ namespace ZendeTra
                                                                     and DatumTom >= @date
                                                                     and Valuta = @currency;
 
-                                                                    select KURS
+                                                                    select top 1 KURS
                                                                     from Valuta
-                                                                    where DatumFrom <= @date
-                                                                    and DatumTom >= @date", con))
+                                                                    where Valuta = @currency
+                                                                    order by DatumTom desc", con))
                                     {
                                         // The current time is sent as text, so the
                                         // DatumFrom/DatumTom comparison happens on the server
@@ -354,10 +354,10 @@ namespace ZendeTra
                                                                     and DatumTom >= @date
                                                                     and Valuta = @currency;
 
-                                                                    select KURS
+                                                                    select top 1 KURS
                                                                     from Valuta
-                                                                    where DatumFrom <= @date
-                                                                    and DatumTom >= @date", con))
+                                                                    where Valuta = @currency
+                                                                    order by DatumTom desc", con))
                                     {
                                         com.Parameters.Add(new SqlParameter("date", SqlDbType.Char) { Value = DateTime.Now});
                                         com.Parameters.Add(new SqlParameter("currency", SqlDbType.Char) { Value = supplierCurrency });
@@ -447,7 +447,7 @@ namespace ZendeTra
                                                     Id = -1,
                                                     WellaVexId = deliveryReader["LopNr"] == DBNull.Value ? -1 : Convert.ToInt32(deliveryReader["LopNr"]),
                                                     Amount = deliveryReader["Antal"] == DBNull.Value ? 0 : Convert.ToInt32(deliveryReader["Antal"]),
-                                                    BuyPrice = deliveryReader["InPris"] == DBNull.Value ? 0 : Convert.ToInt32(deliveryReader["InPris"]),
+                                                    BuyPrice = deliveryReader["InPris"] == DBNull.Value ? 0 : Convert.ToDecimal(deliveryReader["InPris"]),
                                                     Clerk = deliveryReader["Sign"] == DBNull.Value ? "" : Convert.ToString(deliveryReader["Sign"]).Trim(),
                                                     Extra1 =
                                                         deliveryReader["Extra1"] == DBNull.Value
