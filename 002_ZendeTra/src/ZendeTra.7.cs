@@ -777,7 +777,10 @@ namespace ZendeTra
                         // The same command is reused for the child inserts, so its parameters keep
                         // growing. The child parameter names must stay distinct from the group
                         // parameters.
-                        AddChildrenToDiscountGroup(command, store, discountGroup, lopNr);
+                        if (!AddChildrenToDiscountGroup(command, store, discountGroup, lopNr))
+                        {
+                            return false;
+                        }
                     }
                 }
                 else
@@ -800,6 +803,9 @@ namespace ZendeTra
                         DiscountGroupDBHelper.CreateParameters(command);
                         DiscountGroupDBHelper.SetParameters(command, discountGroup, department == null ? (int?)null : department.GroupId);
                         command.ExecuteNonQuery();
+
+                        command.CommandText = @"select lopnr from rabattgrupp where Benamning=@Benamning";
+                        lopNr = Convert.ToInt32(command.ExecuteScalar());
 
                         // Existing child rows are removed before the new item list is inserted, so
                         // the group's items are fully replaced rather than merged.
