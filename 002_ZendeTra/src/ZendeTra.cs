@@ -396,10 +396,10 @@ namespace ZendeTra
                                                                     and DatumTom >= @date
                                                                     and Valuta = @currency;
 
-                                                                    select KURS
+                                                                    select top 1 KURS
                                                                     from Valuta
-                                                                    where DatumFrom <= @date
-                                                                    and DatumTom >= @date", conn))
+                                                                    where Valuta = @currency
+                                                                    order by DatumTom desc", conn))
                                         {
                                             // The rate is looked up by today's date, not the
                                             // invoice date. The date is sent as a Char parameter.
