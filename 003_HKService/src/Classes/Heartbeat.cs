@@ -25,6 +25,8 @@ namespace HKService.Classes
              double dDifference = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now.ToLocalTime()).TotalMinutes;
 
              var client = HkLogin.CreateClient(_ss.WebDir, _login.UserName, _login.Password, _store.Id);
+             if (client == null)
+                 return;
              var restRequest = new RestRequest { Method = Method.GET, Resource = String.Format("/Store/Heartbeat?storeId={0}&timeZoneOffset={1}", _store.Id, dDifference), RequestFormat = DataFormat.Json };
              client.Execute(restRequest);
          }
