@@ -65,6 +65,8 @@ namespace HKService.Classes
                         _restRequest.AddBody(pageOfInvoices);
                         IRestResponse resp = _restClient.Execute(_restRequest);
                         _el.LogInfo(resp.Content, _cs.DetailedLoggingEnabled);
+                        if (resp.ResponseStatus != ResponseStatus.Completed || (int)resp.StatusCode >= 400)
+                            _el.LogError("Sales/Post failed for page " + page + " (StoreID: " + _store.Id + "): " + resp.StatusCode + " " + resp.ErrorMessage, _cs.DetailedLoggingEnabled);
                         page++;
                         pageOfInvoices = sales.Page(page, 50).ToList();
                     }
