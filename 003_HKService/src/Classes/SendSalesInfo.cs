@@ -71,6 +71,8 @@ namespace HKService.Classes
                     IRestResponse resp = _restClient.Execute(_restRequest);
 
                     _el.LogInfo(string.Format("({0}/{1}): {2}", page*50, sales.Count(), resp.Content), _cs.DetailedLoggingEnabled);
+                    if (resp.ResponseStatus != ResponseStatus.Completed || (int)resp.StatusCode < 200 || (int)resp.StatusCode >= 300)
+                        throw new Exception(string.Format("Sending page {0} of reciepts FAILED (Status: {1} {2}): {3} {4}", page, resp.ResponseStatus, resp.StatusCode, resp.ErrorMessage, resp.Content));
 
                     page++;
                     pageOfInvoices = sales.Page(page, 50).ToList();
