@@ -25,6 +25,7 @@ namespace HKService.Classes
         private readonly ServerSettings _ss;
         private readonly HkLoginSettings _login;
         private RestClient restClient;
+        private static readonly HashSet<int> savedNotMarked = new HashSet<int>();
 
         public SyncDeliveryNotes(Store store, ClientSettings settings, ServerSettings ss, HkLoginSettings login)
         {
@@ -51,6 +52,11 @@ namespace HKService.Classes
                     {
                         if (deliverynote != null)
                         {
+                            if (savedNotMarked.Contains(deliverynote.Id))
+                            {
+                                MarkDeliveryOk(deliverynote.Id);
+                                continue;
+                            }
                             //Check if item exists
                             var allExist = false;
                             Item existingItem = null;
@@ -87,6 +93,7 @@ namespace HKService.Classes
                                 }
                                 // The note is marked only after the order is saved; a note with
                                 // missing articles stays unmarked.
+                                savedNotMarked.Add(deliverynote.Id);
                                 MarkDeliveryOk(deliverynote.Id);
                             }
                             else
@@ -161,6 +168,8 @@ namespace HKService.Classes
             }
 
             var client = HkLogin.CreateClient(_ss.WebDir, _login.UserName, _login.Password, store.Id);
+            if (client == null)
+                return null;
             var request = new RestRequest
                 {
                     Method = Method.GET,
@@ -200,6 +209,7 @@ namespace HKService.Classes
             var response = client.Execute(request);
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                savedNotMarked.Remove(deliveryId);
                 if (_cs.DetailedLoggingEnabled)
                 {
                     el.LogInfo("Deliverynote " + deliveryId + "marked as fetched", _cs.DetailedLoggingEnabled);
