@@ -135,6 +135,10 @@ namespace HKService.Classes
         public void SyncItems()
         {
             List<StoreItem> storeItems = null;
+            bool prevFistStart = _cs.FistStart;
+            DateTime prevFullItemSync = _cs.LastFullItemSync;
+            DateTime prevPartialItemSync = _cs.LastPartialItemSync;
+            DateTime prevStockHistorySync = _cs.LastStockHistorySync;
             _el.LogSeperator(_cs.DetailedLoggingEnabled);
             // A full item sync happens only once, while FistStart is set; after that, only items
             // that changed or have stock-history entries are sent.
@@ -173,6 +177,7 @@ namespace HKService.Classes
                 _el.LogInfo("Syncronising StoreItems since last partial sync", _cs.DetailedLoggingEnabled);
                 // This partial branch has no try block. An exception from these ID queries leaves
                 // the method before the settings are saved.
+                DateTime syncStart = DateTime.UtcNow;
                 List<int> itemIds = _brilevio.GetLatestChangedItemIds(_cs.LastPartialItemSync, _store);
                 // The changed-ID list may be null; in that case the stock-history IDs alone become
                 // the list.
@@ -207,8 +212,8 @@ namespace HKService.Classes
                 }
                 // Both marks move forward even when no IDs were found, which leaves storeItems
                 // null and leads to the "No items found" log.
-                _cs.LastPartialItemSync = DateTime.UtcNow;
-                _cs.LastStockHistorySync = DateTime.UtcNow;
+                _cs.LastPartialItemSync = syncStart;
+                _cs.LastStockHistorySync = syncStart;
             }
             if (storeItems != null)
             {
@@ -229,6 +234,14 @@ namespace HKService.Classes
 
                     var response = _restClient.Execute(request);
                     _el.LogInfo(response.Content, _cs.DetailedLoggingEnabled);
+                    if (response.ResponseStatus != ResponseStatus.Completed || (int)response.StatusCode < 200 || (int)response.StatusCode >= 300)
+                    {
+                        _el.LogError("Could not post StoreItems: " + response.StatusCode, _cs.DetailedLoggingEnabled);
+                        _cs.FistStart = prevFistStart;
+                        _cs.LastFullItemSync = prevFullItemSync;
+                        _cs.LastPartialItemSync = prevPartialItemSync;
+                        _cs.LastStockHistorySync = prevStockHistorySync;
+                    }
                     i++;
                     data = storeItems.Page(i, 100).ToList();
 
