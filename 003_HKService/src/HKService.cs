@@ -157,14 +157,14 @@ namespace HKService
 
                         try
                         {
-                            filePaths.AddRange(Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "chaplin.ini", SearchOption.AllDirectories));
+                            filePaths.AddRange(FindFiles(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "chaplin.ini"));
                         }
                         catch (Exception)
                         { }
 
                         try
                         {
-                            filePaths.AddRange(Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "chaplin.ini", SearchOption.AllDirectories));
+                            filePaths.AddRange(FindFiles(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "chaplin.ini"));
                         }
                         catch (Exception)
                         { }
@@ -398,6 +398,27 @@ namespace HKService
                 // Any non-zero exit code from sc is reported as an exception, and OnStart logs it.
                 throw new InvalidOperationException();
             }
+        }
+
+        /// <summary>
+        /// Searches a folder and its subfolders for files, skipping folders that cannot be read.
+        /// </summary>
+        private static List<string> FindFiles(string root, string pattern)
+        {
+            List<string> found = new List<string>();
+            try
+            {
+                found.AddRange(Directory.GetFiles(root, pattern));
+                foreach (string dir in Directory.GetDirectories(root))
+                {
+                    found.AddRange(FindFiles(dir, pattern));
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            return found;
         }
 
         /// <summary>
