@@ -150,7 +150,7 @@ namespace HKServiceUpdater.Classes
             {
                 try
                 {
-                    updateFilesDir = updateFilesDir.Substring(0, updateFilesDir.Length - 20);
+                    updateFilesDir = Path.GetDirectoryName(updateFilesDir);
 
                     String[] files = Directory.GetFiles(@"ExtractedFiles");
 
