@@ -49,7 +49,7 @@ namespace BRILEVIO.Controllers
                     }
                     else
                     {
-                        var priceList = item.prislistaartiklarbutik.Where(p => p.landid == landid).ToList();
+                        var priceList = item.prislistaartiklarbutik.ToList();
                         if (priceList.Any())
                         {
                             foreach (prislistaartiklarbutik pri in priceList)
@@ -87,7 +87,7 @@ namespace BRILEVIO.Controllers
                     }
                     else
                     {
-                        var description = item.varubeskrivningartiklarbutik.Where(v => v.land == landid).ToList();
+                        var description = item.varubeskrivningartiklarbutik.ToList();
                         if (description.Any())
                         {
                             foreach (var d in description)
