@@ -167,6 +167,7 @@ namespace BRILEVIO.Tests
 
                 Assert.Equal(HttpStatusCode.NoContent, api.Delete("BookingCalendarBookings/" + id).StatusCode);
                 TestData.WaitForMail(mail, "has been cancelled");
+                Assert.Equal(HttpStatusCode.NotFound, api.Post("BookingCalendarBookings/Post", unconfirmed).StatusCode);
                 Assert.Equal(id, (int)Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetDeletedByUserId?userId=" + user)))["Id"]);
                 Assert.Equal(id, (int)Assert.Single(Api.Read<JArray>(api.Get("BookingCalendarBookings/GetDeletedByResourceId?resourceId=" + resource)))["Id"]);
                 Assert.Equal(HttpStatusCode.NotFound, api.Delete("BookingCalendarBookings/" + (id + 100000)).StatusCode);
@@ -244,6 +245,7 @@ namespace BRILEVIO.Tests
                 Assert.Equal(0, (int)booking["PCKassaId"]);
                 Assert.Equal(till, (int)booking["Resource"]["PCKassaId"]);
                 Assert.Equal(user, (int)booking["User"]["Id"]);
+                Assert.Equal(JTokenType.Null, booking["User"]["Password"].Type);
                 Assert.Equal(Day.AddHours(9), ((DateTime)booking["StartTime"]).ToUniversalTime());
                 Assert.Equal(HttpStatusCode.NotFound, api.Get("BookingCalendarBookings/?storeId=" + (store + 100000)).StatusCode);
             }

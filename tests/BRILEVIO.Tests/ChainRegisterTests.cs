@@ -238,6 +238,12 @@ namespace BRILEVIO.Tests
                 Assert.Equal("Kedjeäpple röd", (string)item["ChainItemDescriptions"].Single()["Description"]);
                 Assert.Equal(14m, (decimal)item["ChainItemPrices"].Single()["Sellprice"]);
 
+                // Posted under another id, the item is found by its number and its text and price are replaced.
+                api.Post("ChainItems/Post", new[] { chainItem(0, "Kedjeäpple grön", 15m) });
+                item = (JObject)Api.Read<JArray>(api.Get("chainitems/get/?storeId=" + a.Id + since)).Single(i => (string)i["ItemNumber"] == number);
+                Assert.Equal("Kedjeäpple grön", (string)item["ChainItemDescriptions"].Single()["Description"]);
+                Assert.Equal(15m, (decimal)item["ChainItemPrices"].Single()["Sellprice"]);
+
                 Assert.Equal(HttpStatusCode.BadRequest, api.Post("ChainItems/Post", new[] { new { Id = 5, ItemNumber = "finns-inte" + Api.Unique } }).StatusCode);
             }
         }

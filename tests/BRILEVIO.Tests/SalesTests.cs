@@ -320,9 +320,11 @@ namespace BRILEVIO.Tests
                 s = SalesStore.Create(api);
                 // A customer without a bonus card, which no action makes.
                 s.Sql("INSERT INTO kundregister (kundnr, butiksid) VALUES ('NB1', @store); SELECT 0");
-                api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, false) }, s.Customer("NB1")) });
+                api.Post("Sales/Post", new[] { s.Sale(1, new[] { s.Row(10, 1, 5, false) }, s.Customer("NB1")), s.Sale(2, new[] { s.Row(10, 1, 5, false) }) });
             }
-            Assert.Equal(0, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store"));
+            // The next sale in the batch is saved alone.
+            Assert.Equal(0, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store AND kvittonr = 1"));
+            Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM forsaljning WHERE butiksid = @store AND kvittonr = 2"));
             Assert.Equal(1, s.Sql("SELECT COUNT(*) FROM errorlog WHERE storeid = @store AND message LIKE '%customer bonuscard does not exist%'"));
         }
 

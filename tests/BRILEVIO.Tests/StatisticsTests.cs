@@ -370,6 +370,11 @@ namespace BRILEVIO.Tests
                 group = Api.Read<JArray>(api.Get("DetailedStatistics/FetchCashierDetailsRentato?" + period + "&store=" + _s.B.Store.Id + "&token=" + token)).Single();
                 Assert.Equal(new[] { 3m, 1m }, group["Rows"].Select(x => (decimal)x["Amount"]));
 
+                // A store that is not the user's.
+                int other = TestStore.Create().Id;
+                foreach (var action in new[] { "FetchCashierDetails", "FetchCashierDetailsRentato", "FetchDetailsHK" })
+                    Assert.Equal(HttpStatusCode.Forbidden, api.Get("DetailedStatistics/" + action + "?" + period + "&store=" + other + "&token=" + token).StatusCode);
+
                 // A token that is no signed-in user's.
                 Assert.Equal(HttpStatusCode.InternalServerError, api.Get("DetailedStatistics/Fetch?" + period + "&token=ABCDEF").StatusCode);
             }

@@ -68,12 +68,15 @@ namespace BRILEVIO.Tests
                 Assert.Equal("Kläder", (string)one["StoreDepartmentNames"][0]["Name"]);
                 Assert.Equal(HttpStatusCode.NotFound, api.Get("StoreDepartments?storeid=" + a.Id + "&departmentid=" + TillData.DepartmentId(b, 10)).StatusCode);
 
-                // The till renames a department: the same group is overwritten, not added.
-                post = api.Post("StoreDepartments/Post", new[] { TillData.Department(a, 10, "Frukt och grönt") });
+                // The till renames a department and lowers its VAT: the same group is overwritten, not added.
+                var renamed = JObject.FromObject(TillData.Department(a, 10, "Frukt och grönt"));
+                renamed["StoreDepartmentVats"][0]["Vat"]["VatValue"] = 1.12m;
+                post = api.Post("StoreDepartments/Post", new[] { renamed });
                 Assert.Contains("1 overwritten, 0 created", TillData.Text(post));
                 list = Api.Read<JArray>(api.Get("StoreDepartments?storeid=" + a.Id));
                 Assert.Equal(2, list.Count);
                 Assert.Equal("Frukt och grönt", (string)list.Single(d => (int)d["GroupId"] == 10)["StoreDepartmentNames"][0]["Name"]);
+                Assert.Equal(2, (int)list.Single(d => (int)d["GroupId"] == 10)["StoreDepartmentVats"][0]["Vat"]["Id"]);
             }
         }
 
