@@ -1,5 +1,6 @@
 using BRILEVIO.Controllers.HelpClasses;
 using BRILEVIO.Entities;
+using BRILEVIO.Enums;
 using BRILEVIO.Models;
 using System;
 using System.Collections.Generic;
@@ -307,68 +308,68 @@ namespace BRILEVIO.Controllers
                             if (momset != null)    // If a StoreDepartmentVat is posted
                             {
                                 vats = vats ?? new varugrupperbutikmoms { varugrupperbutik = exists };
-                                if (momset.Vat.LandId == 1)
+                                if (momset.Vat.LandId == (int)CountryEnum.Sweden)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
                                     {
-                                        vats.momsid = 1;
+                                        vats.momsid = (int)VatEnum.Sweden25;
                                     }
                                     else if (momset.Vat.VatValue == 1.12m)
                                     {
-                                        vats.momsid = 2;
+                                        vats.momsid = (int)VatEnum.Sweden12;
                                     }
                                     else if (momset.Vat.VatValue == 1.06m)
                                     {
-                                        vats.momsid = 3;
+                                        vats.momsid = (int)VatEnum.Sweden6;
                                     }
                                     else
                                     {
-                                        vats.momsid = 4;
+                                        vats.momsid = (int)VatEnum.Sweden0;
                                     }
                                 }
-                                else if (momset.Vat.LandId == 2)
+                                else if (momset.Vat.LandId == (int)CountryEnum.Norway)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
                                     {
-                                        vats.momsid = 5;
+                                        vats.momsid = (int)VatEnum.Norway25;
                                     }
                                     else if (momset.Vat.VatValue == 1.14m)
                                     {
-                                        vats.momsid = 6;
+                                        vats.momsid = (int)VatEnum.Norway14;
                                     }
                                     else if (momset.Vat.VatValue == 1.08m)
                                     {
-                                        vats.momsid = 7;
+                                        vats.momsid = (int)VatEnum.Norway8;
                                     }
                                     else
                                     {
-                                        vats.momsid = 8;
+                                        vats.momsid = (int)VatEnum.Nowray0;
                                     }
                                 }
-                                else if (momset.Vat.LandId == 3)
+                                else if (momset.Vat.LandId == (int)CountryEnum.Denmark)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
                                     {
-                                        vats.momsid = 12;
+                                        vats.momsid = (int)VatEnum.Denmark25;
                                     }
                                     else
                                     {
-                                        vats.momsid = 13;
+                                        vats.momsid = (int)VatEnum.Denmark0;
                                     }
                                 }
-                                else if (momset.Vat.LandId == 4)
+                                else if (momset.Vat.LandId == (int)CountryEnum.Finland)
                                 {
                                     if (momset.Vat.VatValue == 1.24m)
                                     {
-                                        vats.momsid = 9;
+                                        vats.momsid = (int)VatEnum.Finland24;
                                     }
                                     else if (momset.Vat.VatValue == 1.14m)
                                     {
-                                        vats.momsid = 10;
+                                        vats.momsid = (int)VatEnum.Finland14;
                                     }
                                     else
                                     {
-                                        vats.momsid = 11;
+                                        vats.momsid = (int)VatEnum.Finland10;
                                     }
                                 }
                                 if (newVats) db.varugrupperbutikmoms.Add(vats);    // Add the StoreDepartmentVat to the DB
@@ -409,68 +410,68 @@ namespace BRILEVIO.Controllers
                             {
                                 StoreDepartmentVat momset = dept.StoreDepartmentVats[0]; // Get the StoreDepartmentVat
                                 vats = new varugrupperbutikmoms { varugrupperbutik = varugrupp };
-                                if (momset.Vat.LandId == 1)
+                                if (momset.Vat.LandId == (int)CountryEnum.Sweden)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
                                     {
-                                        vats.momsid = 1;
+                                        vats.momsid = (int)VatEnum.Sweden25;
                                     }
                                     else if (momset.Vat.VatValue == 1.12m)
                                     {
-                                        vats.momsid = 2;
+                                        vats.momsid = (int)VatEnum.Sweden12;
                                     }
                                     else if (momset.Vat.VatValue == 1.06m)
                                     {
-                                        vats.momsid = 3;
+                                        vats.momsid = (int)VatEnum.Sweden6;
                                     }
                                     else
                                     {
-                                        vats.momsid = 4;
+                                        vats.momsid = (int)VatEnum.Sweden0;
                                     }
                                 }
-                                else if (momset.Vat.LandId == 2)
+                                else if (momset.Vat.LandId == (int)CountryEnum.Norway)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
                                     {
-                                        vats.momsid = 5;
+                                        vats.momsid = (int)VatEnum.Norway25;
                                     }
                                     else if (momset.Vat.VatValue == 1.14m)
                                     {
-                                        vats.momsid = 6;
+                                        vats.momsid = (int)VatEnum.Norway14;
                                     }
                                     else if (momset.Vat.VatValue == 1.08m)
                                     {
-                                        vats.momsid = 7;
+                                        vats.momsid = (int)VatEnum.Norway8;
                                     }
                                     else
                                     {
-                                        vats.momsid = 8;
+                                        vats.momsid = (int)VatEnum.Nowray0;
                                     }
                                 }
-                                else if (momset.Vat.LandId == 3)
+                                else if (momset.Vat.LandId == (int)CountryEnum.Denmark)
                                 {
                                     if (momset.Vat.VatValue == 1.25m)
                                     {
-                                        vats.momsid = 12;
+                                        vats.momsid = (int)VatEnum.Denmark25;
                                     }
                                     else
                                     {
-                                        vats.momsid = 13;
+                                        vats.momsid = (int)VatEnum.Denmark0;
                                     }
                                 }
-                                else if (momset.Vat.LandId == 4)
+                                else if (momset.Vat.LandId == (int)CountryEnum.Finland)
                                 {
                                     if (momset.Vat.VatValue == 1.24m)
                                     {
-                                        vats.momsid = 9;
+                                        vats.momsid = (int)VatEnum.Finland24;
                                     }
                                     else if (momset.Vat.VatValue == 1.14m)
                                     {
-                                        vats.momsid = 10;
+                                        vats.momsid = (int)VatEnum.Finland14;
                                     }
                                     else
                                     {
-                                        vats.momsid = 11;
+                                        vats.momsid = (int)VatEnum.Finland10;
                                     }
                                 }
                                 db.varugrupperbutikmoms.Add(vats);    // Add the StoreDepartmentVat to the DB
