@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Data.Entity;
 using System.Web.Http;
 using BRILEVIO.Controllers.IgnoreAttribute;
 using BRILEVIO.Entities;
@@ -174,8 +173,7 @@ namespace BRILEVIO.Controllers
                         }
                         catch (Exception)
                         {
-                            foreach (var entry in ne.ChangeTracker.Entries().Where(e => e.State == EntityState.Added).ToList())
-                                entry.State = EntityState.Detached;
+                            DatabaseHelper.DiscardChanges(ne);
                             itemsFailed++;
                         }
 

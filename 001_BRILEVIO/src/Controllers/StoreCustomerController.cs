@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using System.Data.Entity;
 using System.Data.Entity.Validation;
 
 namespace BRILEVIO.Controllers
@@ -104,14 +103,14 @@ namespace BRILEVIO.Controllers
                                 }
                             }
 
-                            DiscardChanges(_hk);
+                            DatabaseHelper.DiscardChanges(_hk);
                             ErrorHelper.SaveExceptionToServer(error);
 
                             ignored++;
                         }
                         catch (Exception ex)
                         {
-                            DiscardChanges(_hk);
+                            DatabaseHelper.DiscardChanges(_hk);
                             ErrorHelper.SaveExceptionToServer(string.Format("Customer number: {0}", customerNumber), ex, storeId);
                             ignored++;
                         }
@@ -219,11 +218,5 @@ namespace BRILEVIO.Controllers
             return Request.CreateResponse(HttpStatusCode.OK, count);
         }
         #endregion
-
-        private static void DiscardChanges(DbContext context)
-        {
-            foreach (var entry in context.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
-                entry.State = EntityState.Detached;
-        }
     }
 }

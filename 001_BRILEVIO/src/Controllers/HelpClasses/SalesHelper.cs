@@ -2,7 +2,6 @@ using BRILEVIO.Entities;
 using BRILEVIO.Models;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Data.Entity.Validation;
 using System.Linq;
 using System.Net;
@@ -206,7 +205,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                                 DateLogged = DateTime.Now
                                             });
 
-                                            DiscardChanges(hk);
+                                            DatabaseHelper.DiscardChanges(hk);
                                             continue;
                                         }
 
@@ -255,7 +254,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                         }
                                     }
                                     ErrorHelper.SaveExceptionToServer(error);
-                                    DiscardChanges(hk);
+                                    DatabaseHelper.DiscardChanges(hk);
                                     continue;
                                 }
                                 catch (Exception ex)
@@ -301,7 +300,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                                     {
                                         ErrorHelper.SaveExceptionToServer(string.Format("RecieptNumber: {0}, LastRecieptNumber: {1}, LastLastRecieptNumber: {2}", reciept, lastReciept, lastLastReciept), ex, storeId);
                                     }
-                                    DiscardChanges(hk);
+                                    DatabaseHelper.DiscardChanges(hk);
                                     continue;
                                 }
                             }
@@ -585,26 +584,6 @@ namespace BRILEVIO.Controllers.HelpClasses
                 };
 
                 hk.lagersaldoartiklarbutik.Add(storageitem);
-            }
-        }
-
-        private static void DiscardChanges(FENNENOREntities hk)
-        {
-            foreach (var entry in hk.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
-            {
-                switch (entry.State)
-                {
-                    case EntityState.Added:
-                        entry.State = EntityState.Detached;
-                        break;
-                    case EntityState.Modified:
-                        entry.CurrentValues.SetValues(entry.OriginalValues);
-                        entry.State = EntityState.Unchanged;
-                        break;
-                    case EntityState.Deleted:
-                        entry.State = EntityState.Unchanged;
-                        break;
-                }
             }
         }
 
