@@ -100,9 +100,8 @@ namespace ZendeTra
                     {
                         transaction.Commit();
 
-                        // The returned id is the first temporary price found for the item after
-                        // saving, not necessarily the one just saved when the item has several.
-                        return pckassaApi.GetTemporaryPricesByItem(pcKassaItem).First().Id;
+                        // An updated price keeps its id; a new one has the item's highest.
+                        return pckassaId ?? pckassaApi.GetTemporaryPricesByItem(pcKassaItem).Max(x => x.Id);
                     }
                     catch (Exception ex)
                     {

@@ -245,6 +245,8 @@ namespace BRILEVIO.Tests
                 var items = book.GetSheet("Sålda artiklar");
                 Assert.Equal(new[] { _s.A.Store.Name, "SKO-1", "Sko svart", "3" }, Cells(items, 1).Take(4));
                 Assert.Equal(new[] { _s.B.Store.Name, "SKO-1", "Sko svart", "4" }, Cells(items, 2).Take(4));
+                // Each store's sell price once, though it sold the item on two days.
+                Assert.Equal(new[] { "120,00", "100,00" }, new[] { Cells(items, 1)[10], Cells(items, 2)[10] });
                 Assert.Equal("350,00", Cells(book.GetSheet("Dag per Dag"), 1)[1]);
             }
         }
@@ -361,7 +363,7 @@ namespace BRILEVIO.Tests
                 Assert.Equal(_s.Day1.AddHours(10), (DateTime)first["Date"]);
 
                 // One store.
-                foreach (var action in new[] { "FetchCashierDetails", "FetchDetailsHK" })
+                foreach (var action in new[] { "FetchCashierDetails", "FetchDetailsHK", "FetchCashierDetailsRentato" })
                 {
                     group = Api.Read<JArray>(api.Get("DetailedStatistics/" + action + "?" + period + "&store=" + _s.B.Store.Id + "&token=" + token)).Single();
                     Assert.Equal(new[] { 2001, 2002 }, group["Rows"].Select(x => (int)x["RecieptId"]));
@@ -369,6 +371,8 @@ namespace BRILEVIO.Tests
                 }
                 group = Api.Read<JArray>(api.Get("DetailedStatistics/FetchCashierDetailsRentato?" + period + "&store=" + _s.B.Store.Id + "&token=" + token)).Single();
                 Assert.Equal(new[] { 3m, 1m }, group["Rows"].Select(x => (decimal)x["Amount"]));
+                group = Api.Read<JArray>(api.Post("DetailedStatistics/FetchDetailsRentato?" + period + "&store=" + _s.B.Store.Id + "&token=" + token, null)).Single();
+                Assert.Equal(1000m, (decimal)group["SalesTurnover"]);
 
                 // A store that is not the user's.
                 int other = TestStore.Create().Id;

@@ -147,6 +147,18 @@ namespace BRILEVIO.Tests
                 Assert.Equal(new[] { "73101", "7399" }, new[] { (string)ofA["Barcode"], (string)ofB["Barcode"] });
                 Assert.Equal(new[] { 20m, 35m }, new[] { (decimal)ofA["StoreItemPrices"][0]["Sellprice"], (decimal)ofB["StoreItemPrices"][0]["Sellprice"] });
                 Assert.Equal(new[] { "Äpple röda", "Banan gul" }, new[] { (string)ofA["StoreItemDescriptions"][0]["Description"], (string)ofB["StoreItemDescriptions"][0]["Description"] });
+
+                // The batch goes on past what it refuses: an item without prices is not stored, and
+                // an update to a department that head office lacks fails alone.
+                string third = "C" + n, fourth = "D" + n;
+                var noPrices = JObject.FromObject(TillData.Item(a, 1, 103, third, "Kiwi", 10m, unit));
+                noPrices["StoreItemPrices"] = new JArray();
+                post = api.Post("StoreItems/Post", new object[] { noPrices, TillData.Item(a, 1, 104, fourth, "Melon", 40m, unit) });
+                Assert.Contains("(0 ignored, 0 updated, 1 created)", TillData.Text(post));
+                Assert.Null(Api.Scalar("SELECT id FROM artiklarbutik WHERE artikelnr = @n", "@n", third));
+                post = api.Post("StoreItems/Post", new[] { TillData.Item(a, 9, 104, fourth, "Melon", 40m, unit), TillData.Item(a, 1, 103, third, "Kiwi", 10m, unit) });
+                Assert.Contains("(1 ignored, 0 updated, 1 created)", TillData.Text(post));
+                Assert.NotNull(Api.Scalar("SELECT id FROM artiklarbutik WHERE artikelnr = @n", "@n", third));
             }
         }
 

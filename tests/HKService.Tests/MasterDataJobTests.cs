@@ -139,6 +139,18 @@ namespace HKService.Tests
             suppliers = Pos.HkRows("SELECT wellavexlopnr, namn FROM leverantorerbutik WHERE butiksid = @s ORDER BY wellavexlopnr", "@s", till.StoreId);
             Assert.Equal(new[] { 1, 2, 3 }, suppliers.Select(s => Convert.ToInt32(s["wellavexlopnr"])));
             Assert.Equal(new[] { "Lev Ett Ny " + u, "HK", "Lev Tre " + u }, suppliers.Select(x => (string)x["namn"]));
+
+            // A page that head office refuses (here its store is unknown there) keeps the marker,
+            // so the next sync sends those suppliers again.
+            PosData.Supplier(4, "L4", "Lev Fyra " + u);
+            var mark = DateTime.Now.AddMinutes(-5);
+            till.Cs.LastPartialSupplierSync = mark;
+            till.Store.Id = -1;
+            till.Sync("SyncSuppliers");
+            till.Store.Id = till.StoreId;
+            Assert.Equal(mark, till.Cs.LastPartialSupplierSync);
+            till.Sync("SyncSuppliers");
+            Assert.Equal(1, Pos.Hk("SELECT COUNT(*) FROM leverantorerbutik WHERE butiksid = @s AND wellavexlopnr = 4", "@s", till.StoreId));
         }
 
         [Fact]

@@ -107,8 +107,8 @@ namespace HKService.Tests
             Assert.Equal("N", kategori["FBolag"]);
             Assert.Equal(Convert.ToInt32(kategori["LopNr"]), Pos.Till("SELECT KundKatLopNr FROM TillfalligtPris WHERE LopNr = @l", "@l", first));
 
-            // The second price finds the category the till has.
-            z.SetTemporaryPrice(Pos.PcKassaDir, Store(), price());
+            // The second price finds the category the till has, and its own id comes back.
+            Assert.NotEqual(first, z.SetTemporaryPrice(Pos.PcKassaDir, Store(), price()));
             Assert.Equal(1, Pos.Till("SELECT COUNT(*) FROM KundKategori WHERE Kategori = @k", "@k", "Klubb " + u));
             Assert.Equal(2, Pos.Till("SELECT COUNT(*) FROM TillfalligtPris WHERE KundKatLopNr = @c", "@c", Convert.ToInt32(kategori["LopNr"])));
             // An open-ended price lasts to the end of the till's dates.

@@ -453,12 +453,12 @@ namespace BRILEVIO.Controllers
                                 currentRow.GetCell(6).CellStyle = cellStyle;
                                 currentRow.CreateCell(7).SetCellValue(filteredDataForStore[i].First().DepartmentName);
                                 currentRow.CreateCell(8).SetCellValue(filteredDataForStore[i].First().SupplierName);
-                                // Here buy and sell prices are summed over the group's rows. The
-                                // whole-selection export takes them from the first row instead.
-                                currentRow.CreateCell(9, CellType.Numeric).SetCellValue(filteredDataForStore[i].Sum(x => x.InPrice)
+                                // Buy and sell prices come from the first row, as in the
+                                // whole-selection export.
+                                currentRow.CreateCell(9, CellType.Numeric).SetCellValue(filteredDataForStore[i].First().InPrice
                                     .ToString("#,0.00", FormatHelper.GetNumberFormat(" ", ",")));
                                 currentRow.GetCell(9).CellStyle = cellStyle;
-                                currentRow.CreateCell(10, CellType.Numeric).SetCellValue(filteredDataForStore[i].Sum(x => x.SellPrice)
+                                currentRow.CreateCell(10, CellType.Numeric).SetCellValue(filteredDataForStore[i].First().SellPrice
                                     .ToString("#,0.00", FormatHelper.GetNumberFormat(" ", ",")));
                                 currentRow.GetCell(10).CellStyle = cellStyle;
                                 currentRow.CreateCell(11, CellType.Numeric).SetCellValue(filteredDataForStore[i].Sum(x => x.QuantityDelivered)
@@ -601,10 +601,10 @@ namespace BRILEVIO.Controllers
                                 currentRow.GetCell(6).CellStyle = cellStyle;
                                 currentRow.CreateCell(7).SetCellValue(filteredDataForStore[i].First().DepartmentName);
                                 currentRow.CreateCell(8).SetCellValue(filteredDataForStore[i].First().SupplierName);
-                                currentRow.CreateCell(9, CellType.Numeric).SetCellValue(filteredDataForStore[i].Sum(x => x.InPrice)
+                                currentRow.CreateCell(9, CellType.Numeric).SetCellValue(filteredDataForStore[i].First().InPrice
                                     .ToString("#,0.00", FormatHelper.GetNumberFormat(" ", ",")));
                                 currentRow.GetCell(9).CellStyle = cellStyle;
-                                currentRow.CreateCell(10, CellType.Numeric).SetCellValue(filteredDataForStore[i].Sum(x => x.SellPrice)
+                                currentRow.CreateCell(10, CellType.Numeric).SetCellValue(filteredDataForStore[i].First().SellPrice
                                     .ToString("#,0.00", FormatHelper.GetNumberFormat(" ", ",")));
                                 currentRow.GetCell(10).CellStyle = cellStyle;
                                 currentRow.CreateCell(11, CellType.Numeric).SetCellValue(filteredDataForStore[i].Sum(x => x.QuantityDelivered)

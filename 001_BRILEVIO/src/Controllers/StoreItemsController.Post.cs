@@ -107,6 +107,7 @@ namespace BRILEVIO.Controllers
                                             DateLogged = DateTime.Now
                                         });
 
+                                        DatabaseHelper.DiscardChanges(entities);
                                         continue;
                                     }
 
@@ -132,6 +133,7 @@ namespace BRILEVIO.Controllers
                                             Message = String.Format("ID:{0}, ItemID: {1} Art.No:{2} StoreItem contains no descriptions.", storeItem.Id, storeItem.ItemId, storeItem.ItemNumber),
                                             DateLogged = DateTime.Now
                                         });
+                                        DatabaseHelper.DiscardChanges(entities);
                                         continue;
                                     }
 
@@ -317,6 +319,7 @@ namespace BRILEVIO.Controllers
                                 catch(Exception e)
                                 {
                                     ErrorHelper.SaveExceptionToServer(e, storeId);
+                                    DatabaseHelper.DiscardChanges(entities);
                                     continue;
                                 }
 
@@ -334,6 +337,7 @@ namespace BRILEVIO.Controllers
                             catch(Exception entityEx)
                             {
                                 ErrorHelper.SaveExceptionToServer(entityEx, storeId);
+                                DatabaseHelper.DiscardChanges(entities);
 
                                 errorCounter++;
 

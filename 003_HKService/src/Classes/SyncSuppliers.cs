@@ -64,6 +64,8 @@ namespace HKService.Classes
         public void Sync()
         {
             IEnumerable<Supplier> suppliers = null;
+            DateTime prevFullSupplierSync = _cs.LastFullSupplierSync;
+            DateTime prevPartialSupplierSync = _cs.LastPartialSupplierSync;
 
             // A full sync runs when the last full sync is 14 or more days old, and an unset
             // timestamp always counts as that old. Otherwise only suppliers changed since the last
@@ -137,11 +139,16 @@ namespace HKService.Classes
                                               RequestFormat = DataFormat.Json
                                           };
                         request.AddBody(list);
-                        // The response is only logged. A failed page does not stop the later pages
-                        // from being posted.
+                        // A failed page does not stop the later pages from being posted; it puts
+                        // the markers back, so the next sync sends its suppliers again.
                         var response = _restClient.Execute(request);
                         _el.LogInfo(
                             "Controller response: " + response.StatusDescription + " " + response.Content, _cs.DetailedLoggingEnabled);
+                        if (response.ResponseStatus != ResponseStatus.Completed || (int)response.StatusCode < 200 || (int)response.StatusCode >= 300)
+                        {
+                            _cs.LastFullSupplierSync = prevFullSupplierSync;
+                            _cs.LastPartialSupplierSync = prevPartialSupplierSync;
+                        }
 
                         i++;
                         list = suppliers.Page(i, 100).ToList();
@@ -154,6 +161,8 @@ namespace HKService.Classes
                 catch (Exception ex)
                 {
                     _el.LogError(ex, "SyncSuppliers", _cs.DetailedLoggingEnabled);
+                    _cs.LastFullSupplierSync = prevFullSupplierSync;
+                    _cs.LastPartialSupplierSync = prevPartialSupplierSync;
                 }
             }
             else

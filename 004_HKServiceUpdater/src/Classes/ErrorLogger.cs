@@ -7,11 +7,12 @@ namespace HKServiceUpdater.Classes
 {
     class ErrorLogger
     {
-        public static void LogError(string message, Exception ex)
+        public static void LogError(string message, Exception ex, bool sendToServer = true)
         {
             try
             {
-                SendErrorLogToServer(ex, message);
+                if (sendToServer)
+                    SendErrorLogToServer(ex, message);
 
                 var now = DateTime.Now;
 

@@ -25,8 +25,9 @@ namespace HKServiceUpdater.Classes
                 while (i < 3)
                 {
                     i++;
+                    // Only to the file: sending it to the server would sign in again through here.
                     ErrorLogger.LogError(string.Format("Retry: {0}", i),
-                        new System.Exception("CreateClient() | Could not create restclient. CookieContainer.Count was 0"));
+                        new System.Exception("CreateClient() | Could not create restclient. CookieContainer.Count was 0"), false);
                     Thread.Sleep(60000*i);
                     response = client.Execute(request);
                     if (response.StatusCode == HttpStatusCode.OK)

@@ -93,9 +93,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                     supplierRegion.kontakt = chainSupplier.Contact;
                     supplierRegion.namn = chainSupplier.Name;
                     supplierRegion.notering = chainSupplier.Note;
-                    // Here nummer is filled from OrgNumber, whereas SaveChainSupplier fills it
-                    // from Number.
-                    supplierRegion.nummer = chainSupplier.OrgNumber;
+                    supplierRegion.nummer = chainSupplier.Number;
                     supplierRegion.orgnummer = chainSupplier.OrgNumber;
                     supplierRegion.ort = chainSupplier.City;
                     supplierRegion.postnr = chainSupplier.PostNumber;
@@ -118,7 +116,7 @@ namespace BRILEVIO.Controllers.HelpClasses
                         kontakt = chainSupplier.Contact,
                         namn = chainSupplier.Name,
                         notering = chainSupplier.Note,
-                        nummer = chainSupplier.OrgNumber,
+                        nummer = chainSupplier.Number,
                         orgnummer = chainSupplier.OrgNumber,
                         ort = chainSupplier.City,
                         postnr = chainSupplier.PostNumber,

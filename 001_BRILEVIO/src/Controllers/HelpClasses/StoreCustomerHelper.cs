@@ -285,9 +285,8 @@ namespace BRILEVIO.Controllers.HelpClasses
 
 		public static void CreateNewBonusCard(FENNENOREntities hk, string customerNumber)
 		{
-			// The lookup filters on OrgNr, even though the parameter is named customerNumber.
 			// First throws if no customer matches.
-			var cust = hk.kundregister.Where(k => k.OrgNr == customerNumber);
+			var cust = hk.kundregister.Where(k => k.kundnr == customerNumber);
 			var newCard = hk.bonuskort.Create();
 			newCard.kundid = cust.First().id;
 			newCard.poang = 0;
