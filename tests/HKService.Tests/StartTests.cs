@@ -107,6 +107,33 @@ namespace HKService.Tests
                 Assert.DoesNotContain("GetMonitoringVersion", updates);
                 Assert.False(File.Exists(Path.Combine(work, "ExtractedFiles", "WellaVexMonitoringService.exe")));
 
+                // A head office that answers the sign-in without a cookie: the updater logs the
+                // retry and waits for the next one, and does not crash.
+                var web = new TcpListener(System.Net.IPAddress.Loopback, 0);
+                web.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                            using (var c = web.AcceptTcpClient())
+                            {
+                                var stream = c.GetStream();
+                                stream.Read(new byte[8192], 0, 8192);
+                                var ok = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                                stream.Write(ok, 0, ok.Length);
+                            }
+                    }
+                    catch (SocketException) { }
+                }) { IsBackground = true }.Start();
+                // No update server answers, which the updater logs.
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace(Pos.WebDir, "http://127.0.0.1:" + ((System.Net.IPEndPoint)web.LocalEndpoint).Port + "/api/")
+                    .Replace("http://127.0.0.1:" + port + "/", "http://127.0.0.1:1/"));
+                e0 = new FileInfo(errorLog).Length;
+                Assert.Throws<TimeoutException>(() => Pos.Mono(Path.Combine(Bin, "HKServiceUpdater.exe"), work, 5));
+                web.Stop();
+                Assert.Contains("Retry: 1", Pos.Tail(errorLog, e0));
+
                 // Without its settings the updater reports the missing file.
                 File.Delete(settings);
                 e0 = new FileInfo(errorLog).Length;
