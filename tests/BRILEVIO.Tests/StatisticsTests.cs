@@ -368,9 +368,8 @@ namespace BRILEVIO.Tests
                     group = Api.Read<JArray>(api.Get("DetailedStatistics/" + action + "?" + period + "&store=" + _s.B.Store.Id + "&token=" + token)).Single();
                     Assert.Equal(new[] { 2001, 2002 }, group["Rows"].Select(x => (int)x["RecieptId"]));
                     Assert.Equal(1000m, (decimal)group["SalesTurnover"]);
+                    Assert.Equal(new[] { 3m, 1m }, group["Rows"].Select(x => (decimal)x["Amount"]));
                 }
-                group = Api.Read<JArray>(api.Get("DetailedStatistics/FetchCashierDetailsRentato?" + period + "&store=" + _s.B.Store.Id + "&token=" + token)).Single();
-                Assert.Equal(new[] { 3m, 1m }, group["Rows"].Select(x => (decimal)x["Amount"]));
                 group = Api.Read<JArray>(api.Post("DetailedStatistics/FetchDetailsRentato?" + period + "&store=" + _s.B.Store.Id + "&token=" + token, null)).Single();
                 Assert.Equal(1000m, (decimal)group["SalesTurnover"]);
 
